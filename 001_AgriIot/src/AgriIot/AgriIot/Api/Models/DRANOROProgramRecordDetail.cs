@@ -1,0 +1,19 @@
+using System;
+
+namespace AgriIot.Api.Models
+{
+    public class DRANOROProgramRecordDetail
+    {
+        public string Name { get; set; }
+        public string StartTime { get; set; }
+        public string EndTime { get; set; }
+        public int Span { get; set; }
+        public string IrrigateMode { get; set; }
+        public string StopReason { get; set; }
+        public double DesignFlow { get; set; }
+        public double Flow { get; set; }
+        public string Humidity { get; set; }
+        public int UseFormula { get; set; }
+        public DRANOROValveStatistic[] ValveRecords { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AgriIot.Api.Models
+{
+    public class LocatonStreet
+    {
+        public string Location { get; set; }
+    }
+}

@@ -1,0 +1,639 @@
+using AgriIot.Api.Models;
+using AgriIot.Serve;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+
+namespace AgriIot.Api
+{
+    public sealed partial class ApiClient
+    {
+        public async Task<EntityResult<IotLandDetail>> GetLandByIdAsync(string landId)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/lands/{landId}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DeserializeObject<EntityResult<IotLandDetail>>(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<IotLandDetail> { Status = -2, Msg = "登录已过期，请退出重新登录！" };
+                }
+            }
+            catch (Exception ex)
+            {
+                ex.ToString();
+            }
+            return new EntityResult<IotLandDetail> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<IotDevicePoint>> GetLandDevicePointsWhereAsync(string id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/lands/{id}/device-points");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeDevicePointsGroupsFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<IotDevicePoint>() { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new ArrayResult<IotDevicePoint>() { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<IotDevicePoint> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> AddLandsAsync(IotLandInput land)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var content = new StringContent(m_descriablize.SerializeObjectIotLandToStringObject(land));
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpResponseMessage response = await m_nomalClient.PostAsync("api/v1/lands", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> PutLandInputInfoAsync(string landId, IotLandInput landInput)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var content = new StringContent(m_descriablize.SerializeObjectIotLandToStringObject(landInput));
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpResponseMessage response = await m_nomalClient.PutAsync($"api/v1/lands/{landId}", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> DeleteLandInfoAsync(string id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.DeleteAsync($"api/v1/lands/{id}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<EntityResult<User>> GetUserAsync()
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/user");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    var result = m_descriablize.DescriablizeEntityUserFromJson(responseStr);
+                    if (result.Status == 0)
+                    {
+                        m_uid = result.Result.Id;
+                        return result;
+                    }
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<User> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new EntityResult<User> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<IotLiaisons>> GetLiaisonsAsync()
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/liaisons");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeLiaisonArrayFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<IotLiaisons> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<IotLiaisons> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<Api.Models.Weather.UserModule>> GetUserModule()
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/user/modules");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeUseModulesArrayFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<Api.Models.Weather.UserModule> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<Api.Models.Weather.UserModule> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> ModifyUserInfoAsync(UserInput input)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var content = new StringContent(m_descriablize.SerializeObjectPostUserInputObject(input));
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpResponseMessage response = await m_nomalClient.PutAsync("api/v1/user", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> ModifyUserPasswordAsync(string srcPassword, string dstPassword)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var content = new StringContent(m_descriablize.SerializeObjectPostUserPasswordObject(new PasswordInput { SrcPassword = srcPassword, DstPassword = dstPassword }));
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpResponseMessage response = await m_nomalClient.PutAsync("api/v1/user/password", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<EntityResult<IotMapLocation>> GetDeviceLocationAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/devices/{id}/location");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeEntityMapLocationFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<IotMapLocation> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new EntityResult<IotMapLocation> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<DeviceBrif>> GetDevicesWhereAsync(string where)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/devices" + "?keyword=" + where);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeArrayDeviceStatusFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<DeviceBrif> { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new ArrayResult<DeviceBrif>() { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<DeviceBrif> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<PageResult<IotDevice>> GetDevicesPageWhereAsync(int pageIndex, int pageSize, string keyword)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/devices/page?pageIndex={pageIndex}&pageSize={pageSize}&keyword={keyword}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DeserializeObject<PageResult<IotDevice>>(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new PageResult<IotDevice> { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new PageResult<IotDevice>() { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new PageResult<IotDevice> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<IotDevice>> GetDevicesExAsync(int id, string groupPath, string keyword)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/device-types/{id}/devices-ex?groupPath={groupPath}&keyword={keyword}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DeserializeObject<ArrayResult<IotDevice>>(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<IotDevice> { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new ArrayResult<IotDevice>() { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<IotDevice> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<EntityResult<IotDevice>> GetDeviceInfoAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/devices/{id}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeEntityDeviceFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<IotDevice> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new EntityResult<IotDevice> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<IotPoint>> GetDevicePointsAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/devices/{id}/points");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeArrayPointFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<IotPoint> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<IotPoint> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<EntityResult<TzDeviceEx>> GetTZDeviceAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/gateways/devices/{id}/device-info");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeTZDeviceFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<TzDeviceEx> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new EntityResult<TzDeviceEx> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<EntityResult<TzGatewayEx>> GetDevicegatewayAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/gateways/{id}/gateway-info");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeDevicegatewayFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<TzGatewayEx> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new EntityResult<TzGatewayEx> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<IotMapDevice>> GetMapGroupPathDevicesAsync(string groupPath)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/devices/map-devices" + "?groupPath=" + groupPath);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeDeviceArrayIotMapDeviceResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<IotMapDevice> { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<IotMapDevice> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> ModifyDevicePositionAsync(int id, double lng, double lat, string address)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var content = new StringContent(m_descriablize.SerializeObjectPostMapLocationObject(new IotMapLocation { Lng = lng, Lat = lat, Address = address }));
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpResponseMessage response = await m_nomalClient.PutAsync($"api/v1/devices/{id}/location", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new Result { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<PageResult<IotVideo>> GetCammerasKeywordAsync(string keyword)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/cameras" + "?keyword=" + keyword);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DeserializeObject<PageResult<IotVideo>>(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new PageResult<IotVideo> { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new PageResult<IotVideo>() { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch (Exception e)
+            {
+                e.ToString();
+            }
+            return new PageResult<IotVideo> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ArrayResult<IotMapVideo>> GetMapVideosAsync(string groupPath)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync("api/v1/cameras/map-cameras" + "?groupPath=" + groupPath);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeArrayMapVideosFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ArrayResult<IotMapVideo> { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new ArrayResult<IotMapVideo>() { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new ArrayResult<IotMapVideo> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<EntityResult<IotVideo>> GetCamerasInfoAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.GetAsync($"api/v1/cameras/{id}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeEntityVideoFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new EntityResult<IotVideo> { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+            }
+            catch
+            {
+            }
+            return new EntityResult<IotVideo> { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<ResultType> PostVideoAsync(string name, string comCode, string deviceType, string appKey, string appSecret, string channel, string url)
+        {
+            try
+            {
+                var inputStr = $@"{{
+                    ""deviceName"": ""{name}"",
+                    ""comCode"": ""{comCode}"",
+                    ""deviceType"": ""{deviceType}"",
+                    ""appKey"": ""{appKey}"",
+                    ""appSecret"": ""{appSecret}"",
+                    ""channel"": ""{channel}"",
+                    ""deviceUrl"": ""{url}""
+                }}";
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var content = new StringContent(inputStr);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpResponseMessage response = await m_nomalClient.PostAsync("cameras", content);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DeserializeResultTypeFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new ResultType { Status = -2, Msg = "登录超时，请重新登录" };
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return new ResultType { Status = 1, Msg = "参数无效" };
+                }
+            }
+            catch
+            {
+            }
+            return new ResultType { Status = -10, Msg = "网络异常" };
+        }
+
+        public async Task<Result> DeleteCammeraAsync(int id)
+        {
+            try
+            {
+                m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                HttpResponseMessage response = await m_nomalClient.DeleteAsync($"api/v1/cameras/{id}");
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    string responseStr = await response.Content.ReadAsStringAsync();
+                    return m_descriablize.DescriablizeModifyResultFromJson(responseStr);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return new Result { Status = -2, Msg = "" };
+                }
+            }
+            catch
+            {
+            }
+            return new Result { Status = -10, Msg = "网络异常" };
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace AgriIot.Serve
+{
+    public interface IDataUpdatable
+    {
+        bool IsDataReUpdate { get; set; }
+    }
+}

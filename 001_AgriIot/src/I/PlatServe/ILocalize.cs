@@ -1,0 +1,10 @@
+using System.Globalization;
+
+namespace AgriIot.PlatServe
+{
+    public interface ILocalize
+    {
+        CultureInfo GetCurrentCultureInfo();
+        void SetLocale(CultureInfo ci);
+    }
+}

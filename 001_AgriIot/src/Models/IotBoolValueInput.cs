@@ -1,0 +1,7 @@
+namespace AgriIot.Api.Models
+{
+    public class IotBoolValueInput
+    {
+        public bool Value { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AgriIot.Api.Models
+{
+    public class IotLandConverData
+    {
+        public IotLandConverRegion[] landData { get; set; }
+    }
+}

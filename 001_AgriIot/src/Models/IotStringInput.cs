@@ -1,0 +1,7 @@
+namespace AgriIot.Api.Models
+{
+    public class IotStringInput
+    {
+        public string Value { get; set; }
+    }
+}

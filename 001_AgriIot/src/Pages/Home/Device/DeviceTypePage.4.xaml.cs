@@ -1,0 +1,11 @@
+using AgriIot.Model.Business;
+using AgriIot.Utils;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AgriIot.Pages.Home.Device {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DeviceTypePage : ContentPage {
+
+	}
+}

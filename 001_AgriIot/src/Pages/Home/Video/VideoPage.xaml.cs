@@ -1,0 +1,12 @@
+using AgriIot.Model;
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AgriIot.Pages.Home.Video
+{
+    public class ShowName
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using AgriIot.Common;
+using AgriIot.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AgriIot.Pages.Home.ShuifeiJi.Page
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DeviceControlPage : ContentPage
+    {
+    }
+}
