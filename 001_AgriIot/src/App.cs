@@ -1,11 +1,9 @@
 using Xamarin.Forms;
 
 using AgriIot.Pages;
-using AgriIot.Pages.Mine;
 using AgriIot.DataLogic;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
-using AgriIot.Pages.Lora_Modle;
 
 namespace AgriIot
 {

@@ -42,7 +42,7 @@ namespace AgriIot.Pages
             NavigationPage.SetHasNavigationBar(this, false);     //隐藏当前页的导航条
             bgStack.BackgroundColor = new Color(0, 0, 0, 0.7);
             m_descriablize = DependencyService.Get<IDescriablize>();
-            cus_wkview.WebURL = "http://203.0.113.10:6021/PrivatePolycy";
+            cus_wkview.WebURL = ApiClient.ServerUrl("http://203.0.113.10:6021/PrivatePolycy");
         }
 
         protected override async void OnAppearing()

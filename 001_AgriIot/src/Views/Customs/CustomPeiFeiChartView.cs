@@ -11,11 +11,11 @@ namespace AgriIot.Views
     {
         //理化组分限量折线图
         public static readonly BindableProperty IsLimitLineUpdateDatasProperty =
-            BindableProperty.Create("LimitLineUpdateDatas", typeof(bool), typeof(ChartView), null);
+            BindableProperty.Create("LimitLineUpdateDatas", typeof(bool), typeof(CustomPeiFeiChartView), null);
 
         //理化组分行情折线图
         public static readonly BindableProperty IsMoreLineUpdateDatasProperty =
-            BindableProperty.Create("MoreLineUpdateDatas", typeof(bool), typeof(ChartView), null);
+            BindableProperty.Create("MoreLineUpdateDatas", typeof(bool), typeof(CustomPeiFeiChartView), null);
 
         private List<string> m_titles = new List<string>();
 

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using Android.Webkit;
 using static AgriIot.Common.ComConstants;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AgriIot.Droid.Impl.DescriablizeJson))]
+
 namespace AgriIot.Droid.Impl
 {
     public class DescriablizeJson : IDescriablize
@@ -946,6 +948,16 @@ namespace AgriIot.Droid.Impl
         public ArrayResult<Api.Models.Weather.UserModule> DescriablizeUseModulesArrayFromJson(string json)
         {
             return JsonConvert.DeserializeObject<ArrayResult<Api.Models.Weather.UserModule>>(json);
+        }
+
+        public EntityResult<Api.Models.Weather.TodayInfo> DescriablizeStatisticWTTodayFromJson(string json)
+        {
+            return JsonConvert.DeserializeObject<EntityResult<Api.Models.Weather.TodayInfo>>(json);
+        }
+
+        public ArrayResult<Api.Models.Weather.Forecast7DaysInfoArray> DescriablizeStatisticWT7TodayFromJson(string json)
+        {
+            return JsonConvert.DeserializeObject<ArrayResult<Api.Models.Weather.Forecast7DaysInfoArray>>(json);
         }
     }
 }

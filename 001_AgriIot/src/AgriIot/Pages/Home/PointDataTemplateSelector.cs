@@ -1,5 +1,4 @@
 using AgriIot.DataLogic;
-using AgriIot.UITools;
 using Xamarin.Forms;
 
 namespace AgriIot.Pages.Home

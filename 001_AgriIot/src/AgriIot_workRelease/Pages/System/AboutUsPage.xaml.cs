@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AgriIot.PlatServe;
-using AgriIot.Server;
 using AgriIot.Serve;
 using AgriIot.Common;
 using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace AgriIot.Pages.Home.Device
 {
-    public class WenshiDapeng1Model: System.ComponentModel.INotifyPropertyChanged
+    public class WenshiDapeng1Model: global::System.ComponentModel.INotifyPropertyChanged
     {
         public List<PointDataModel> NormalModel { get; set; }
         public PointDataModel OneFengjiZzControlModel { get; set; }
@@ -22,7 +22,7 @@ namespace AgriIot.Pages.Home.Device
             set
             {
                 m_onefjImg = value;
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("OneFengjiImg"));
+                PropertyChanged?.Invoke(this, new global::System.ComponentModel.PropertyChangedEventArgs("OneFengjiImg"));
             }
         }
         private string m_twofjImg;
@@ -32,7 +32,7 @@ namespace AgriIot.Pages.Home.Device
             set
             {
                 m_twofjImg = value;
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("TwoFengjiImg"));
+                PropertyChanged?.Invoke(this, new global::System.ComponentModel.PropertyChangedEventArgs("TwoFengjiImg"));
             }
         }
         private string m_threefjImg;
@@ -42,7 +42,7 @@ namespace AgriIot.Pages.Home.Device
             set
             {
                 m_threefjImg = value;
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("ThreeFengjiImg"));
+                PropertyChanged?.Invoke(this, new global::System.ComponentModel.PropertyChangedEventArgs("ThreeFengjiImg"));
             }
         }
         private string m_fourfjImg;
@@ -52,10 +52,10 @@ namespace AgriIot.Pages.Home.Device
             set
             {
                 m_fourfjImg = value;
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("FourFengjiImg"));
+                PropertyChanged?.Invoke(this, new global::System.ComponentModel.PropertyChangedEventArgs("FourFengjiImg"));
             }
         }
 
-        public   event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public   event global::System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
     }
 }

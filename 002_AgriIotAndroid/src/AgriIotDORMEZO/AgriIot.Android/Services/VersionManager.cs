@@ -18,6 +18,8 @@ using AgriIot.Serve;
 using AgriIot.PlatServe;
 using AgriIot.Pages.System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AgriIot.Droid.VersionManager))]
+
 namespace AgriIot.Droid
 {
     public class VersionManager : BroadcastReceiver, IVersionManager

@@ -14,6 +14,7 @@ using Xamarin.Forms.Internals;
 using zaldeVia.Services.Droid;
 
 [assembly: Xamarin.Forms.Dependency(typeof(UserPreferencesDroid))]
+[assembly: Xamarin.Forms.Dependency(typeof(AgriIot.Droid.AppInfos))]
 namespace zaldeVia.Services.Droid
 {
     public class UserPreferencesDroid : AgriIot.PlatServe.IUserPreferences
@@ -64,6 +65,28 @@ namespace zaldeVia.Services.Droid
             ISharedPreferences preferences =
                 Android.App.Application.Context.GetSharedPreferences("MySharedPrefs", FileCreationMode.Private);
             return preferences.Contains(key);
+        }
+    }
+}
+
+namespace AgriIot.Droid
+{
+    /// <summary>
+    /// 应用信息：版本号、应用名、包名，以及跳转下载
+    /// </summary>
+    public class AppInfos : AgriIot.PlatServe.IAppInfos
+    {
+        public string AppVersion => AppInfo.VersionString;
+
+        public string AppPackageName => AppInfo.Name;
+
+        public string AppPackageID => AppInfo.PackageName;
+
+        public void AppJumpDownLoad(string url)
+        {
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
+            intent.AddFlags(ActivityFlags.NewTask);
+            Android.App.Application.Context.StartActivity(intent);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using AgriIot.DataLogic;
-using AgriIot.Implements;
 using Xamarin.Forms;
 
 namespace AgriIot.Pages.Home.Device

@@ -1,4 +1,3 @@
-using AgriIot.Pages.Home.DeviceInformation;
 using Xamarin.Forms;
 
 namespace AgriIot.Pages.Home.Device

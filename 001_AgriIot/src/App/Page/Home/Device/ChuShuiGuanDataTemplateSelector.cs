@@ -1,4 +1,3 @@
-using AgriIot.Pages.Common;
 using Xamarin.Forms;
 using static AgriIot.DataLogic.PointDataModel;
 

@@ -1,0 +1,98 @@
+using AgriIot.DataLogic;
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace AgriIot.Common
+{
+    /// <summary>
+    /// 公共常量
+    /// </summary>
+    public static class ComConstants
+    {
+        /// <summary>
+        /// 推送消息类型(Falg 即开关量 Digital, AnalogInput 即模拟量 Analog)
+        /// </summary>
+        public enum MessageType
+        {
+            Unknown,
+            Digital,
+            Analog,
+            Falg = Digital,
+            AnalogInput = Analog
+        }
+
+        /// <summary>
+        /// 网关条件弹窗的类别
+        /// </summary>
+        public enum DRANOROGatwayConditionType
+        {
+            Gateway,
+            GatewayType,
+            LinkType
+        }
+
+        public static readonly Color Text_color_lvse = Color.FromHex("#8AC122");
+        public static readonly Color Text_color_hongse = Color.Red;
+        public static readonly Color Text_color_huise = Color.FromHex("#999999");
+
+        /// <summary>
+        /// 定时模式(序号 0 星期 1 奇数日 0x80 2 偶数日 0x100 3 每日 0x200)
+        /// </summary>
+        public static readonly List<string> DRANORO_Program_TimingList = new List<string> { "星期", "奇数日", "偶数日", "每日" };
+
+        /// <summary>
+        /// 触发模式 00 无 01 湿度 02 湿度和干湿差 03 干湿差
+        /// </summary>
+        public static readonly List<ConditionName> DRANORO_ConditionList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "无" },
+            new ConditionName { Id = 1, Name = "湿度" },
+            new ConditionName { Id = 2, Name = "湿度和干湿差" },
+            new ConditionName { Id = 3, Name = "干湿差" }
+        };
+
+        /// <summary>
+        /// 触发条件 1 温度大于 2 温度小于 3 土温大于 4 土温小于 5 湿度大于 6 湿度小于 7 干湿差大于 8 干温差小于 25 设备关 26 设备开
+        /// </summary>
+        public static readonly Dictionary<int, ConditionName> DRANORO_Alarm_dictValues = new Dictionary<int, ConditionName>
+        {
+            { 1, new ConditionName { Id = 1, Name = "温度大于" } },
+            { 2, new ConditionName { Id = 2, Name = "温度小于" } },
+            { 3, new ConditionName { Id = 3, Name = "土温大于" } },
+            { 4, new ConditionName { Id = 4, Name = "土温小于" } },
+            { 5, new ConditionName { Id = 5, Name = "湿度大于" } },
+            { 6, new ConditionName { Id = 6, Name = "湿度小于" } },
+            { 7, new ConditionName { Id = 7, Name = "干湿差大于" } },
+            { 8, new ConditionName { Id = 8, Name = "干湿差小于" } },
+            { 25, new ConditionName { Id = 25, Name = "设备关" } },
+            { 26, new ConditionName { Id = 26, Name = "设备开" } }
+        };
+
+        /// <summary>
+        /// 报警等级 1 重要 2 普通
+        /// </summary>
+        public static readonly Dictionary<int, ConditionName> DRANORO_Alarm_Levels = new Dictionary<int, ConditionName>
+        {
+            { 1, new ConditionName { Id = 1, Name = "重要" } },
+            { 2, new ConditionName { Id = 2, Name = "普通" } }
+        };
+
+        /// <summary>
+        /// 网关类别
+        /// </summary>
+        public static readonly List<ConditionName> DRANORO_Gateway_TypeList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "有线网关" },
+            new ConditionName { Id = 1, Name = "无线网关" }
+        };
+
+        /// <summary>
+        /// 网关连接方式 0 本地 1 无线云端
+        /// </summary>
+        public static readonly List<ConditionName> DRANORO_Gateway_LinkTypeList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "本地" },
+            new ConditionName { Id = 1, Name = "无线云端" }
+        };
+    }
+}

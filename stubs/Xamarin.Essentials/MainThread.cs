@@ -1,0 +1,10 @@
+// Stands in for Xamarin.Essentials.MainThread: runs the action on the UI thread of the Forms stand-in.
+using System;
+
+namespace Xamarin.Essentials
+{
+    public static class MainThread
+    {
+        public static void BeginInvokeOnMainThread(Action action) => Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AgriIot.Tests
+{
+    /// <summary>The cloud stand-in, in process on a free loopback port, shared by every test; the app is pointed at it.</summary>
+    public static class Cloud
+    {
+        static readonly WebApplication s_app;
+        public static readonly string Url;
+
+        static Cloud()
+        {
+            s_app = AgriIot.Server.Program.Build(new string[0], "http://127.0.0.1:0");
+            s_app.StartAsync().GetAwaiter().GetResult();
+            Url = s_app.Urls.First().TrimEnd('/') + "/";
+            Environment.SetEnvironmentVariable("AGRIIOT_SERVER", Url);
+        }
+
+        public static void Ensure() { }
+    }
+
+    /// <summary>A fresh phone for each test: its own data folder, the app started from MainActivity.</summary>
+    public abstract class PhoneTest : IDisposable
+    {
+        protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "agriiot-test-" + Guid.NewGuid().ToString("N"));
+
+        protected PhoneTest()
+        {
+            Cloud.Ensure();
+            Directory.CreateDirectory(DataDir);
+            Environment.SetEnvironmentVariable("AGRIIOT_DATA", DataDir);
+        }
+
+        protected static Phone.Phone StartPhone() => AgriIot.Phone.Phone.Start();
+
+        public virtual void Dispose()
+        {
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}
