@@ -285,7 +285,7 @@ namespace AgriIot.Phone
             bool tappable = e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             if (!(e is Page) && (leaf || e.StyleId != null || tappable))
             {
-                var line = Describe(e);
+                var line = Describe(e) ?? (tappable ? e.GetType().Name : null);
                 if (line != null) sb.Append(' ', depth * 2).Append(line).Append(tappable ? " (tap)" : "").AppendLine();
             }
             if (e is Label) return;
