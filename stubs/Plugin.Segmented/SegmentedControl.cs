@@ -1,11 +1,13 @@
 // Stands in for Plugin.Segmented.Control.SegmentedControl: a row of text segments, one of them selected;
-// choosing another segment raises OnSegmentSelected with its index.
+// choosing another segment raises OnSegmentSelected with its index. The segments are given as ItemsSource (texts)
+// or as SegmentedControlOption children.
 using System.Collections.Generic;
 using Plugin.Segmented.Event;
 using Xamarin.Forms;
 
 namespace Plugin.Segmented.Control
 {
+    [ContentProperty(nameof(Children))]
     public class SegmentedControl : View
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource),
@@ -18,6 +20,13 @@ namespace Plugin.Segmented.Control
 
         public event global::System.EventHandler<SegmentSelectEventArgs> OnSegmentSelected;
 
+        public SegmentedControl()
+        {
+            Children = new AttachingList<SegmentedControlOption>(o => AddLogical(o), o => RemoveLogical(o));
+        }
+
+        public IList<SegmentedControlOption> Children { get; }
+
         public IEnumerable<string> ItemsSource
         {
             get => (IEnumerable<string>)GetValue(ItemsSourceProperty);
@@ -28,6 +37,21 @@ namespace Plugin.Segmented.Control
         {
             get => (int)GetValue(SelectedSegmentProperty);
             set => SetValue(SelectedSegmentProperty, value);
+        }
+
+        public Color SelectedTextColor { get; set; }
+        public Color SelectionIndicatorColor { get; set; }
+    }
+
+    /// <summary>One segment of a SegmentedControl: its text.</summary>
+    public class SegmentedControlOption : View
+    {
+        public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SegmentedControlOption));
+
+        public string Text
+        {
+            get => (string)GetValue(TextProperty);
+            set => SetValue(TextProperty, value);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Text.Json.Nodes;
 
 namespace AgriIot.Server
@@ -24,7 +25,9 @@ namespace AgriIot.Server
 
         private readonly object m_lock = new object();
         private readonly Dictionary<string, JsonObject> m_tokens = new Dictionary<string, JsonObject>();
+        private readonly Dictionary<string, JsonArray> m_tables = new Dictionary<string, JsonArray>(StringComparer.OrdinalIgnoreCase);
         private int m_alarmSeq;
+        private long m_seq = 10000;
 
         public JsonArray Users { get; }
         public JsonArray Groups { get; }
@@ -32,25 +35,52 @@ namespace AgriIot.Server
         public JsonArray Devices { get; }
         public JsonArray Points { get; }
         public JsonArray Alarms { get; }
+        public JsonArray Modules { get; }
+        public JsonObject Weather { get; }
 
         public object Lock => m_lock;
 
         public FarmState(JsonObject seed)
         {
+            foreach (var pair in seed)
+            {
+                if (pair.Value is JsonArray rows)
+                    m_tables[pair.Key] = rows;
+            }
             Users = Array(seed, "users");
             Groups = Array(seed, "groups");
             Lands = Array(seed, "lands");
             Devices = Array(seed, "devices");
             Points = Array(seed, "points");
             Alarms = Array(seed, "alarms");
+            Modules = Array(seed, "modules");
+            Weather = seed["weather"] as JsonObject ?? new JsonObject();
             m_alarmSeq = Alarms.Count;
         }
 
         public static FarmState Load(string path)
         {
             var options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
-            return new FarmState(JsonNode.Parse(File.ReadAllText(path), null, options).AsObject());
+            // 种子里的日期可写成 {d}、{d-3}、{d+1}：按今天推算，数据总是“最近”的
+            var text = Regex.Replace(File.ReadAllText(path), @"\{d([+-]\d+)?\}", m =>
+                DateTime.Today.AddDays(m.Groups[1].Success ? int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : 0)
+                    .ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            return new FarmState(JsonNode.Parse(text, null, options).AsObject());
         }
+
+        /// <summary>The seed's list of that name (created empty when the seed has none).</summary>
+        public JsonArray Table(string name)
+        {
+            lock (m_lock)
+            {
+                if (!m_tables.TryGetValue(name, out var rows))
+                    m_tables[name] = rows = new JsonArray();
+                return rows;
+            }
+        }
+
+        /// <summary>A new id, larger than every id in the seed.</summary>
+        public long NextId() => System.Threading.Interlocked.Increment(ref m_seq);
 
         private static JsonArray Array(JsonObject seed, string name) => seed[name] as JsonArray ?? new JsonArray();
 
@@ -104,14 +134,17 @@ namespace AgriIot.Server
                 var point = Find(Points, pointId.ToString(CultureInfo.InvariantCulture));
                 if (point == null || !double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
                     return null;
-                bool digital = (string)point["kind"] == "digital";
+                bool digital = (int?)point["signalType"] == 0;
                 if (digital && number != 0 && number != 1)
                     return null;
                 double.TryParse((string)point["value"], NumberStyles.Float, CultureInfo.InvariantCulture, out var old);
                 var text = digital ? ((int)number).ToString(CultureInfo.InvariantCulture) : value.Trim();
                 point["value"] = text;
                 var time = now.ToString(TimeFormat, CultureInfo.InvariantCulture);
-                point["time"] = time;
+                point["updateTime"] = time;
+                var owner = Find(Devices, point["deviceId"].ToString());
+                if (owner != null)
+                    owner["lastTime"] = time;
 
                 var message = new JsonObject
                 {
@@ -144,8 +177,11 @@ namespace AgriIot.Server
             var deviceIds = Devices.OfType<JsonObject>()
                 .Where(d => d["landId"]?.ToString() == landId.ToString())
                 .Select(d => d["id"].ToString()).ToHashSet();
-            bool open = Points.OfType<JsonObject>().Any(p => (string)p["kind"] == "digital"
+            bool open = Points.OfType<JsonObject>().Any(p => (int?)p["signalType"] == 0 && (int?)p["rwMode"] == 1
                 && deviceIds.Contains(p["deviceId"].ToString()) && (string)p["value"] == "1");
+            var land = Find(Lands, landId.ToString());
+            if (land != null)
+                land["status"] = open ? 1 : 0;
             return new JsonObject { ["source"] = "land", ["id"] = landId.ToString(), ["value"] = open ? 1 : 0 };
         }
 
@@ -177,7 +213,7 @@ namespace AgriIot.Server
             {
                 ["id"] = $"a-{++m_alarmSeq:D4}",
                 ["alarmTime"] = now.ToString(TimeFormat, CultureInfo.InvariantCulture),
-                ["category"] = 1,
+                ["category"] = 2,
                 ["type"] = 0,
                 ["level"] = 4,
                 ["name"] = $"{pointName}超{kind}",

@@ -238,6 +238,13 @@ namespace Xamarin.Forms
 
     internal interface TemplateBindingMarker { }
 
+    public static class BindableObjectExtensions
+    {
+        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
+            IValueConverter converter = null, string stringFormat = null)
+            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+    }
+
     public abstract class BindingBase
     {
         public BindingMode Mode { get; set; }

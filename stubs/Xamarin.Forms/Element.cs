@@ -19,6 +19,7 @@ namespace Xamarin.Forms
         readonly Dictionary<string, object> m_names = new Dictionary<string, object>();
         public object FindByName(string name) => m_names.TryGetValue(name, out var o) ? o : null;
         public void RegisterName(string name, object scopedElement) => m_names[name] = scopedElement;
+        public static void SetNameScope(BindableObject bindable, INameScope value) { if (bindable is Element e) e.NameScope = value; }
     }
 
     public abstract partial class Element : BindableObject
@@ -29,7 +30,8 @@ namespace Xamarin.Forms
         ResourceDictionary m_resources;
 
         public string StyleId { get; set; }
-        public string ClassId { get; set; }
+        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
+        public string ClassId { get { return (string)GetValue(ClassIdProperty); } set { SetValue(ClassIdProperty, value); } }
         public string AutomationId { get; set; }
         public Guid Id { get; } = Guid.NewGuid();
         public IList<Effect> Effects { get; } = new List<Effect>();
@@ -371,6 +373,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [ContentProperty("Setters")]
     public sealed class Style
     {
         public Style(Type targetType) { TargetType = targetType; }

@@ -14,6 +14,14 @@ namespace Xamarin.Forms
         public string Name { get; }
     }
 
+    /// <summary>Names the XAML attribute that gives a constructor parameter.</summary>
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public sealed class ParameterAttribute : Attribute
+    {
+        public ParameterAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
     public interface ILayoutController { }
 
     public abstract class Layout : View, ILayoutController
@@ -203,6 +211,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
         public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(nameof(HasShadow), typeof(bool), typeof(Frame), true);
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1f);
+        public static readonly BindableProperty OutlineColorProperty = BorderColorProperty;
         public Color BorderColor { get { return (Color)GetValue(BorderColorProperty); } set { SetValue(BorderColorProperty, value); } }
         public bool HasShadow { get { return (bool)GetValue(HasShadowProperty); } set { SetValue(HasShadowProperty, value); } }
         public float CornerRadius { get { return (float)GetValue(CornerRadiusProperty); } set { SetValue(CornerRadiusProperty, value); } }

@@ -236,7 +236,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
 
         public ListView() { }
-        public ListView(ListViewCachingStrategy strategy) { CachingStrategy = strategy; }
+        public ListView([Parameter("CachingStrategy")] ListViewCachingStrategy cachingStrategy) { CachingStrategy = cachingStrategy; }
 
         public object SelectedItem { get { return GetValue(SelectedItemProperty); } set { SetValue(SelectedItemProperty, value); } }
         public bool IsRefreshing { get { return (bool)GetValue(IsRefreshingProperty); } set { SetValue(IsRefreshingProperty, value); } }

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Mono.Android")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Plugin.Segmented")]
 
 namespace Xamarin.Forms
 {
@@ -215,16 +216,18 @@ namespace Xamarin.Forms
     [ContentProperty("Platforms")]
     public class OnPlatform<T>
     {
+        T m_android;
+        bool m_androidSet;
         public IList<On> Platforms { get; } = new List<On>();
         public T Default { get; set; }
-        public T Android { get; set; }
+        public T Android { get { return m_android; } set { m_android = value; m_androidSet = true; } }
         public T iOS { get; set; }
         public static implicit operator T(OnPlatform<T> onPlatform)
         {
             foreach (var on in onPlatform.Platforms)
                 if (on.Platform.Contains(Device.Android))
                     return (T)Internals.TypeConversion.ConvertTo(on.Value, typeof(T));
-            return onPlatform.Default;
+            return onPlatform.m_androidSet ? onPlatform.m_android : onPlatform.Default;
         }
     }
 

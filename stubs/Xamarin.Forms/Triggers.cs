@@ -71,6 +71,7 @@ namespace Xamarin.Forms
         readonly Dictionary<BindableObject, Watcher> m_watchers = new Dictionary<BindableObject, Watcher>();
         internal override void Attach(BindableObject target)
         {
+            if (Binding == null) return;
             var w = new Watcher { Changed = () => Changed?.Invoke() };
             m_watchers[target] = w;
             w.SetBinding(Watcher.ValueProperty, Binding);
@@ -136,6 +137,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [ContentProperty("Setters")]
     public sealed class Trigger : TriggerBase
     {
         public Trigger(Type targetType) : base(targetType) { }
@@ -149,6 +151,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [ContentProperty("Setters")]
     public sealed class DataTrigger : TriggerBase
     {
         public DataTrigger(Type targetType) : base(targetType) { }
@@ -162,6 +165,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [ContentProperty("Setters")]
     public sealed class MultiTrigger : TriggerBase
     {
         public MultiTrigger(Type targetType) : base(targetType) { }
@@ -169,6 +173,7 @@ namespace Xamarin.Forms
         internal override IEnumerable<Condition> GetConditions() => Conditions;
     }
 
+    [ContentProperty("Actions")]
     public sealed class EventTrigger : TriggerBase
     {
         public EventTrigger() : base(typeof(BindableObject)) { }
@@ -305,6 +310,10 @@ namespace Xamarin.Forms.Internals
 
 namespace Xamarin.Forms.Shapes
 {
+    /// <summary>A drawn shape; the phone draws no pixels, so only its place in the layout counts.</summary>
+    public abstract class Shape : View { }
+    public class Rectangle : Shape { }
+
     public class Geometry : BindableObject { }
     public class RectangleGeometry : Geometry { public Rectangle Rect { get; set; } }
     public class EllipseGeometry : Geometry { public Point Center { get; set; } public double RadiusX { get; set; } public double RadiusY { get; set; } }

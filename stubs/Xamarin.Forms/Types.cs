@@ -94,6 +94,13 @@ namespace Xamarin.Forms
         public static implicit operator Thickness(double d) => new Thickness(d);
         public static Thickness Parse(string s)
         {
+            s = s.Trim();
+            if (!s.Contains(",") && s.Contains(" "))
+            {
+                // the CSS order: top right bottom left
+                var c = Array.ConvertAll(s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), x => double.Parse(x, CultureInfo.InvariantCulture));
+                return c.Length == 2 ? new Thickness(c[1], c[0]) : c.Length == 3 ? new Thickness(c[1], c[0], c[1], c[2]) : new Thickness(c[3], c[0], c[1], c[2]);
+            }
             var p = s.Split(',');
             var d = Array.ConvertAll(p, x => double.Parse(x.Trim(), CultureInfo.InvariantCulture));
             return d.Length == 1 ? new Thickness(d[0]) : d.Length == 2 ? new Thickness(d[0], d[1]) : new Thickness(d[0], d[1], d[2], d[3]);
@@ -164,7 +171,7 @@ namespace Xamarin.Forms
         public Rectangle(double x, double y, double w, double h) { X = x; Y = y; Width = w; Height = h; }
         public static Rectangle Parse(string s)
         {
-            var d = Array.ConvertAll(s.Split(','), x => x.Trim() == "AutoSize" ? -1 : double.Parse(x.Trim(), CultureInfo.InvariantCulture));
+            var d = Array.ConvertAll(s.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries), x => x.Trim() == "AutoSize" ? -1 : double.Parse(x.Trim(), CultureInfo.InvariantCulture));
             return new Rectangle(d[0], d[1], d.Length > 2 ? d[2] : -1, d.Length > 3 ? d[3] : -1);
         }
     }

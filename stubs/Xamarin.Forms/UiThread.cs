@@ -188,10 +188,21 @@ namespace Xamarin.Forms.Internals
             if (typeof(WebViewSource).IsAssignableFrom(t)) return (WebViewSource)s;
             if (t == typeof(FormattedString)) return (FormattedString)s;
             if (t == typeof(Font)) return Font.SystemFontOfSize(double.TryParse(s, NumberStyles.Float, inv, out var fs) ? fs : 14);
-            if (t == typeof(IItemsLayout) || t == typeof(LinearItemsLayout))
-                return s.Contains("Horizontal") ? LinearItemsLayout.Horizontal : LinearItemsLayout.Vertical;
+            if (t == typeof(IItemsLayout) || t == typeof(LinearItemsLayout) || t == typeof(GridItemsLayout))
+            {
+                // "VerticalList", "HorizontalList", "VerticalGrid, 4", "HorizontalGrid, 2"
+                var orientation = s.Contains("Horizontal") ? ItemsLayoutOrientation.Horizontal : ItemsLayoutOrientation.Vertical;
+                if (s.Contains("Grid"))
+                {
+                    var comma = s.IndexOf(',');
+                    return new GridItemsLayout(comma < 0 ? 1 : int.Parse(s.Substring(comma + 1).Trim(), inv), orientation);
+                }
+                return orientation == ItemsLayoutOrientation.Horizontal ? LinearItemsLayout.Horizontal : LinearItemsLayout.Vertical;
+            }
             if (t == typeof(System.Collections.Generic.IList<string>) || t == typeof(System.Collections.Generic.List<string>))
                 return new System.Collections.Generic.List<string>(s.Split(','));
+            var fromString = FindImplicit(t, typeof(string));
+            if (fromString != null) return fromString.Invoke(null, new object[] { s });
             var conv = System.ComponentModel.TypeDescriptor.GetConverter(t);
             if (conv != null && conv.CanConvertFrom(typeof(string))) return conv.ConvertFromInvariantString(s);
             throw new FormatException("Cannot convert \"" + s + "\" to " + t.Name);

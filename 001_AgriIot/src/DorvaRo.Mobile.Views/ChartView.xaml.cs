@@ -2,7 +2,6 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System.Collections.Generic;
 using Microcharts;
-using AgriIot.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace AgriIot.Views
@@ -36,6 +35,42 @@ namespace AgriIot.Views
         {
             get => (List<SensorDataEntry>)GetValue(ChartDatasProperty);
             set => SetValue(ChartDatasProperty, value);
+        }
+
+        /// <summary>
+        /// 显示历史数据曲线(null 清空)
+        /// </summary>
+        public void Chart(Api.Models.DataValue[] values)
+        {
+            List<SensorDataEntry> datas = new List<SensorDataEntry>();
+            if (values != null)
+            {
+                foreach (var item in values)
+                {
+                    datas.Add(new SensorDataEntry(item.Value) { Label = item.Time, ValueLabel = item.Value.ToString() });
+                }
+            }
+            ChartDatas = datas;
+        }
+
+        /// <summary>
+        /// 显示多条曲线, titles 为每条曲线的名称(null 清空)
+        /// </summary>
+        public void MoreCharts(List<Api.Models.DataValue>[] moreData, List<string> titles)
+        {
+            List<SensorDataEntry> datas = new List<SensorDataEntry>();
+            if (moreData != null)
+            {
+                for (int i = 0; i < moreData.Length; i++)
+                {
+                    string title = (titles != null && i < titles.Count) ? titles[i] : string.Empty;
+                    foreach (var item in moreData[i])
+                    {
+                        datas.Add(new SensorDataEntry(item.Value) { Label = $"{title} {item.Time}", ValueLabel = item.Value.ToString() });
+                    }
+                }
+            }
+            ChartDatas = datas;
         }
 
         public System.Drawing.Color GetXamarinDrawingColor(int id)

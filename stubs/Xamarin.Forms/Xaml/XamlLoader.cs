@@ -84,6 +84,24 @@ namespace Xamarin.Forms.Xaml
 
         internal static bool IsX(string ns) => ns == XNs2009 || ns == XNs2006;
 
+        public const string McNs = "http://schemas.openxmlformats.org/markup-compatibility/2006";
+
+        /// <summary>mc:Ignorable itself, and attributes in a namespace it lists (the designer's d:...).</summary>
+        static bool IsIgnorable(XAttribute attr)
+        {
+            var ns = attr.Name.NamespaceName;
+            if (ns == McNs) return true;
+            if (ns.Length == 0) return false;
+            for (var e = attr.Parent; e != null; e = e.Parent)
+            {
+                var ign = e.Attribute(XName.Get("Ignorable", McNs));
+                if (ign == null) continue;
+                foreach (var prefix in ign.Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    if (e.GetNamespaceOfPrefix(prefix)?.NamespaceName == ns) return true;
+            }
+            return false;
+        }
+
         /// <summary>Resolves "prefix:Name" or "Name" against the namespaces in scope at the element.</summary>
         public static Type ResolveTypeName(string qualified, XElement scope)
         {
@@ -163,9 +181,16 @@ namespace Xamarin.Forms.Xaml
         {
             public object Root;
             public INameScope Scope;
+            public Context Outer;
+
+            /// <summary>An x:Name of this document: in the template being made, else around it.</summary>
+            object Lookup(string name) => Scope.FindByName(name) ?? Outer?.Lookup(name);
+
+            object LookupOrFail(string name, XObject node) => Lookup(name) ?? throw Error(node, "x:Reference " + name + " not found");
             public readonly Stack<object> Ancestors = new Stack<object>();
             public readonly List<Action> Pending = new List<Action>();
             public readonly Stack<Type> TargetTypes = new Stack<Type>();
+            public readonly HashSet<XAttribute> Consumed = new HashSet<XAttribute>();
 
             Exception Error(XObject node, string message)
             {
@@ -192,7 +217,7 @@ namespace Xamarin.Forms.Xaml
                         case "Null": return null;
                         case "Static": return StaticMember(el.Attribute("Member").Value, el);
                         case "Type": return ResolveTypeName(el.Attribute("TypeName").Value, el);
-                        case "Reference": return Scope.FindByName(el.Attribute("Name").Value);
+                        case "Reference": return LookupOrFail(el.Attribute("Name").Value, el);
                         case "Array":
                             {
                                 var type = ResolveTypeName(el.Attribute("Type").Value.Trim('{', '}').Replace("x:Type ", "").Trim(), el);
@@ -202,6 +227,12 @@ namespace Xamarin.Forms.Xaml
                                 return arr;
                             }
                     }
+                }
+                if ((el.Name.NamespaceName == FormsNs || el.Name.NamespaceName == MauiNs) && (el.Name.LocalName == "StaticResource" || el.Name.LocalName == "DynamicResource"))
+                {
+                    var key = el.Attribute("Key")?.Value ?? el.Value.Trim();
+                    if (TryResource(key, out var res)) return res;
+                    throw Error(el, "Resource " + key + " not found");
                 }
                 var t = TypeOf(el);
                 if (t == typeof(string)) return el.Value;
@@ -217,13 +248,14 @@ namespace Xamarin.Forms.Xaml
                     var args = argsEl.Elements().Select(Create).ToArray();
                     obj = Construct(t, args, el);
                 }
+                else if ((obj = ConstructFromAttributes(t, el, true)) != null) { }
                 else if (t.GetConstructor(Type.EmptyTypes) != null || t.IsValueType) obj = Activator.CreateInstance(t);
                 else if (t.GetConstructor(new[] { typeof(Type) }) != null)
                 {
                     var tt = el.Attribute("TargetType")?.Value;
                     obj = Activator.CreateInstance(t, tt == null ? TargetTypes.FirstOrDefault() ?? typeof(BindableObject) : ResolveTypeName(tt.Trim('{', '}').Replace("x:Type ", ""), el));
                 }
-                else throw Error(el, "Type " + t.Name + " has no default constructor");
+                else if ((obj = ConstructFromAttributes(t, el)) == null) throw Error(el, "Type " + t.Name + " has no default constructor");
 
                 Ancestors.Push(obj);
                 var pushedTarget = obj is Style st ? st.TargetType : obj is TriggerBase tb ? tb.TargetType : null;
@@ -249,9 +281,28 @@ namespace Xamarin.Forms.Xaml
                 throw Error(el, "No constructor of " + t.Name + " takes these arguments");
             }
 
+            /// <summary>A constructor whose parameters are all given as attributes: named by [Parameter] (ListView's CachingStrategy),
+            /// or, for a type without a default constructor, of the parameter's own name.</summary>
+            object ConstructFromAttributes(Type t, XElement el, bool markedOnly = false)
+            {
+                foreach (var c in t.GetConstructors().OrderByDescending(c => c.GetParameters().Length))
+                {
+                    var ps = c.GetParameters();
+                    if (markedOnly && ps.Any(p => p.GetCustomAttribute<ParameterAttribute>() == null)) continue;
+                    string NameOf(ParameterInfo p) => p.GetCustomAttribute<ParameterAttribute>()?.Name ?? p.Name;
+                    var attrs = ps.Select(p => el.Attributes().FirstOrDefault(a => a.Name.Namespace == XNamespace.None && string.Equals(a.Name.LocalName, NameOf(p), StringComparison.OrdinalIgnoreCase))).ToArray();
+                    if (ps.Length == 0 || attrs.Any(a => a == null)) continue;
+                    var args = ps.Select((p, i) => ConvertFor(Value(attrs[i].Value, attrs[i], null, p.Name), p.ParameterType, attrs[i])).ToArray();
+                    foreach (var a in attrs) Consumed.Add(a);
+                    return c.Invoke(args);
+                }
+                return null;
+            }
+
             object MakeTemplate(Type t, XElement el)
             {
-                var template = (ElementTemplate)Activator.CreateInstance(t, new object[] { (Func<object>)null }.Take(t.GetConstructor(new[] { typeof(Func<object>) }) != null ? 1 : 0).ToArray());
+                var byLoader = t.GetConstructor(new[] { typeof(Func<object>) });
+                var template = (ElementTemplate)(byLoader != null ? byLoader.Invoke(new object[] { null }) : Activator.CreateInstance(t));
                 var content = el.Elements().FirstOrDefault(c => !c.Name.LocalName.Contains("."));
                 var ancestors = Ancestors.ToArray();
                 var targets = TargetTypes.ToArray();
@@ -259,7 +310,7 @@ namespace Xamarin.Forms.Xaml
                 {
                     template.LoadTemplate = () =>
                     {
-                        var inner = new Context { Root = Root, Scope = new NameScope() };
+                        var inner = new Context { Root = Root, Scope = new NameScope(), Outer = this };
                         foreach (var a in ancestors.Reverse()) inner.Ancestors.Push(a);
                         foreach (var tt in targets.Reverse()) inner.TargetTypes.Push(tt);
                         var made = inner.Create(content);
@@ -308,7 +359,7 @@ namespace Xamarin.Forms.Xaml
                 }
                 foreach (var attr in el.Attributes())
                 {
-                    if (attr.IsNamespaceDeclaration || IsX(attr.Name.NamespaceName)) continue;
+                    if (attr.IsNamespaceDeclaration || IsX(attr.Name.NamespaceName) || Consumed.Contains(attr) || IsIgnorable(attr)) continue;
                     if (target is Style && attr.Name.LocalName == "TargetType") continue;
                     if (target is TriggerBase && attr.Name.LocalName == "TargetType") continue;
                     var local = attr.Name.LocalName;
@@ -332,7 +383,13 @@ namespace Xamarin.Forms.Xaml
                         var propName = local.Substring(local.IndexOf('.') + 1);
                         var owner = ResolveType(child.Name.NamespaceName, ownerName, null);
                         if (owner == null) throw Error(child, "Type " + ownerName + " not found");
-                        if (owner.IsInstanceOfType(target)) SetPropertyElement(target, propName, child);
+                        if (propName.Contains('.'))
+                        {
+                            var attachedOwner = ResolveType(child.Name.NamespaceName, propName.Substring(0, propName.IndexOf('.')), null);
+                            object value = child.HasElements ? Create(child.Elements().First()) : child.Value.Trim();
+                            SetAttached(target, attachedOwner, propName.Substring(propName.IndexOf('.') + 1), value, child);
+                        }
+                        else if (owner.IsInstanceOfType(target)) SetPropertyElement(target, propName, child);
                         else
                         {
                             // an attached property given as an element, e.g. <NavigationPage.TitleView>
@@ -354,7 +411,7 @@ namespace Xamarin.Forms.Xaml
                 var prop = FindProperty(target.GetType(), propName);
                 object current = prop != null && prop.CanRead ? prop.GetValue(target) : null;
                 var items = child.Elements().ToList();
-                if (current != null && !(current is string) && (current is IList || current is ResourceDictionary || IsGenericCollection(current)) && !(items.Count == 1 && prop.CanWrite && prop.PropertyType.IsInstanceOfType(SafePeek(items[0]))))
+                if (current != null && !(current is string) && (current is IList || current is ResourceDictionary || IsGenericCollection(current)) && !(items.Count == 1 && prop.CanWrite && prop.SetMethod.IsPublic && PeekType(items[0]) is Type single && prop.PropertyType.IsAssignableFrom(single)))
                 {
                     Ancestors.Push(current);
                     try { foreach (var it in items) AddContent(current, Create(it), it); }
@@ -374,7 +431,12 @@ namespace Xamarin.Forms.Xaml
                 SetMember(target, propName, Create(items[0]), child);
             }
 
-            object SafePeek(XElement el) => null;
+            /// <summary>The type an element will make, when it names one (null for x:Null, StaticResource and the like).</summary>
+            Type PeekType(XElement el)
+            {
+                if (IsX(el.Name.NamespaceName) || el.Name.LocalName.Contains('.')) return null;
+                try { return TypeOf(el); } catch (XamlParseException) { return null; }
+            }
 
             static bool IsGenericCollection(object o) => o.GetType().GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>));
 
@@ -456,6 +518,7 @@ namespace Xamarin.Forms.Xaml
                 var bp = FindBindable(owner, propName);
                 if (bp == null || !(target is BindableObject b)) { Console.Error.WriteLine("XAML: attached property " + owner.Name + "." + propName + " not found"); return; }
                 var value = Value(raw, node, target, propName);
+                if (value == NoValue) return;
                 if (value is BindingBase binding) b.SetBinding(bp, binding);
                 else b.SetValue(bp, ConvertFor(value, bp.ReturnType, node));
             }
@@ -480,6 +543,7 @@ namespace Xamarin.Forms.Xaml
                 if (target is Setter setter2 && name == "Value")
                 {
                     var v = Value(raw, node, target, name);
+                    if (v == NoValue) return;
                     setter2.Value = setter2.Property != null && !(v is BindingBase) ? ConvertFor(v, setter2.Property.ReturnType, node) : v;
                     return;
                 }
@@ -498,14 +562,15 @@ namespace Xamarin.Forms.Xaml
                     return;
                 }
                 var value = Value(raw, node, target, name);
+                if (value == NoValue) return;
                 if (value is PendingReference pr)
                 {
-                    Pending.Add(() => SetMember(target, name, Scope.FindByName(pr.Name), node));
+                    Pending.Add(() => SetMember(target, name, LookupOrFail(pr.Name, node), node));
                     return;
                 }
                 if (value is Binding bnd && bnd.Source is PendingReference src)
                 {
-                    Pending.Add(() => { bnd.Source = Scope.FindByName(src.Name); SetMember(target, name, bnd, node); });
+                    Pending.Add(() => { bnd.Source = LookupOrFail(src.Name, node); SetMember(target, name, bnd, node); });
                     return;
                 }
                 var bprop = FindBindable(type, name);
@@ -550,6 +615,9 @@ namespace Xamarin.Forms.Xaml
 
             sealed class PendingReference { public string Name; }
 
+            /// <summary>What a markup extension gives when the property is to stay unset.</summary>
+            static readonly object NoValue = new object();
+
             object Markup(string text, XObject node, object target, string property)
             {
                 var scope = node as XElement ?? node.Parent;
@@ -591,15 +659,18 @@ namespace Xamarin.Forms.Xaml
                         {
                             var key = P0() ?? named["Key"];
                             if (TryResource(key, out var res)) return res;
+                            // a dynamic resource that no dictionary holds leaves the property as it is
+                            if (head == "DynamicResource") return NoValue;
                             throw Error(node, "Resource " + key + " not found");
                         }
-                    case "x:Static": return StaticMember(P0() ?? named["Member"], scope);
-                    case "x:Null": return null;
-                    case "x:Type": return ResolveTypeName(P0() ?? named["TypeName"], scope);
+                    case "x:Static": case "Static": return StaticMember(P0() ?? named["Member"], scope);
+                    case "x:Null": case "Null": return null;
+                    case "x:Type": case "Type": return ResolveTypeName(P0() ?? named["TypeName"], scope);
                     case "x:Reference":
+                    case "Reference":
                         {
                             var name = P0() ?? named["Name"];
-                            return Scope.FindByName(name) ?? (object)new PendingReference { Name = name };
+                            return Lookup(name) ?? (object)new PendingReference { Name = name };
                         }
                     case "RelativeSource":
                         {

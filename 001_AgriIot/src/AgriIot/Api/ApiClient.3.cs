@@ -295,7 +295,7 @@ namespace AgriIot.Api {
             };
         }
 
-        public async Task<PageResult<IotDeviceIdentity>> GetWaterFertilizerGatewayDevicesAsync (int deviceId, string mac, int pageIndex, int pageSize, string key) {
+        public async Task<PageResult<IotDeviceIdentity>> GetWaterFertilizerGatewayDevicesAsync (int deviceId, string mac, int pageIndex, int pageSize, string key = "") {
             try {
                 m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue ("Bearer", m_token);
 
@@ -381,7 +381,7 @@ namespace AgriIot.Api {
             }
         }
 
-        public async Task<ArrayResult<DRANORODeviceEx>> GetWaterFertilizerDevicesAsync (string grouppath, string keyword) {
+        public async Task<ArrayResult<DRANORODeviceEx>> GetWaterFertilizerDevicesAsync (string grouppath, string keyword = "") {
             try {
                 m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue ("Bearer", m_token);
 
@@ -607,5 +607,72 @@ namespace AgriIot.Api {
             }
 
         }
+
+
+        #region 联动
+        /// <summary>
+        /// 联动详情(含联动测点)
+        /// </summary>
+        public async Task<EntityResult<IotLink>> GetLinkByIdAsync (string id) {
+            return await EntityResultAsync (m_nomalClient, HttpMethod.Get, "api/link/v1/linkages/" + id, null, m_descriablize.DescriablizeLinkByIdFromJson);
+        }
+
+        /// <summary>
+        /// 联动分页
+        /// </summary>
+        public async Task<PageResult<LinkageBrif>> GetLinkPageAsync (int pageIndex, int pageSize) {
+            return await GetPageResultAsync (m_nomalClient, string.Format ("api/link/v1/linkages/page?pageIndex={0}&pageSize={1}", pageIndex, pageSize), m_descriablize.DescriablizeArrayLinkageBrifFromJson);
+        }
+
+        /// <summary>
+        /// 启用/停用联动
+        /// </summary>
+        public async Task<Result> ModifyLinkIsEnableAsync (string id, bool isEnabled) {
+            var contentData = new MultipartFormDataContent () {
+                {new StringContent(isEnabled.ToString()),"isEnabled"}
+            };
+            return await SendResultAsync (HttpMethod.Put, string.Format ("api/link/v1/linkages/{0}/enabled", id), contentData);
+        }
+
+        /// <summary>
+        /// 修改联动参数A
+        /// </summary>
+        public async Task<Result> ModifyLinkParam1Async (string id, float param1) {
+            var contentData = new MultipartFormDataContent () {
+                {new StringContent(param1.ToString(System.Globalization.CultureInfo.InvariantCulture)),"param1"}
+            };
+            return await SendResultAsync (HttpMethod.Put, string.Format ("api/link/v1/linkages/{0}/param1", id), contentData);
+        }
+
+        /// <summary>
+        /// 修改联动参数B
+        /// </summary>
+        public async Task<Result> ModifyLinkParam2Async (string id, float param2) {
+            var contentData = new MultipartFormDataContent () {
+                {new StringContent(param2.ToString(System.Globalization.CultureInfo.InvariantCulture)),"param2"}
+            };
+            return await SendResultAsync (HttpMethod.Put, string.Format ("api/link/v1/linkages/{0}/param2", id), contentData);
+        }
+
+        /// <summary>
+        /// 添加联动：触发点、条件(参数A/B)、报警方式与联动测点
+        /// </summary>
+        public async Task<Result> PostLinkageAsync (string name, string deviceName, string pointName, long pointId, int condition, string param1, string param2, int alarmMode, System.Collections.Generic.List<LinkPoint> points) {
+            float.TryParse (param1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float a);
+            float.TryParse (param2, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float b);
+            var link = new IotLink () {
+                Name = name, DeviceName = deviceName, PointName = pointName, PointId = pointId, Condition = condition,
+                Param1 = a, Param2 = b, AlarmMode = alarmMode, IsEnabled = true, linkPoints = points.ToArray (),
+            };
+            return await SendResultAsync (HttpMethod.Post, "api/link/v1/linkages", JsonContent (m_descriablize.SerializeObjectPostLinkagesObject (link)));
+        }
+
+        /// <summary>
+        /// 添加联动测点
+        /// </summary>
+        public async Task<Result> PostLinkPointsAsync (string id, LinkPoint[] points) {
+            return await SendResultAsync (HttpMethod.Post, string.Format ("api/link/v1/linkages/{0}/link-points", id), JsonContent (m_descriablize.SerializeObjectPostLinkPointsObject (points)));
+        }
+        #endregion
     }
 }

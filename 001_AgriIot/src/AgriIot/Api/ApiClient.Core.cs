@@ -185,6 +185,14 @@ namespace AgriIot.Api
         }
 
         /// <summary>
+        /// 历史报警分页(日期 yyyy-MM-dd；level/category = -1 不过滤)
+        /// </summary>
+        public async Task<PageResult<IotRecord>> GetAlarmHistAsync(int pageIndex, int pageSize, string startDate, string endDate, int level, int category, string keyword)
+        {
+            return await GetPageResultAsync(m_nomalClient, $"api/v1/alarms/page?pageIndex={pageIndex}&pageSize={pageSize}&startDate={Esc(startDate)}&endDate={Esc(endDate)}&level={level}&category={category}&keyword={Esc(keyword)}", m_descriablize.DescriablizePageAlarmFromJson);
+        }
+
+        /// <summary>
         /// 报警记录详情
         /// </summary>
         public async Task<EntityResult<IotRecordEx>> GetAlarmRecordByIdAsync(string id)
@@ -267,6 +275,112 @@ namespace AgriIot.Api
             {
             }
             return new Result { Status = -10, Msg = "网络异常" };
+        }
+        #endregion
+
+        #region 各分部共用的请求
+        /// <summary>
+        /// 带令牌发送请求：返回状态(0=成功, -2=登录超时, 1=参数无效, -10=网络异常)与应答文本
+        /// </summary>
+        private async Task<(int status, string json)> RequestAsync(HttpClient client, HttpMethod method, string path, HttpContent content = null)
+        {
+            try
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
+                var request = new HttpRequestMessage(method, path) { Content = content };
+                HttpResponseMessage response = await client.SendAsync(request);
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    return (0, await response.Content.ReadAsStringAsync());
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    return (-2, null);
+                }
+                else if (response.StatusCode == HttpStatusCode.BadRequest)
+                {
+                    return (1, null);
+                }
+            }
+            catch
+            {
+            }
+            return (-10, null);
+        }
+
+        /// <summary>
+        /// 查询参数的转义(空值为空串)
+        /// </summary>
+        private static string Esc(string value)
+        {
+            return Uri.EscapeDataString(value ?? string.Empty);
+        }
+
+        private static string StatusMsg(int status)
+        {
+            switch (status)
+            {
+                case -2:
+                    return "登录超时，请重新登录";
+                case 1:
+                    return "参数无效";
+                default:
+                    return "网络异常";
+            }
+        }
+
+        /// <summary>
+        /// JSON 请求体
+        /// </summary>
+        private static StringContent JsonContent(string json)
+        {
+            var content = new StringContent(json);
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+            return content;
+        }
+
+        /// <summary>
+        /// GET 数组应答
+        /// </summary>
+        private async Task<ArrayResult<T>> GetArrayResultAsync<T>(HttpClient client, string path, Func<string, ArrayResult<T>> descriablize)
+        {
+            var (status, json) = await RequestAsync(client, HttpMethod.Get, path);
+            if (status == 0)
+                return descriablize(json);
+            return new ArrayResult<T> { Status = status, Msg = StatusMsg(status) };
+        }
+
+        /// <summary>
+        /// 单个实体应答
+        /// </summary>
+        private async Task<EntityResult<T>> EntityResultAsync<T>(HttpClient client, HttpMethod method, string path, HttpContent content, Func<string, EntityResult<T>> descriablize)
+        {
+            var (status, json) = await RequestAsync(client, method, path, content);
+            if (status == 0)
+                return descriablize(json);
+            return new EntityResult<T> { Status = status, Msg = StatusMsg(status) };
+        }
+
+        /// <summary>
+        /// GET 分页应答
+        /// </summary>
+        private async Task<PageResult<T>> GetPageResultAsync<T>(HttpClient client, string path, Func<string, PageResult<T>> descriablize)
+        {
+            var (status, json) = await RequestAsync(client, HttpMethod.Get, path);
+            if (status == 0)
+                return descriablize(json);
+            return new PageResult<T> { Status = status, Msg = StatusMsg(status) };
+        }
+
+        /// <summary>
+        /// 增删改：应答为 Result
+        /// </summary>
+        private async Task<Result> SendResultAsync(HttpMethod method, string path, HttpContent content = null)
+        {
+            var (status, json) = await RequestAsync(m_nomalClient, method, path, content);
+            if (status == 0)
+                return m_descriablize.DescriablizeModifyResultFromJson(json);
+            return new Result { Status = status, Msg = StatusMsg(status) };
         }
         #endregion
     }

@@ -593,7 +593,7 @@ namespace AgriIot.Api
                 m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
                 var content = new StringContent(inputStr);
                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                HttpResponseMessage response = await m_nomalClient.PostAsync("cameras", content);
+                HttpResponseMessage response = await m_nomalClient.PostAsync("api/v1/cameras", content);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     string responseStr = await response.Content.ReadAsStringAsync();
@@ -635,5 +635,144 @@ namespace AgriIot.Api
             }
             return new Result { Status = -10, Msg = "网络异常" };
         }
+
+
+        #region 分组、地块、设备类型与测点
+        /// <summary>
+        /// 当前用户管理的分组(树，第一项为根)
+        /// </summary>
+        public async Task<ArrayResult<DeviceGroup>> GetUserDeviceGroupAsync()
+        {
+            return await GetArrayResultAsync(m_nomalClient, "api/v1/user/device-groups", m_descriablize.DescriablizeEntityDeviceGroupFromJson);
+        }
+
+        /// <summary>
+        /// 全部分组(泵房/区域)
+        /// </summary>
+        public async Task<ArrayResult<DeviceGroup>> GetDeviceGroupAsync()
+        {
+            return await GetArrayResultAsync(m_nomalClient, "api/v1/device-groups", m_descriablize.DescriablizeEntityDeviceGroupFromJson);
+        }
+
+        /// <summary>
+        /// 地图上的地块(status = -1 不过滤)
+        /// </summary>
+        public async Task<ArrayResult<IotMapLand>> GetMapViewLandsAsync(string groupPath, int status)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/lands/map-lands?groupPath={Esc(groupPath)}&status={status}", m_descriablize.DescriablizeIotMapLandsFromJson);
+        }
+
+        /// <summary>
+        /// 分组下的地块(status = -1 不过滤)
+        /// </summary>
+        public async Task<ArrayResult<IotLand>> GetIotLandsAsync(string groupPath, int status)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/lands?groupPath={Esc(groupPath)}&status={status}", m_descriablize.DescriablizeIotLandArrayFromJson);
+        }
+
+        /// <summary>
+        /// 可关联到地块的控制点
+        /// </summary>
+        public async Task<ArrayResult<PointIdentity>> GetLandPointIdentitiesAsync()
+        {
+            return await GetArrayResultAsync(m_nomalClient, "api/v1/lands/point-identities", m_descriablize.DescriablizeEntityIotPointIdentitiesFromJson);
+        }
+
+        /// <summary>
+        /// 设备类型分组(气象站、控制类、采集类、PLC)及各类型的设备数
+        /// </summary>
+        public async Task<ArrayResult<DataLogic.DeviceTypeGroup>> GetDeviceTypeGroups(string groupPath)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/device-types/groups?groupPath={Esc(groupPath)}", m_descriablize.DescriablizeDeviceTypeGroupsFromJson);
+        }
+
+        /// <summary>
+        /// 设备类型
+        /// </summary>
+        public async Task<ArrayResult<IotDeviceType>> GetDeviceTypeAsync()
+        {
+            return await GetArrayResultAsync(m_nomalClient, "api/v1/device-types", m_descriablize.DescriablizePageResultDeviceTypeGroupsFromJson);
+        }
+
+        /// <summary>
+        /// 某类型的设备
+        /// </summary>
+        public async Task<ArrayResult<IotDevice>> GetDeviceTypesAsync(int typeId)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/device-types/{typeId}/devices", m_descriablize.DescriablizeDeviceTypesFromJson);
+        }
+
+        /// <summary>
+        /// 某类型设备的全部测点(按设备排列)
+        /// </summary>
+        public async Task<ArrayResult<IotDevicePoint>> GetDevicePoints(int typeId)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/device-types/{typeId}/device-points", m_descriablize.DescriablizeDevicePointsGroupsFromJson);
+        }
+
+        /// <summary>
+        /// 按关键字查测点(含设备信息)
+        /// </summary>
+        public async Task<ArrayResult<IotDevicePoint>> GetPointAsync(string keyword)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/points?keyword={Esc(keyword)}", m_descriablize.DescriablizePointExFromJson);
+        }
+
+        /// <summary>
+        /// 按关键字查控制点(可写的测点)
+        /// </summary>
+        public async Task<ArrayResult<PointIdentity>> GetIotControlPointsAsync(string keyword)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/points/control-identities?keyword={Esc(keyword)}", m_descriablize.DescriablizeEntityIotPointIdentitiesFromJson);
+        }
+
+        /// <summary>
+        /// 测点历史数据(日期 yyyy-MM-dd)
+        /// </summary>
+        public async Task<PageResult<DataLogic.PointValue>> GetPointHistAsync(long pointId, string startDate, string endDate)
+        {
+            return await GetPageResultAsync(m_nomalClient, $"api/v1/points/{pointId}/history?startDate={Esc(startDate)}&endDate={Esc(endDate)}", m_descriablize.DescriablizePagePointValueFromJson);
+        }
+
+        /// <summary>
+        /// 六个测点同一时刻的历史值(每行 Value1..Value6 对应 ids 的顺序)
+        /// </summary>
+        public async Task<ArrayResult<PointData6>> GetPointData6Async(string startTime, string endTime, long[] ids)
+        {
+            var input = new DataLogic.QueryPointsParams { Ids = ids, StartTime = startTime, EndTime = endTime };
+            var (status, json) = await RequestAsync(m_nomalClient, HttpMethod.Post, "api/v1/points/data6", JsonContent(m_descriablize.SerializeObjectStringFromQueryPointsParamsObject(input)));
+            if (status == 0)
+                return m_descriablize.DescriablizeArrayPoint6ResultFromJson(json);
+            return new ArrayResult<PointData6> { Status = status, Msg = StatusMsg(status) };
+        }
+
+        /// <summary>
+        /// 经纬度转地址(高德逆地理编码接口，经由服务器地址)
+        /// </summary>
+        public async Task<GaodeMapLocationResult<RegeocodeModel>> GetGaodeMapLocationAsync(double lat, double lng)
+        {
+            var location = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:F6},{1:F6}", lng, lat);
+            var (status, json) = await RequestAsync(m_nomalClient, HttpMethod.Get, $"v3/geocode/regeo?output=json&location={location}");
+            if (status == 0)
+                return m_descriablize.DescriablizeGaoDeMapLocalModelFromJson(json);
+            return new GaodeMapLocationResult<RegeocodeModel> { Status = "0", Info = StatusMsg(status) };
+        }
+
+        /// <summary>
+        /// 上传图片(type: user/alarm/patrol/expert)，应答中 Data.Src 为图片地址
+        /// </summary>
+        public async Task<DataLogic.ImageFileModel> PostImagesFile(Plugin.Media.Abstractions.MediaFile file, string type)
+        {
+            var content = new MultipartFormDataContent
+            {
+                { new StringContent(type), "type" },
+                { new StreamContent(file.GetStream()), "file", System.IO.Path.GetFileName(file.Path) }
+            };
+            var (status, json) = await RequestAsync(m_nomalClient, HttpMethod.Post, "api/v1/files/images", content);
+            if (status == 0)
+                return m_descriablize.DescriablizeAlarmFileImageFromJson(json);
+            return new DataLogic.ImageFileModel { Code = status, Msg = StatusMsg(status) };
+        }
+        #endregion
     }
 }

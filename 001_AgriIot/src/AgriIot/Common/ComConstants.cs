@@ -1,5 +1,6 @@
 using AgriIot.DataLogic;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Xamarin.Forms;
 
 namespace AgriIot.Common
@@ -93,6 +94,80 @@ namespace AgriIot.Common
         {
             new ConditionName { Id = 0, Name = "本地" },
             new ConditionName { Id = 1, Name = "无线云端" }
+        };
+
+        /// <summary>
+        /// 设备类型分组名称: 气象站、控制类、采集类、PLC(终端设备)
+        /// </summary>
+        public const string DevType_First = "气象站";
+        public const string DevType_Second = "控制类";
+        public const string DevType_Third = "采集类";
+        public const string DevType_Four = "PLC";
+
+        /// <summary>
+        /// 地块状态 0 已关闭 1 已打开
+        /// </summary>
+        public static readonly List<ConditionName> DRANORO_Land_StatusList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "已关闭" },
+            new ConditionName { Id = 1, Name = "已打开" }
+        };
+
+        /// <summary>
+        /// 报警类别 0 系统预警 1 设备预警 2 数据预警 3 轮灌程序
+        /// </summary>
+        public static readonly List<ConditionName> Alarm_Category_Types = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "系统预警" },
+            new ConditionName { Id = 1, Name = "设备预警" },
+            new ConditionName { Id = 2, Name = "数据预警" },
+            new ConditionName { Id = 3, Name = "轮灌程序" }
+        };
+
+        /// <summary>
+        /// 报警评价的五颗星
+        /// </summary>
+        public static readonly ObservableCollection<WeekDayModel> Alarm_CollectionStars = new ObservableCollection<WeekDayModel>
+        {
+            new WeekDayModel { Id = 1, Source = "star_normal.png", SourceNormal = "star_normal.png", SourceOn = "star_on.png" },
+            new WeekDayModel { Id = 2, Source = "star_normal.png", SourceNormal = "star_normal.png", SourceOn = "star_on.png" },
+            new WeekDayModel { Id = 3, Source = "star_normal.png", SourceNormal = "star_normal.png", SourceOn = "star_on.png" },
+            new WeekDayModel { Id = 4, Source = "star_normal.png", SourceNormal = "star_normal.png", SourceOn = "star_on.png" },
+            new WeekDayModel { Id = 5, Source = "star_normal.png", SourceNormal = "star_normal.png", SourceOn = "star_on.png" }
+        };
+
+        /// <summary>
+        /// 联动规则 0 相等 1 大于 2 小于 3 大于等于 4 小于等于 5 不相等 6 范围内 7 范围外(A 触发值, B 最大值)
+        /// </summary>
+        public static readonly Dictionary<int, ConditionName> Link_dictValues = new Dictionary<int, ConditionName>
+        {
+            { 0, new ConditionName { Id = 0, Name = "等于A" } },
+            { 1, new ConditionName { Id = 1, Name = "大于A" } },
+            { 2, new ConditionName { Id = 2, Name = "小于A" } },
+            { 3, new ConditionName { Id = 3, Name = "大于等于A" } },
+            { 4, new ConditionName { Id = 4, Name = "小于等于A" } },
+            { 5, new ConditionName { Id = 5, Name = "不等于A" } },
+            { 6, new ConditionName { Id = 6, Name = "在A和B之间" } },
+            { 7, new ConditionName { Id = 7, Name = "小于A或大于B" } }
+        };
+
+        /// <summary>
+        /// 巡检反馈状态 0 正常 1 异常
+        /// </summary>
+        public static readonly List<ConditionName> ReturnTaskStatusList = new List<ConditionName>
+        {
+            new ConditionName { Id = 0, Name = "正常" },
+            new ConditionName { Id = 1, Name = "异常" }
+        };
+
+        /// <summary>
+        /// LED 屏型号(型号编号, 型号名称)
+        /// </summary>
+        public static readonly Dictionary<string, string> LED_Model = new Dictionary<string, string>
+        {
+            { "1", "单色屏" },
+            { "2", "双色屏" },
+            { "3", "全彩屏" }
         };
     }
 }

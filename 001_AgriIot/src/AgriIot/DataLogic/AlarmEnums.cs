@@ -19,4 +19,9 @@ namespace AgriIot.DataLogic
     /// 报警等级(同 AgriIot.Emum.AlmLevel)
     /// </summary>
     public enum AlarmLevel { General = 1, Important = 2, Urgency = 3 }
+
+    /// <summary>
+    /// 报警处理状态(待处理、已确认、已忽略、已处理)
+    /// </summary>
+    public enum IotStatus { Todo = 0, Acknowledged = 1, Ignored = 2, Resolved = 3 }
 }

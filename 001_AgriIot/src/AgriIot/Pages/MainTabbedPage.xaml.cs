@@ -60,7 +60,7 @@ namespace AgriIot.Pages
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushAlarm>(this, "Alarm", (LoginPage sender, MessagePushAlarm model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -101,7 +101,7 @@ namespace AgriIot.Pages
                     if (datas != null)
                         m_alarmDatas.AddRange(datas);
 
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         UpdateAlarmIcons(m_alarmDatas.Count);
                     });

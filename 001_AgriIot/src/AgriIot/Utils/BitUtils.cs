@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Threading.Tasks;
 
 namespace AgriIot.Utils
 {
@@ -37,6 +38,14 @@ namespace AgriIot.Utils
         public static bool IsIllegalHexadecimal(string value)
         {
             return string.IsNullOrEmpty(value) || !int.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _);
+        }
+
+        /// <summary>
+        /// 扫码前检查相机权限(未授权时申请)
+        /// </summary>
+        public static Task<bool> CheckPerssion()
+        {
+            return LocalPermission.CheckPermissionCammer();
         }
     }
 }

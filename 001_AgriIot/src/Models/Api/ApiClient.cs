@@ -622,5 +622,40 @@ namespace AgriIot.Api
 
 			return new Models.Result { Status = -10, Msg = "网络异常" };
 		}
+
+
+		#region 土地流转与农机
+		/// <summary>
+		/// 土地流转地块(where 为筛选条件，如 1=1)
+		/// </summary>
+		public async Task<ArrayResult<IotLandConver>> GetLandConversAsync(string where)
+		{
+			return await GetArrayResultAsync(m_nomalClient, $"api/v1/land-convers?where={Esc(where)}", m_descriablize.DeserializeObject<ArrayResult<IotLandConver>>);
+		}
+
+		/// <summary>
+		/// 地图上的农机(位置与作业状态)
+		/// </summary>
+		public async Task<ArrayResult<IotMechine>> GetMechineMapDataAsync()
+		{
+			return await GetArrayResultAsync(m_nomalClient, "api/v1/machines/map-machines", m_descriablize.DescriablizeArrayMechinesFromJson);
+		}
+
+		/// <summary>
+		/// 农机详情
+		/// </summary>
+		public async Task<EntityResult<IotMechineInfo>> GetMechineDetailDataAsync(int id)
+		{
+			return await EntityResultAsync(m_nomalClient, HttpMethod.Get, $"api/v1/machines/{id}", null, m_descriablize.DescriablizeEntryMechineInfoFromJson);
+		}
+
+		/// <summary>
+		/// 农机历史轨迹(时间 yyyy-MM-dd HH:mm:ss)
+		/// </summary>
+		public async Task<ArrayResult<IotHistoryInput>> GetMachineHistoryPatrolDataAsync(string plateNumber, string startTime, string endTime)
+		{
+			return await GetArrayResultAsync(m_nomalClient, $"api/v1/machines/{Esc(plateNumber)}/history?startTime={Esc(startTime)}&endTime={Esc(endTime)}", m_descriablize.DescriablizeArrayMachineHistoryPatrolFromJson);
+		}
+		#endregion
 	}
 }

@@ -27,10 +27,10 @@ namespace AgriIot.Pages.Alarm
         {
             base.OnAppearing();
 
-            if (System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
+            if (global::System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestAlarmRecordAsync();
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 

@@ -72,7 +72,7 @@ namespace AgriIot.Pages.Home
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog",
                 (sender,model) =>
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         lock (this)
                         {
@@ -98,7 +98,7 @@ namespace AgriIot.Pages.Home
             MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital",
                (sender, model) =>
                {
-                   Device.BeginInvokeOnMainThread(() =>
+                   Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                    {
                        lock (this)
                        {
@@ -158,7 +158,7 @@ namespace AgriIot.Pages.Home
                             m_dictionary.TryAdd(model.Id, model);
                         }
                         lvwPoints.ItemsSource = m_dictionary.Values.OrderBy(item => item.OrderNo).ToList();
-                        if(Device.RuntimePlatform == Device.iOS)
+                        if(Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.iOS)
                         {
                             lvwPoints.HeightRequest = m_dictionary.Values.Count * 56;
                         }

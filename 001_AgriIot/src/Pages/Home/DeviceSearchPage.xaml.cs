@@ -66,7 +66,7 @@ namespace AgriIot.Pages.Home
         /// 请求所有设备
         /// </summary>
         /// <returns></returns>
-        private async System.Threading.Tasks.Task RequestDevices(string condition)
+        private async global::System.Threading.Tasks.Task RequestDevices(string condition)
         {
             //清空现有
             m_devices.Clear();

@@ -541,7 +541,7 @@ namespace AgriIot.Pages.Home
 
         async void DataType_listView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            System.Console.WriteLine(e);
+            global::System.Console.WriteLine(e);
 
             UpdateDataTypeView(false);
 

@@ -110,7 +110,7 @@ namespace AgriIot.Pages.Map
             // 模拟量通知
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -135,7 +135,7 @@ namespace AgriIot.Pages.Map
             // 数字量通知
             MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -251,7 +251,7 @@ namespace AgriIot.Pages.Map
                             DependencyService.Get<Serve.IMessage>().ShortAlert("设备正在操作");
                             return;
                         }
-                        IotResult result = await ApiClient.GetInstance().SetPointValueAsync(device.PointId, device.BooleanValue ? "0" : "1");
+                        Result result = await ApiClient.GetInstance().SetPointValueAsync(device.PointId, device.BooleanValue ? "0" : "1");
 
                         if (result.Status == 0)
                         {

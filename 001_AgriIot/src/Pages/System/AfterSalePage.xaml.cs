@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AgriIot.Lib.Phone;
-using AgriIot.ViewModel;
 using AgriIot.DataLogic;
 
 namespace AgriIot.Pages.System

@@ -719,5 +719,80 @@ namespace AgriIot.Api
                 Msg="网络异常"
             };
         }
+
+
+        #region 农事巡检
+        /// <summary>
+        /// 巡检任务(where 为筛选条件，如 PatrolTask.Status != 2)
+        /// </summary>
+        public async Task<ArrayResult<IotPatrolTask>> GetFarmPatrolTaskAsync(string where)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/farm/v1/patrol-tasks?where={Esc(where)}", m_descriablize.DescriablizeArrayFarmPatrolTaskFromJson);
+        }
+
+        /// <summary>
+        /// 修改巡检任务状态(0=未开始 1=进行中 2=已完成)
+        /// </summary>
+        public async Task<Result> PutFarmPatrolTaskStatusAsync(long id, int status)
+        {
+            return await SendResultAsync(HttpMethod.Put, $"api/farm/v1/patrol-tasks/{id}/status", JsonContent(m_descriablize.SerializeObject(new IotInt32ValueInput { Value = status })));
+        }
+
+        /// <summary>
+        /// 巡检任务实际开始时间
+        /// </summary>
+        public async Task<Result> PutFarmPatrolTaskRealStartTimeAsync(long id, string time)
+        {
+            return await SendResultAsync(HttpMethod.Put, $"api/farm/v1/patrol-tasks/{id}/real-start-time", JsonContent(m_descriablize.SerializeObject(new IotStringInput { Value = time })));
+        }
+
+        /// <summary>
+        /// 巡检任务实际结束时间
+        /// </summary>
+        public async Task<Result> PutFarmPatrolTaskRealEndTimeAsync(long id, string time)
+        {
+            return await SendResultAsync(HttpMethod.Put, $"api/farm/v1/patrol-tasks/{id}/real-end-time", JsonContent(m_descriablize.SerializeObject(new IotStringInput { Value = time })));
+        }
+
+        /// <summary>
+        /// 巡检反馈(where 如 PatrolTaskId=1 或 Id=1)
+        /// </summary>
+        public async Task<ArrayResult<IotPatrolResult>> GetFarmPatrolResultsAsync(string where)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/farm/v1/patrol-results?where={Esc(where)}", m_descriablize.DescriablizeArrayFarmPatrolResultFromJson);
+        }
+
+        /// <summary>
+        /// 提交巡检反馈，应答为新建的反馈
+        /// </summary>
+        public async Task<EntityResult<IotPatrolResult>> PostFarmPatrolResultsAsync(IotPatrolResultInput input)
+        {
+            return await EntityResultAsync(m_nomalClient, HttpMethod.Post, "api/farm/v1/patrol-results", JsonContent(m_descriablize.SerializeObject(input)), m_descriablize.DescriablizeEntryFarmPatrolResultFromJson);
+        }
+
+        /// <summary>
+        /// 修改巡检反馈
+        /// </summary>
+        public async Task<Result> PutFarmPatrolResultsAsync(long id, IotPatrolResultInput input)
+        {
+            return await SendResultAsync(HttpMethod.Put, $"api/farm/v1/patrol-results/{id}", JsonContent(m_descriablize.SerializeObject(input)));
+        }
+
+        /// <summary>
+        /// 删除巡检反馈
+        /// </summary>
+        public async Task<Result> DelPatrolResultByIdAsync(long id)
+        {
+            return await SendResultAsync(HttpMethod.Delete, $"api/farm/v1/patrol-results/{id}");
+        }
+
+        /// <summary>
+        /// 生长周期(where 如 1=1&&type=0)
+        /// </summary>
+        public async Task<ArrayResult<IotGrowCycle>> GetFarmGroupCyclesAsync(string where)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/farm/v1/grow-cycles?where={Esc(where)}", m_descriablize.DescriablizeArrayFarmGrowCycleFromJson);
+        }
+        #endregion
     }
 }

@@ -213,7 +213,7 @@ namespace AgriIot.Pages.Home.Statistic
                             m_timeValueList.Add(s);
                             subValue += s.Value;
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lbl_acount.Text = subValue.ToString() + m_statistics.Unit;
                             listview_day.IsVisible = true;
@@ -261,7 +261,7 @@ namespace AgriIot.Pages.Home.Statistic
                             subValue += s.Value;
                         }
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lbl_acount.Text = subValue.ToString() + m_statistics.Unit;
                             listview_month_span.IsVisible = true;
@@ -314,7 +314,7 @@ namespace AgriIot.Pages.Home.Statistic
                             subValue += s.Value;
                         }
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lbl_acount.Text = subValue.ToString() + m_statistics.Unit;
                             listview_month_span.IsVisible = true;

@@ -131,9 +131,9 @@ namespace AgriIot.Pages.System
                 ShowProgressView(false);
                 if (await DisplayAlert("提示", "新版本已发布，是否更新升级?", "立即更新", "以后再说"))
                 {
-                    switch (Device.RuntimePlatform)
+                    switch (Xamarin.Forms.Device.RuntimePlatform)
                     {
-                        case Device.iOS:
+                        case Xamarin.Forms.Device.iOS:
                         {
                             if (DependencyService.Get<IAppInfos>().AppPackageName.Contains("内测"))
                             {
@@ -146,7 +146,7 @@ namespace AgriIot.Pages.System
                         }
                             break;
 
-                        case Device.Android:
+                        case Xamarin.Forms.Device.Android:
                         {
                             AddNotify();
                             if (DependencyService.Get<IPermission>().CheckUpdateApkInstallPerssion(this))
@@ -190,7 +190,7 @@ namespace AgriIot.Pages.System
         {
             MessagingCenter.Subscribe<AboutUsPage, double>(this, "AppUpdate", (sender, value) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -227,7 +227,7 @@ namespace AgriIot.Pages.System
 
             MessagingCenter.Subscribe<AboutUsPage, bool>(this, "apk_install", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     if (model)
                     {

@@ -30,14 +30,14 @@ namespace AgriIot.Pages.Map
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0 || IsDataReUpdate)
+            if (global::System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0 || IsDataReUpdate)
             {
                 await GetLandInfo();
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
-        private async System.Threading.Tasks.Task GetLandInfo()
+        private async global::System.Threading.Tasks.Task GetLandInfo()
         {
             try
             {
@@ -55,7 +55,7 @@ namespace AgriIot.Pages.Map
             }
         }
 
-        private void IbtnBack_Click(object sender, System.EventArgs e)
+        private void IbtnBack_Click(object sender, global::System.EventArgs e)
         {
             lock (this)
             {
@@ -73,7 +73,7 @@ namespace AgriIot.Pages.Map
 
                 }
 
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
             }
         }
 
@@ -91,7 +91,7 @@ namespace AgriIot.Pages.Map
 
                     m_disposed = true;
                     IsDataReUpdate = false;
-                    System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
+                    global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
                     return base.OnBackButtonPressed();
                 }
             }
@@ -99,7 +99,7 @@ namespace AgriIot.Pages.Map
             return true;
         }
 
-        private void BtnEdit_Click(object sender, System.EventArgs e)
+        private void BtnEdit_Click(object sender, global::System.EventArgs e)
         {
             Navigation.PushAsync(new LandInfoEditPage(m_landId, m_currentLandInfo, this));
         }

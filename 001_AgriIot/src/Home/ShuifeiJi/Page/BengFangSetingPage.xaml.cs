@@ -1,10 +1,4 @@
-using LanveRo.Common;
-using LanveRo.Net.Entity;
-using LanveRo.V2.Opc;
-using LanveRo.V2.Opc.Core;
 using AgriIot.DataLogic;
-using AgriIot.DataLogic.Repositories;
-using AgriIot.Pages.Login;
 using Microsoft.AspNetCore.SignalR.Client;
 
 using Xamarin.Essentials;
@@ -13,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AgriIot.Pages.Home.ShuifeiJi.Page
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BengFangSetingPage : ContentPage
     {
         //报警设置列表项

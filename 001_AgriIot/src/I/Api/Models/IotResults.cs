@@ -8,6 +8,14 @@ namespace AgriIot.Api.Models
         public string Msg { get; set; }
     }
 
+    /// <summary>
+    /// 应答的 Status 值
+    /// </summary>
+    public static class ApiResultStatus
+    {
+        public const int Ok = 0;
+    }
+
     public class ResultType
     {
         public int Status { get; set; }

@@ -29,6 +29,15 @@ namespace AgriIot.Api.Models
         public string Color { get; set; }
     }
 
+    /// <summary>
+    /// 四情监测站
+    /// </summary>
+    public class MonitorStation
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+
     public class MonitorStationVideo
     {
         public int Id { get; set; }

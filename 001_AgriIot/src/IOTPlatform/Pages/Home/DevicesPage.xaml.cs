@@ -4,7 +4,6 @@ using AgriIot.DataLogic;
 using AgriIot.Pages.Device;
 using AgriIot.Pages.Home.Device;
 using AgriIot.Pages.Home.ShuifeiJi;
-using AgriIot.Pages.Summary;
 using AgriIot.Serve;
 using IOTPlatform.Pages.Device;
 using System;

@@ -33,11 +33,11 @@ namespace AgriIot.Pages.Home.AgriThing
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            int dataLoad = System.Threading.Thread.VolatileRead(ref m_dataLoad);
+            int dataLoad = global::System.Threading.Thread.VolatileRead(ref m_dataLoad);
             if (dataLoad == 0)
             {
                 await RequestPlantsData();
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -45,7 +45,7 @@ namespace AgriIot.Pages.Home.AgriThing
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
+            global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
         }
 
         // 请求父种植信息数据

@@ -1,9 +1,4 @@
-using AgriIot.APIService;
-using AgriIot.APIService.Models;
 using AgriIot.DataLogic;
-using AgriIot.FunctionLibrary;
-using DevExpress.XamarinForms.DataGrid;
-using Rg.Plugins.Popup.Services;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Xamarin.Forms;
@@ -11,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace AgriIot.Pages.Home.Device
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChuShuiGuanPage : ContentPage
     {
         private View LoadItemTemplate()

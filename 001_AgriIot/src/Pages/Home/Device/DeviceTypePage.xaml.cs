@@ -3,7 +3,6 @@ using AgriIot.Api.Models;
 using AgriIot.DataLogic;
 using AgriIot.Pages.Device;
 using AgriIot.Serve;
-using AgriIot.Widgets;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

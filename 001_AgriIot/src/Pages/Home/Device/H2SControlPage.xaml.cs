@@ -309,7 +309,7 @@ namespace AgriIot.Pages.Home.Device
                             DependencyService.Get<IMessage>().ShortAlert("设备正在操作");
                             return;
                         }
-                        IResult response = await ApiClient.GetInstance().SetPointValueAsync(item.PointId, item.BooleanValue ? "0" : "1");
+                        Result response = await ApiClient.GetInstance().SetPointValueAsync(item.PointId, item.BooleanValue ? "0" : "1");
                         if (response.Status == 0)
                         {
                             Interlocked.Increment(ref m_switchCount);

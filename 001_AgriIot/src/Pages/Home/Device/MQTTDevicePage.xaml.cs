@@ -1,5 +1,4 @@
 using AgriIot.DataLogic;
-using AgriIot.Pages.Login;
 using AgriIot.Serve;
 using Microsoft.AspNetCore.SignalR.Client;
 using System;
@@ -30,7 +29,7 @@ namespace AgriIot.Pages.Home.Device
 
         private readonly ConcurrentDictionary<long, PointDataModel> m_pointTionary = new ConcurrentDictionary<long, PointDataModel>();
 
-        private readonly ConcurrentDictionary<long, System.Threading.CancellationTokenSource> m_tokenSources = new ConcurrentDictionary<long, System.Threading.CancellationTokenSource>();
+        private readonly ConcurrentDictionary<long, global::System.Threading.CancellationTokenSource> m_tokenSources = new ConcurrentDictionary<long, global::System.Threading.CancellationTokenSource>();
 
         /// <summary>
         /// 选择了哪一个模块数据
@@ -51,11 +50,11 @@ namespace AgriIot.Pages.Home.Device
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
+            if (global::System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 AddNotify();
                 await PointInitAsync();
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -77,7 +76,7 @@ namespace AgriIot.Pages.Home.Device
                                     pointDataModel.Value = model.Value.ToString();
                                     pointDataModel.UpdateTime = model.Time;
                                     pointDataModel.Switching1 = false;
-                                    if (m_tokenSources.TryGetValue(model.PointId, out System.Threading.CancellationTokenSource tokenSource))
+                                    if (m_tokenSources.TryGetValue(model.PointId, out global::System.Threading.CancellationTokenSource tokenSource))
                                     {
                                         tokenSource.Cancel();
                                     }
@@ -108,7 +107,7 @@ namespace AgriIot.Pages.Home.Device
                                     pointDataModel.Value = model.Value;
                                     pointDataModel.UpdateTime = model.Time;
                                     pointDataModel.Switching1 = false;
-                                    if (m_tokenSources.TryGetValue(model.PointId, out System.Threading.CancellationTokenSource tokenSource))
+                                    if (m_tokenSources.TryGetValue(model.PointId, out global::System.Threading.CancellationTokenSource tokenSource))
                                     {
                                         tokenSource.Cancel();
                                     }
@@ -299,11 +298,11 @@ namespace AgriIot.Pages.Home.Device
                                     item.Switching1 = true;
                                     //超时时间
                                     m_switchesNumber = false;
-                                    var tokenSource = new System.Threading.CancellationTokenSource(25000);
+                                    var tokenSource = new global::System.Threading.CancellationTokenSource(25000);
                                     m_tokenSources.TryAdd(item.Id, tokenSource);
                                     tokenSource.Token.Register(() =>
                                     {
-                                        m_tokenSources.TryRemove(item.Id, out System.Threading.CancellationTokenSource removedSource);
+                                        m_tokenSources.TryRemove(item.Id, out global::System.Threading.CancellationTokenSource removedSource);
                                         item.Switching1 = false;
                                         m_switchesNumber = true;
                                     });

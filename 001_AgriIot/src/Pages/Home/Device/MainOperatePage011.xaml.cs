@@ -1,15 +1,10 @@
 using AgriIot.DataLogic;
-using AgriIot.HardLogic;
-using AgriIot.HardLogic.DeviceModel;
-using AgriIot.Models.Home.Device;
-using AgriIot.Pages.MainAppCenter;
 using Microsoft.AspNetCore.SignalR.Client;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Common.Utility;
 using Xamarin.Essentials;
 
 namespace AgriIot.Pages.Home.Device

@@ -10,7 +10,6 @@ using AgriIot.DataLogic;
 using AgriIot.Serve;
 using AgriIot.Utils;
 using AgriIot.Views;
-using DrawerDemo.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -78,7 +78,7 @@ namespace AgriIot.Pages.Home.Device
         }
 
 
-        private async System.Threading.Tasks.Task RequestDeviceTypeData(int typeId)
+        private async global::System.Threading.Tasks.Task RequestDeviceTypeData(int typeId)
         {
             try
             {

@@ -83,7 +83,7 @@ namespace AgriIot.Pages.Home.EDMS
         // 添加问题
         private async Task AddQuestionAsync(QuestionInput input)
         {
-            ApiResult result = await ApiClient.GetInstance().AddQuestionsAsync(input);
+            Result result = await ApiClient.GetInstance().AddQuestionsAsync(input);
             if (result.Status == 0)
             {
                 await Navigation.PopAsync();

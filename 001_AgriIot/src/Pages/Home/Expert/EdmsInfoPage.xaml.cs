@@ -65,7 +65,7 @@ namespace AgriIot.Pages.Home.EDMS
                     Result result = await ApiClient.GetInstance().DeleteQuestionAsync(m_question.Id);
                     if (result.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             this.m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();

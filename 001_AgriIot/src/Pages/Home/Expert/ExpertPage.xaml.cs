@@ -210,7 +210,7 @@ namespace AgriIot.Pages.Home.Expert
                 ShowPlantsView(true);
             }
         }
-        private void Crop_Tapped(object sender, System.EventArgs e)
+        private void Crop_Tapped(object sender, EventArgs e)
         {
             ShowPlantsView(true);
             plant_listview.ItemsSource = m_allPlantsDict.Values.ToList();

@@ -28,11 +28,11 @@ namespace AgriIot.Pages.Home.Statistic
         {
             base.OnAppearing();
 
-            if (0 == System.Threading.Thread.VolatileRead(ref m_dataLoad) || IsDataReUpdate)
+            if (0 == global::System.Threading.Thread.VolatileRead(ref m_dataLoad) || IsDataReUpdate)
             {
                 await GetStatistics();
 
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -40,7 +40,7 @@ namespace AgriIot.Pages.Home.Statistic
         {
             base.OnDisappearing();
 
-            System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
+            global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 0);
         }
 
         private void IbtnBack_Click(object sender, EventArgs e)
@@ -60,7 +60,7 @@ namespace AgriIot.Pages.Home.Statistic
         /// 获取统计
         /// </summary>
         /// <returns></returns>
-        public async System.Threading.Tasks.Task GetStatistics()
+        public async global::System.Threading.Tasks.Task GetStatistics()
         {
 
             try
@@ -78,7 +78,7 @@ namespace AgriIot.Pages.Home.Statistic
                         m_modelDataList = resultarray.ToList();
 
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_modelDataList.Add(null);
                             lv_statistic.ItemsSource = null;

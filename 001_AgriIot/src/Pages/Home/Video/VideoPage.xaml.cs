@@ -1,4 +1,3 @@
-using AgriIot.Model;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.Common;
 using AgriIot.DataLogic;
-using AgriIot.PageData;
 using AgriIot.Serve;
 using AgriIot.Views;
 using System;

@@ -199,7 +199,7 @@ namespace AgriIot.Pages.Home
                             lblOpenSpan.Text = string.Format("{0}天{1}小时{2}分钟", iTime.Days, iTime.Hours, iTime.Minutes);
                         }
                     }
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         chartView.Chart(tmpValue);
                         this.lvwData.ItemsSource = pointValues;

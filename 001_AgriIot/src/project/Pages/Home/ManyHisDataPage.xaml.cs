@@ -1,4 +1,5 @@
 using AgriIot.Api;
+using AgriIot.Api.Models;
 using AgriIot.Serve;
 using AgriIot.Views;
 using System;

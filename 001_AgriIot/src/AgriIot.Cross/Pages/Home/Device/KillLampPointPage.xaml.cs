@@ -67,7 +67,7 @@ namespace AgriIot.Pages.Home.Device
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -97,7 +97,7 @@ namespace AgriIot.Pages.Home.Device
 
             MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -393,6 +393,7 @@ namespace AgriIot.Pages.Home.Device
         }
     }
 
+#if false // 与 TelnelorGongshuiModel.cs 中的 KillLampDataTemplateSelector 重名，编译那一份
     public class KillLampDataTemplateSelector : DataTemplateSelector
     {
         public DataTemplate BoolTemplate
@@ -425,4 +426,5 @@ namespace AgriIot.Pages.Home.Device
             }
         }
     }
+#endif
 }

@@ -16,7 +16,7 @@ namespace AgriIot.Pages.Home.Video
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ExpertsListPage : ContentPage, IDataUpdatable
     {
-        private System.Collections.Concurrent.ConcurrentDictionary<string, Crop> m_allPlantsDict = new System.Collections.Concurrent.ConcurrentDictionary<string, Crop>();
+        private global::System.Collections.Concurrent.ConcurrentDictionary<string, Crop> m_allPlantsDict = new global::System.Collections.Concurrent.ConcurrentDictionary<string, Crop>();
         private int m_dataLoad = 0;
         private bool m_disposed = false;
 

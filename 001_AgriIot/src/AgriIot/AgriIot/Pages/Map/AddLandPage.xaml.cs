@@ -2,7 +2,6 @@ using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.Serve;
 using AgriIot.Services;
-using AgriIot.Themes;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -90,7 +89,7 @@ namespace AgriIot.Pages.Map
             MessagingCenter.Subscribe<AddLandPage, Maplist>(this, "location_return", (sender, model) =>
             {
                 // 运行在主线程上  
-                Device.BeginInvokeOnMainThread(async () =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     if (!disposed)
                     {

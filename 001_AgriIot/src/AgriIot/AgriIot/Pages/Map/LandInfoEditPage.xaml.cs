@@ -220,7 +220,7 @@ namespace AgriIot.Pages.Map
                     var result=await ApiClient.GetInstance().DeleteLandInfoAsync(m_landId);
                     if(result.Status==0)
                     {
-                        Device.BeginInvokeOnMainThread(()=> {
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(()=> {
                             m_parentReload.IsDataReUpdate=true;
                             Navigation.PopAsync();
                             DependencyService.Get<IMessage>().ShortAlert("删除成功");

@@ -125,7 +125,7 @@ namespace AgriIot.Pages.Map
             //地块状态改变提示
             MessagingCenter.Subscribe<LoginPage, MessagePushStatus>(this, "land", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -749,11 +749,11 @@ namespace AgriIot.Pages.Map
                 m_autoPlayer.Load(stream);
                 m_autoPlayer.Play();
                 var reTime = DateTime.Now;
-                Device.StartTimer(TimeSpan.FromSeconds(second), () =>
+                Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(second), () =>
                 {
                     if ((reTime.AddSeconds(second) - DateTime.Now).TotalSeconds <= 1)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_autoPlayer.Stop();
                         });

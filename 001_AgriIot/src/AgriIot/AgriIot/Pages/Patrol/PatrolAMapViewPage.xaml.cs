@@ -39,7 +39,7 @@ namespace AgriIot.Pages.Patrol
             base.OnDisappearing();
         }
 
-        private void IbtnBack_Click(System.Object sender, EventArgs e)
+        private void IbtnBack_Click(object sender, EventArgs e)
         {
             Navigation.PopAsync();
         }

@@ -39,7 +39,7 @@ namespace AgriIot.Pages.Patrol
             UpdateButtonStatus(m_patrolTask.Status);
         }
 
-        async System.Threading.Tasks.Task RequestPatrolTasks(string where)
+        async global::System.Threading.Tasks.Task RequestPatrolTasks(string where)
         {
             try
             {
@@ -68,7 +68,7 @@ namespace AgriIot.Pages.Patrol
             }
         }
 
-        async System.Threading.Tasks.Task RequestPatrolTaskStart()
+        async global::System.Threading.Tasks.Task RequestPatrolTaskStart()
         {
             try
             {
@@ -94,7 +94,7 @@ namespace AgriIot.Pages.Patrol
             }
         }
 
-        async System.Threading.Tasks.Task RequestPatrolTaskLand()
+        async global::System.Threading.Tasks.Task RequestPatrolTaskLand()
         {
             try
             {

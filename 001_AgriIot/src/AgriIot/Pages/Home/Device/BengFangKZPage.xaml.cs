@@ -1,9 +1,6 @@
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.DataLogic;
-using AgriIot.Layout.Custom;
-using AgriIot.Pages.Login;
-using AgriIot.ProDialog;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -47,7 +44,7 @@ namespace AgriIot.Pages.Home.Device
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
             {
 
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -75,7 +72,7 @@ namespace AgriIot.Pages.Home.Device
             MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital", (sender, model) =>
             {
 
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {

@@ -1,7 +1,6 @@
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.DataLogic;
-using AgriIot.Logic;
 using AgriIot.Serve;
 using System;
 using System.Collections.Concurrent;

@@ -65,7 +65,7 @@ namespace IOTPlatform.Pages.Home
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {

@@ -2,7 +2,6 @@ using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.Common;
 using AgriIot.DataLogic;
-using AgriIot.Pages.Home.Online;
 using AgriIot.Serve;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

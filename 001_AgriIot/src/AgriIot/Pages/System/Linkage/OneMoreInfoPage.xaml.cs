@@ -325,7 +325,7 @@ namespace AgriIot.Pages.System.Linkage
                     Result result = await ApiClient.GetInstance().DelLinkageAsync(m_Id);
                     if (result.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();

@@ -1,6 +1,4 @@
-using AgriIot.Api.Extensions;
 using AgriIot.Common;
-using AgriIot.Logic.Services;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

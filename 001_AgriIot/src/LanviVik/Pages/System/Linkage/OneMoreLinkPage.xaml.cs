@@ -130,7 +130,7 @@ namespace AgriIot.Pages.System.Linkage
 
                         // 注意这里，如果你没更改ItemsSource之前直接设定为null， 是没有空白行的
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lv_trigger.ItemsSource = null;
                             lv_trigger.ItemsSource = m_modelDataList;
@@ -138,7 +138,7 @@ namespace AgriIot.Pages.System.Linkage
                     }
                     else
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lv_trigger.ItemsSource = null;
                             lv_trigger.ItemsSource = m_modelDataList;

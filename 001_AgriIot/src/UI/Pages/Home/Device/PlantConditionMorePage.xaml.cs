@@ -38,8 +38,8 @@ namespace AgriIot.Pages.Home.Device
         }
         private async Task IntializeAsync()
         {
-            dpStartDate.Date = System.DateTime.Now;
-            dpEndDate.Date = System.DateTime.Now.AddDays(1);
+            dpStartDate.Date = DateTime.Now;
+            dpEndDate.Date = DateTime.Now.AddDays(1);
 
             dpStartDate.DateSelected += DatePicker_Selected;
             dpEndDate.DateSelected += DatePicker_Selected;

@@ -50,7 +50,7 @@ namespace AgriIot.Pages.Patrol
         }
 
 
-        void IbtnBack_Click(System.Object sender, System.EventArgs e)
+        void IbtnBack_Click(object sender, EventArgs e)
         {
             this.Navigation.PopAsync();
         }
@@ -89,7 +89,7 @@ namespace AgriIot.Pages.Patrol
             }
         }
 
-        async void BtnSave_Click(System.Object sender, System.EventArgs e)
+        async void BtnSave_Click(object sender, EventArgs e)
         {
             await RequestModifyPatrolResult();
         }
@@ -107,7 +107,7 @@ namespace AgriIot.Pages.Patrol
             colle_images.SelectedItem = null;
         }
 
-        async System.Threading.Tasks.Task RequestModifyPatrolResult()
+        async global::System.Threading.Tasks.Task RequestModifyPatrolResult()
         {
             try
             {

@@ -61,7 +61,7 @@ namespace AgriIot.Api
         {
             try
             {
-                var response = await mthreePartClient.GetAsync("http://203.0.113.10:8005/pest/image/" + imei);
+                var response = await mthreePartClient.GetAsync(ServerUrl("http://203.0.113.10:8005/pest/image/" + imei));
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     var result = await response.Content.ReadAsStringAsync();
@@ -96,12 +96,12 @@ namespace AgriIot.Api
         {
             try
             {
-                var response1 = await m_nomalClient.GetAsync("http://203.0.113.10:8005/pest/image/" + imei +"/count?startTime=" + start + "&endTime=" + end);
+                var response1 = await m_nomalClient.GetAsync(ServerUrl("http://203.0.113.10:8005/pest/image/" + imei +"/count?startTime=" + start + "&endTime=" + end));
                 if (response1.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     var result1 = await response1.Content.ReadAsStringAsync();
                     var count = Convert.ToInt32(result1);
-                    var response = await m_nomalClient.GetAsync($"http://203.0.113.10:8005/pest/images/{imei}/?pageNum={1}&pageSize={20}&startTime={start}&endTime={end}");
+                    var response = await m_nomalClient.GetAsync(ServerUrl($"http://203.0.113.10:8005/pest/images/{imei}/?pageNum={1}&pageSize={20}&startTime={start}&endTime={end}"));
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         var result = await response.Content.ReadAsStringAsync();
@@ -591,7 +591,7 @@ namespace AgriIot.Api
         /// 获得专家列表
         /// </summary>
         /// <returns></returns>
-        public async Task<PageResult<Experts>> GetExpertsAsync(int pageIndex, int pagesize, string key)
+        public async Task<PageResult<Experts>> GetExpertsAsync(int pageIndex, int pagesize, string key = "")
         {
             try
             {
@@ -809,6 +809,57 @@ namespace AgriIot.Api
                 return new ArrayResult<Plant> { };
             }
             return new ArrayResult<Plant> { Status = -10, Msg = "网络异常" };
+        }
+        #endregion
+
+
+        #region 四情监测站与农事
+        /// <summary>
+        /// 监测站
+        /// </summary>
+        public async Task<ArrayResult<MonitorStation>> GetMonitorStationsAsync()
+        {
+            return await GetArrayResultAsync(m_nomalClient, "api/v1/monitor-stations", m_descriablize.DeserializeObject<ArrayResult<MonitorStation>>);
+        }
+
+        /// <summary>
+        /// 监测站的摄像头
+        /// </summary>
+        public async Task<ArrayResult<MonitorStationVideo>> GetMonitorStationVideosAsync(int id)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/monitor-stations/{id}/videos", m_descriablize.DeserializeObject<ArrayResult<MonitorStationVideo>>);
+        }
+
+        /// <summary>
+        /// 监测站的设备及其测点
+        /// </summary>
+        public async Task<ArrayResult<IotPointDevice>> GetMonitorStationPointsDeviceAsync(int id)
+        {
+            return await GetArrayResultAsync(m_nomalClient, $"api/v1/monitor-stations/{id}/device-points", m_descriablize.DeserializeObject<ArrayResult<IotPointDevice>>);
+        }
+
+        /// <summary>
+        /// 种植的当前生长周期(含指标)
+        /// </summary>
+        public async Task<EntityResult<CurrentPeriod>> GetCurrentPeriodAsync(string plantId)
+        {
+            return await EntityResultAsync(m_edmsClient, HttpMethod.Get, $"plants/{plantId}/current-period", null, m_descriablize.DeserializeObject<EntityResult<CurrentPeriod>>);
+        }
+
+        /// <summary>
+        /// 作物的病虫害(category: 0=病害 1=虫害)分页
+        /// </summary>
+        public async Task<PageResult<Disaster>> GetDisastersAsync(int pageIndex, int pageSize, string cropId, int category, string keyword)
+        {
+            return await GetPageResultAsync(m_edmsClient, $"disasters/page?pageIndex={pageIndex}&pageSize={pageSize}&cropId={Esc(cropId)}&category={category}&keyword={Esc(keyword)}", m_descriablize.DeserializeObject<PageResult<Disaster>>);
+        }
+
+        /// <summary>
+        /// 生长周期内的农事任务
+        /// </summary>
+        public async Task<ArrayResult<FarmTask>> GetFarmPeriodTasksAsync(string periodId)
+        {
+            return await GetArrayResultAsync(m_edmsClient, $"periods/{periodId}/farm-tasks", m_descriablize.DeserializeObject<ArrayResult<FarmTask>>);
         }
         #endregion
     }

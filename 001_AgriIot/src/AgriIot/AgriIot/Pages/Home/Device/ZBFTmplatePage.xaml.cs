@@ -225,7 +225,7 @@ namespace AgriIot.Pages.Home.Device
             lvwPoints.SelectedItem = null;
         }
 
-        private async void Switch_Toggled(object sender, System.EventArgs e)
+        private async void Switch_Toggled(object sender, EventArgs e)
         {
             if (ApiClient.GetInstance().Level > 3)
             {

@@ -34,10 +34,10 @@ namespace AgriIot.Pages.Home.Expert
         {
             base.OnAppearing();
             //加载数据
-            if (System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
+            if (global::System.Threading.Thread.VolatileRead(ref m_dataLoad) == 0)
             {
                 await RequestExpertData(m_expertId);
-                System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
+                global::System.Threading.Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -46,7 +46,7 @@ namespace AgriIot.Pages.Home.Expert
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void IbtnBack_Click(object sender, System.EventArgs e)
+        private void IbtnBack_Click(object sender, global::System.EventArgs e)
         {
             this.Navigation.PopAsync();
         }
@@ -56,7 +56,7 @@ namespace AgriIot.Pages.Home.Expert
         /// </summary>
         /// <param name="expertId"></param>
         /// <returns></returns>
-        private async System.Threading.Tasks.Task RequestExpertData(string expertId)
+        private async global::System.Threading.Tasks.Task RequestExpertData(string expertId)
         {
             try
             {

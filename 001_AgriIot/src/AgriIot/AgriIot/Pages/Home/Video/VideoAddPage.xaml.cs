@@ -123,7 +123,7 @@ namespace AgriIot.Pages.Home.Video
                 var res = await ApiClient.GetInstance().PostVideoAsync(name, code, TypeName, appKey, appSecret, tdh, addr);
                 if (0 == res.Status)
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         Navigation.PopAsync();
                         DependencyService.Get<IMessage>().ShortAlert("设备添加成功");

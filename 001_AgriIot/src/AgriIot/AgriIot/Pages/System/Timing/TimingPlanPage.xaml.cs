@@ -92,7 +92,7 @@ namespace AgriIot.Pages.System.Timing
                         m_programs.Add(brif);
                     }
 
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         lvw_program.ItemsSource = null;
                         lvw_program.ItemsSource = m_programs;

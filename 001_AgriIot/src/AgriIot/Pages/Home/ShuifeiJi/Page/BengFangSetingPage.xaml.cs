@@ -50,7 +50,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (LoginPage sender, MessagePushModelAnalog model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -75,7 +75,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             });
             MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital", (LoginPage sender, MessagePushModelDigital model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {

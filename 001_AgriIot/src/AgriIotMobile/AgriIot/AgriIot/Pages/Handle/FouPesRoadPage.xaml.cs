@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Ioc;
-using AgriIot.Models;
-using AgriIot.Pages.Common;
+using System;
 using AgriIot.ViewModels;
 using Xamarin.Forms;
 
@@ -14,7 +13,7 @@ namespace AgriIot.Pages
             
         }
         
-        private void IbtnBack_Click(object sender, System.EventArgs e)
+        private void IbtnBack_Click(object sender, EventArgs e)
         {
             Navigation.PopAsync();
         }

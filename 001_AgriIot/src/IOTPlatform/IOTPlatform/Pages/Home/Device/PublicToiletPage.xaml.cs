@@ -1,6 +1,5 @@
 using AgriIot.DataLogic;
 using AgriIot.Pages.Home;
-using AgriIot.ViewModel;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -32,7 +32,7 @@ namespace AgriIot.Pages.Home.Statistic
             await GetStatisticDataDay(m_statistics.Id, m_day);
         }
 
-        public async System.Threading.Tasks.Task GetStatisticDataDay(string id, string day)
+        public async global::System.Threading.Tasks.Task GetStatisticDataDay(string id, string day)
         {
             try
             {
@@ -51,7 +51,7 @@ namespace AgriIot.Pages.Home.Statistic
                             m_modelList.Add(info);
                         }
 
-                        Device.BeginInvokeOnMainThread(() =>{
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>{
                             listview_day.IsVisible = true;
                             
                             listview_day.ItemsSource = null;
@@ -81,7 +81,7 @@ namespace AgriIot.Pages.Home.Statistic
             }
         }
 
-        void IbtnBack_Click(System.Object sender, System.EventArgs e)
+        void IbtnBack_Click(object sender, EventArgs e)
         {
             lock (this)
             {
@@ -93,7 +93,7 @@ namespace AgriIot.Pages.Home.Statistic
             }
         }
 
-        void BtnSave_Clicked(System.Object sender, System.EventArgs e)
+        void BtnSave_Clicked(object sender, EventArgs e)
         {
             
         }

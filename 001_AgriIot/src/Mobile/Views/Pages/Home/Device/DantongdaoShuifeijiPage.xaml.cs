@@ -28,7 +28,7 @@ namespace AgriIot.Pages.Home.Device
         private bool m_disposed;
         private int m_switchCount = 0;
         private int m_dataLoad;
-        private readonly ConcurrentDictionary<long, System.Threading.CancellationTokenSource> m_tokenSources = new ConcurrentDictionary<long, System.Threading.CancellationTokenSource>();
+        private readonly ConcurrentDictionary<long, CancellationTokenSource> m_tokenSources = new ConcurrentDictionary<long, CancellationTokenSource>();
         private PointDataModel m_selectModel;
         private CustomEntry m_currentEntry;
 

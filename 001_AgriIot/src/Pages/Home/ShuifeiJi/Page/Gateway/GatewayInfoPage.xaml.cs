@@ -7,8 +7,6 @@ using AgriIot.DataLogic;
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using GalaSoft.MvvmLight.Messaging;
-using AgriIot.Message;
-using AgriIot.Config;
 
 namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
 {
@@ -53,7 +51,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
             base.OnAppearing();
         }
 
-        void IbtnBack_Click(System.Object sender, System.EventArgs e)
+        void IbtnBack_Click(object sender, EventArgs e)
         {
             Navigation.PopAsync(); 
         }
@@ -68,7 +66,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
             }
         }
 
-        void SlBackground_Tapped(System.Object sender, System.EventArgs e)
+        void SlBackground_Tapped(object sender, EventArgs e)
         {
             ShowConditionPopView(false);
         }
@@ -103,7 +101,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
             }
         }
 
-        void ConditionListview_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+        void ConditionListview_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
             ShowConditionPopView(false);
             var condition = e.SelectedItem as ConditionName;
@@ -139,7 +137,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
                     Result reuslt = await ApiClient.GetInstance().DeleteWaterFertilizerGatewayAsync(m_deviceId, m_currentModel.Id);
                     if (reuslt.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() => {
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();
                             DependencyService.Get<IMessage>().ShortAlert("删除成功");
@@ -160,7 +158,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
             }
         }
 
-        void ImageButton_Clicked(System.Object sender, System.EventArgs e)
+        void ImageButton_Clicked(object sender, EventArgs e)
         {
             Navigation.PushAsync(new GatewaySubDevicesPage(m_deviceId, m_currentModel));
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AgriIot.Api;
 using AgriIot.Api.Models;
-using AgriIot.DataIO;
 using AgriIot.DataLogic;
 using AgriIot.Utils;
 using AgriIot.Views;
@@ -147,7 +146,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        public async System.Threading.Tasks.Task RequestControlPointData(int id)
+        public async global::System.Threading.Tasks.Task RequestControlPointData(int id)
         {
             try
             {

@@ -8,8 +8,6 @@ using Xamarin.Forms.Xaml;
 using AgriIot.Api.Models;
 using AgriIot.Api;
 using AgriIot.Serve;
-using AgriIot.Global;
-using AgriIot.Business.DRANORO;
 using AgriIot.DataLogic;
 
 namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
@@ -72,7 +70,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                     {
                         if (!m_disposed)
                         {
-                            Device.BeginInvokeOnMainThread(() =>
+                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                             {
                                 indicator_command.IsVisible = false;
                                 indicator_command.IsRunning = false;
@@ -120,7 +118,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         }
 
         // 轮灌分组
-        private async System.Threading.Tasks.Task RequestRoudingGroups()
+        private async global::System.Threading.Tasks.Task RequestRoudingGroups()
         {
             try
             {

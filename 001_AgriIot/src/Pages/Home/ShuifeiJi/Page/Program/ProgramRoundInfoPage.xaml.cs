@@ -86,7 +86,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushStatus>(this, "rounding_program", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -553,6 +553,37 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             {
                 lbl_command.IsEnabled = false;
             }
+        }
+
+        // 关联点位“编辑”：进入程序编辑
+        private void entry_btn_endit_Clicked(object sender, EventArgs e)
+        {
+            BtnEdit_Click(sender, e);
+        }
+
+        // 关联点位导入：选择测点
+        private void SyncPoint_Clicked(object sender, EventArgs e)
+        {
+            AddPoint_Click(sender, e);
+        }
+
+        // 配方选择“更多”：进入配方设置
+        private void more_Tapped(object sender, EventArgs e)
+        {
+            ShowPopPeifangView(false);
+            Navigation.PushAsync(new PeiFang.PeiFangSettingPage(m_deviceId));
+        }
+
+        // 流量占比显示切换
+        private void linkageTapped(object sender, EventArgs e)
+        {
+            slider_view.IsVisible = !slider_view.IsVisible;
+            UpdateSliderView(slider_view.Value);
+        }
+
+        private void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            lvwPoint.SelectedItem = null;
         }
     }
 }

@@ -181,7 +181,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Record
                     }
 
                     //更新主线程
-                    Device.BeginInvokeOnMainThread(() =>
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         float ec = 0.0f;
                         float ph = 0.0f;

@@ -49,13 +49,13 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
             Thread.VolatileWrite(ref m_dataLoad, 0);
         }
 
-        async void date_DateSelected(System.Object sender, Xamarin.Forms.DateChangedEventArgs e)
+        async void date_DateSelected(object sender, Xamarin.Forms.DateChangedEventArgs e)
         {
             if (Thread.VolatileRead(ref m_dataLoad) == 0) return;
             await GetValveStatistics();
         }
 
-        void IbtnBack_Click(System.Object sender, System.EventArgs e)
+        void IbtnBack_Click(object sender, EventArgs e)
         {
             lock (this)
             {
@@ -99,7 +99,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
                             sum += item.Flow;
                             m_modelDataList.Add(m);
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lbl_Sum.Text = $"{sum:F1}";
                             lv_statistic.ItemsSource = null;
@@ -157,7 +157,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
                             sum += item.Flow;
                             m_modelDataList.Add(m);
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lbl_Sum.Text = $"{sum:F1}";
                             lv_statistic.ItemsSource = null;
@@ -184,7 +184,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
 
         }
 
-        void lv_trigger_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+        void lv_trigger_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
             var m = e.SelectedItem as DRANOROProgramStatistic;
             if (m != null)
@@ -194,12 +194,12 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
             lv_statistic.SelectedItem = null;
         }
 
-        void SlBackground_Tapped(System.Object sender, System.EventArgs e)
+        void SlBackground_Tapped(object sender, EventArgs e)
         {
             ShowConditionDataView(false);
         }
 
-        void entry_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
+        void entry_Focused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             type_listview.ItemsSource = m_modelDict.OrderBy(o => o.Key).ToDictionary(o => o.Key, o => o.Value).Select(p => p.Value).ToList();
             ShowConditionDataView(true);
@@ -221,7 +221,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
             }
         }
 
-        void type_listview_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
+        void type_listview_ItemTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
             ShowConditionDataView(false);
             m_selectIndex = e.ItemIndex;
@@ -240,7 +240,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
             }
         }
 
-        async void BtnSave_Clicked(System.Object sender, System.EventArgs e)
+        async void BtnSave_Clicked(object sender, EventArgs e)
         {
             await RequestStatistics(m_selectIndex);
         }

@@ -5,12 +5,8 @@ using System.Threading.Tasks;
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.Common;
-using AgriIot.Common.Mod;
 using AgriIot.DataLogic;
-using AgriIot.Pages.Home.ShuifeiJi.Page.Device;
 using AgriIot.Serve;
-using Xamarin.AgriIot.XSerials.Models;
-using Xamarin.AgriIot.XSerials.Protocols;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -98,7 +94,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Trigger
                             m_modelDataList.Add(model);
                             m_triggerDataDict.TryAdd(item.Id, item);
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lv_trigger.ItemsSource = null;
                             lv_trigger.ItemsSource = m_modelDataList;
@@ -106,7 +102,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Trigger
                     }
                     else
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lv_trigger.ItemsSource = null;
                         });

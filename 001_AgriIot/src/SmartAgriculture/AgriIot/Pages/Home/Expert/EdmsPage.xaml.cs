@@ -41,7 +41,7 @@ namespace AgriIot.Pages.Home.EDMS
         }
         public bool IsDataReUpdate { get; set; }
 
-        private async System.Threading.Tasks.Task InitEdmsDatas()
+        private async global::System.Threading.Tasks.Task InitEdmsDatas()
         {
             try
             {
@@ -67,7 +67,7 @@ namespace AgriIot.Pages.Home.EDMS
 
                             m_qustion.Add(deviceModel);
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lvw_edmsLike.ItemsSource = null;
                             lvw_edmsLike.ItemsSource = m_qustion;
@@ -86,7 +86,7 @@ namespace AgriIot.Pages.Home.EDMS
 
 
 
-        private async System.Threading.Tasks.Task CropsAlarmDatas()
+        private async global::System.Threading.Tasks.Task CropsAlarmDatas()
         {
             try
             {

@@ -1,7 +1,6 @@
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.DataLogic;
-using AgriIot.Models;
 using AgriIot.Serve;
 using AgriIot.Utils;
 using AgriIot.Views;

@@ -1,4 +1,3 @@
-using AgriIot.Models;
 using AgriIot.Serve;
 using System.Linq;
 using Xamarin.Forms;

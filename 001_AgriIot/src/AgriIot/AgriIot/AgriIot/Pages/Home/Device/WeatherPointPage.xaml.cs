@@ -40,7 +40,7 @@ namespace AgriIot.Pages.Home.Device
             }
         }
 
-        private async System.Threading.Tasks.Task PointInitAsync(int id)
+        private async global::System.Threading.Tasks.Task PointInitAsync(int id)
         {
             int rows = 0;
             m_pointDataList.Clear();
@@ -84,7 +84,7 @@ namespace AgriIot.Pages.Home.Device
             CvwPoints.HeightRequest = 100 * rows + 10;
         }
 
-        private void text_Click(object sender, System.EventArgs e)
+        private void text_Click(object sender, EventArgs e)
         {
             var grdText = sender as Grid;
 

@@ -51,7 +51,7 @@ namespace AgriIot.Pages.Patrol
         }
 
 		#region  请求网络数据
-		private async System.Threading.Tasks.Task CropsAlarmDatas()
+		private async global::System.Threading.Tasks.Task CropsAlarmDatas()
         {
             try
             {
@@ -73,7 +73,7 @@ namespace AgriIot.Pages.Patrol
             }
         }
 
-        private async System.Threading.Tasks.Task RequestTechnologysAsync(string cropId, int section)
+        private async global::System.Threading.Tasks.Task RequestTechnologysAsync(string cropId, int section)
         {
             try
             {
@@ -87,7 +87,7 @@ namespace AgriIot.Pages.Patrol
             }
         }
 
-        private async System.Threading.Tasks.Task RequestVideoDatasAsync(string cropId)
+        private async global::System.Threading.Tasks.Task RequestVideoDatasAsync(string cropId)
         {
             try
             {
@@ -242,12 +242,12 @@ namespace AgriIot.Pages.Patrol
         #endregion
 
         #region  顶栏按钮
-        void IbtnBack_Click(System.Object sender, System.EventArgs e)
+        void IbtnBack_Click(object sender, EventArgs e)
         {
             Navigation.PopAsync();
         }
 
-        void Expert_Click(System.Object sender, System.EventArgs e)
+        void Expert_Click(object sender, EventArgs e)
         {
             Navigation.PushAsync(new ExpertsListPage());
         }

@@ -44,7 +44,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
             await RequestUnlinkedScreenGatewayData();
         }
 
-        public async System.Threading.Tasks.Task RequestUnlinkedScreenGatewayData()
+        public async global::System.Threading.Tasks.Task RequestUnlinkedScreenGatewayData()
         {
             try
             {
@@ -192,7 +192,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
         /**
          * 选择遮罩背景点击事件
          */
-        private void SlBackground_Tapped(System.Object sender, EventArgs e)
+        private void SlBackground_Tapped(object sender, EventArgs e)
         {
             ShowConditionPopView(false);
         }

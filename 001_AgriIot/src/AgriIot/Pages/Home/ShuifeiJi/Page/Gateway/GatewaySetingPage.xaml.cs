@@ -74,7 +74,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
                                 itemList.Add(model);
                             }
 
-                            Device.BeginInvokeOnMainThread(() =>
+                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                             {
                                 lvw_gateway.ItemsSource = itemList;
                             });

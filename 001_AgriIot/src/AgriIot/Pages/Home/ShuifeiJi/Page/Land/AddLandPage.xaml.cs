@@ -177,7 +177,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             conditionStack.IsVisible = false;
             point_stack.IsVisible = false;
         }
-        void Point_CheckBox_CheckedChanged(System.Object sender, Xamarin.Forms.CheckedChangedEventArgs e)
+        void Point_CheckBox_CheckedChanged(object sender, Xamarin.Forms.CheckedChangedEventArgs e)
         {
             var checkbox = sender as CheckBox;
             var point = checkbox.BindingContext as PointIdentity;
@@ -195,7 +195,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             }
         }
 
-        void Entry_Confirm_Clicked(System.Object sender, System.EventArgs e)
+        void Entry_Confirm_Clicked(object sender, EventArgs e)
         {
             if(m_selectPoints.Count>0)
             {
@@ -212,7 +212,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             m_selectPoints.Clear();
             ShowPointDataView(false);
         }
-        void Entry_Cancel_Clicked(System.Object sender, System.EventArgs e)
+        void Entry_Cancel_Clicked(object sender, EventArgs e)
         {
             m_selectPoints.Clear();
             ShowPointDataView(false);
@@ -254,7 +254,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             conditionStack.IsVisible = false;
         }
 
-        void State_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
+        void State_Focused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
 
@@ -262,13 +262,13 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             condition_listview.ItemsSource = ComConstants.DRANORO_Land_StatusList;
         }
 
-        void ConditionListview_ItemSelected(System.Object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
+        void ConditionListview_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
             ShowConditionPopView(false);
             ConditionName state = e.SelectedItem as ConditionName;
         }
 
-        void AddPoint_Click(System.Object sender, System.EventArgs e)
+        void AddPoint_Click(object sender, EventArgs e)
         {
             ShowPointDataView(true);
 
@@ -276,7 +276,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             more_point_listview.ItemsSource = m_controlPoint;
         }
 
-        async void RemovePoin_Tapped(System.Object sender, System.EventArgs e)
+        async void RemovePoin_Tapped(object sender, EventArgs e)
         {
 
             if (ApiClient.GetInstance().Level > 3)

@@ -187,12 +187,12 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        void IbtnBack_Click(System.Object sender, System.EventArgs e)
+        void IbtnBack_Click(object sender, EventArgs e)
         {
             Navigation.PopAsync();
         }
 
-        async void BtnSave_Click(System.Object sender, System.EventArgs e)
+        async void BtnSave_Click(object sender, EventArgs e)
         {
             if (m_dranoRoRoundingPrograms.Count > 20)
             {
@@ -368,7 +368,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        void SlBackground_Tapped(System.Object sender, System.EventArgs e)
+        void SlBackground_Tapped(object sender, EventArgs e)
         {
             bgStack.IsVisible = false;
             customView.IsVisible = false;
@@ -380,7 +380,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             more_point_listview.IsVisible = false;
         }
 
-        void ConfirmButton_Clicked(System.Object sender, System.EventArgs e)
+        void ConfirmButton_Clicked(object sender, EventArgs e)
         {
             ShowTimePicker(false);
             var new_time = new_timepicker.ReciveTime;
@@ -391,7 +391,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        void Pop_ListView_Clear(System.Object sender, System.EventArgs e)
+        void Pop_ListView_Clear(object sender, EventArgs e)
         {
             ShowPopPeifangView(false);
 			if (m_bPeiFangShow)
@@ -401,7 +401,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 			}
 		}
 
-        void peifang_listview_ItemSelected(System.Object sender, SelectedItemChangedEventArgs e)
+        void peifang_listview_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
             ShowPopPeifangView(false);
@@ -448,7 +448,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             pop_listview.IsVisible = bShow;
         }
 
-        void Condition_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
+        void Condition_Focused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             peifang_listview.ItemsSource = ComConstants.DRANORO_ConditionList;
             ShowPopPeifangView(true);
@@ -482,7 +482,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             return pointIdentitys;
         }
 
-        void Entry_Confirm_Clicked(System.Object sender, EventArgs e)
+        void Entry_Confirm_Clicked(object sender, EventArgs e)
         {
             if (m_selectValvePoints.Count > 0)
             {
@@ -505,7 +505,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             ShowMorePointDataView(false);
         }
 
-        void Entry_Cancel_Clicked(System.Object sender, EventArgs e)
+        void Entry_Cancel_Clicked(object sender, EventArgs e)
         {
             m_selectValvePoints.Clear();
             ShowMorePointDataView(false);
@@ -531,7 +531,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        void Point_CheckBox_CheckedChanged(System.Object sender, Xamarin.Forms.CheckedChangedEventArgs e)
+        void Point_CheckBox_CheckedChanged(object sender, Xamarin.Forms.CheckedChangedEventArgs e)
         {
             var checkbox = sender as CheckBox;
             var point = checkbox.BindingContext as PointIdentity;
@@ -547,7 +547,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                 }
             }
         }
-        void Peifang_Focused(System.Object sender, Xamarin.Forms.FocusEventArgs e)
+        void Peifang_Focused(object sender, Xamarin.Forms.FocusEventArgs e)
         {
             var entryCell = sender as CustomEntry;
             if (entryCell != null)
@@ -559,7 +559,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
         }
 
-        void AddPoint_Click(System.Object sender, System.EventArgs e)
+        void AddPoint_Click(object sender, EventArgs e)
         {
             if (m_selCondition == null)
             {
@@ -572,7 +572,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
         }
 
-        async void RemovePoin_Tapped(System.Object sender, System.EventArgs e)
+        async void RemovePoin_Tapped(object sender, EventArgs e)
         {
             if (ApiClient.GetInstance().Level > 3)
             {

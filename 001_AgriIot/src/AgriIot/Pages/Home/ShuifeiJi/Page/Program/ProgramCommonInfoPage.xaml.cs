@@ -8,7 +8,6 @@ using AgriIot.Api.Models;
 using AgriIot.Common;
 using AgriIot.DataLogic;
 using AgriIot.Pages.Home.ShuifeiJi.ViewModel;
-using AgriIot.ServiceImpl;
 using AgriIot.Serve;
 using AgriIot.Views;
 using Plugin.Segmented.Event;
@@ -101,7 +100,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushStatus>(this, "rounding_program", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {

@@ -183,7 +183,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Trigger
                     var result = await ApiClient.GetInstance().DeleteDRANOROTriggerAsync(m_deviceId, m_dranoroTrigger.Id);
                     if (result.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();

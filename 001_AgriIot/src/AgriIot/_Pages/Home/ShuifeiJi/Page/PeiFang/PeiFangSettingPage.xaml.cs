@@ -34,7 +34,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.PeiFang
             if (m_dataLoad == 0 || IsDataReUpdate)
             {
                 await RequestFormulaData(m_deviceId);
-                var state = System.Threading.Interlocked.CompareExchange(ref m_dataLoad, 1, 0);
+                var state = global::System.Threading.Interlocked.CompareExchange(ref m_dataLoad, 1, 0);
                 IsDataReUpdate = false;
             }
         }

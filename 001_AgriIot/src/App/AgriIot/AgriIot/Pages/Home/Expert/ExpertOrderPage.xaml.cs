@@ -1,6 +1,5 @@
 using AgriIot.Api;
 using AgriIot.Api.Models;
-using AgriIot.Application;
 using AgriIot.Serve;
 using System;
 using System.Collections.Generic;

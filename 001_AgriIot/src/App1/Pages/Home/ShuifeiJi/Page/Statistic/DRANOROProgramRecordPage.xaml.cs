@@ -88,7 +88,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
                                 m_modelDataList.Add(model);
                             }
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             lv_statistic.ItemsSource = null;
                             lv_statistic.ItemsSource = m_modelDataList;

@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.Common;
-using AgriIot.Pages.Base;
 using AgriIot.Serve ;
 using AgriIot.DataLogic;
 
@@ -230,7 +229,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
                     var response = await ApiClient.GetInstance ().DeleteLandInfoAsync (m_currentLand.Id);
                     if (response.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread (() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread (() =>
                         {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync ();

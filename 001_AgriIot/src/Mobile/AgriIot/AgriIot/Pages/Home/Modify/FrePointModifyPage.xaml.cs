@@ -21,7 +21,7 @@ namespace AgriIot.Pages.Home.Modify
             base.OnAppearing();
             await InitializeAsync(m_id);
         }
-        async System.Threading.Tasks.Task InitializeAsync(int id)
+        async global::System.Threading.Tasks.Task InitializeAsync(int id)
         {
             try
             {

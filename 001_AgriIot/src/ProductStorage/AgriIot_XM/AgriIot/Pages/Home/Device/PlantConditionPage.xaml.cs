@@ -1,7 +1,5 @@
 using AgriIot.Api;
-using AgriIot.Api.Extensions;
 using AgriIot.Api.Models;
-using AgriIot.Dal;
 using AgriIot.DataLogic;
 using System;
 using System.Collections.Concurrent;
@@ -80,7 +78,7 @@ namespace AgriIot.Pages.Home.Device
             // 模拟消息
             MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -113,7 +111,7 @@ namespace AgriIot.Pages.Home.Device
             // 数字消息回调
             MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {

@@ -51,9 +51,9 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
         private void AddNotify()
         {
 
-            Xamarin.Forms.MessagingCenter.Subscribe<AgriIot.Pages.Login.LoginPage, MessagePushModelDigital>(this, "Digital", (sender, model) =>
+            Xamarin.Forms.MessagingCenter.Subscribe<LoginPage, MessagePushModelDigital>(this, "Digital", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -147,9 +147,9 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 });
             });
 
-            Xamarin.Forms.MessagingCenter.Subscribe<AgriIot.Pages.Login.LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
+            Xamarin.Forms.MessagingCenter.Subscribe<LoginPage, MessagePushModelAnalog>(this, "Analog", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {

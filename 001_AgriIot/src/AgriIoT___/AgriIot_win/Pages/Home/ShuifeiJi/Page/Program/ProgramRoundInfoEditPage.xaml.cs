@@ -1,19 +1,18 @@
 #pragma warning disable CS0108, CS0114
 
 namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
-    using System;
-    using System.CodeDom.Compiler;
-    using System.Collections.Concurrent;
-    using System.Collections.Generic;
-    using System.Linq;
-    using System.Threading;
-    using System.Threading.Tasks;
+    using global::System;
+    using global::System.CodeDom.Compiler;
+    using global::System.Collections.Concurrent;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
+    using global::System.Threading;
+    using global::System.Threading.Tasks;
     using AgriIot.Api;
     using AgriIot.Api.Models;
     using AgriIot.Common;
     using AgriIot.DataLogic;
     using AgriIot.Serve;
-    using AgriIot.Serve.MessageCenter;
     using AgriIot.Utils;
     using AgriIot.Views;
     using Xamarin.Forms;
@@ -108,7 +107,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushStatus>(this, "rounding_program", (sender, model) =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -648,6 +647,33 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
                 this.more_point_listview.ItemsSource = this.Query(this.m_selCondition.Name.Substring(0, 2)); // 显示查询出来的数据
                 this.ShowMorePointDataView(true);
                 DependencyService.Get<IKeyboardHelper>().HideKeyboard();
+            }
+        }
+
+        // 请求组数据
+        private async Task RequestRoudingGroups()
+        {
+            try
+            {
+                this.m_roundGroupModels.Clear();
+                ArrayResult<DRANORORoundingGroup> json = await ApiClient.GetInstance().GetDRANORORoundProgramGroupsAsync(this.m_deviceId, this.m_currentProgram.Id);
+                if (json.Status == 0 && json.Result != null)
+                {
+                    foreach (DRANORORoundingGroup item in json.Result)
+                    {
+                        this.m_roundGroupModels.Add(new DRANORORoundingGroupModel
+                        {
+                            Id = item.Id,
+                            Name = item.Name,
+                            OpenSpan = item.OpenSpan,
+                            ValvePoints = item.ValvePoints
+                        });
+                    }
+                }
+            }
+            catch
+            {
+                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }
     }

@@ -85,7 +85,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.PeiFang
             await RequestModifyFormula(name, ecValue, phValue, 0, t_bucket);
         }
 
-        private async System.Threading.Tasks.Task RequestModifyFormula(string name, double ecValue, double phValue, int time, int bucket)
+        private async global::System.Threading.Tasks.Task RequestModifyFormula(string name, double ecValue, double phValue, int time, int bucket)
         {
             try
             {
@@ -123,7 +123,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.PeiFang
                         .DeleteWaterFertilizerFormulaAsync(m_deviceId, m_currentFormula.Id);
                     if (result.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();

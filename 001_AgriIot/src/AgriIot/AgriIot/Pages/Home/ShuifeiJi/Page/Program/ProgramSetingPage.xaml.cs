@@ -58,7 +58,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             MessagingCenter.Subscribe<LoginPage, MessagePushStatus>(this, "common_program", delegate (LoginPage sender, MessagePushStatus model)
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -86,7 +86,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
             MessagingCenter.Subscribe<LoginPage, MessagePushStatus>(this, "rounding_program", delegate (LoginPage sender, MessagePushStatus model)
             {
-                Device.BeginInvokeOnMainThread(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     lock (this)
                     {
@@ -206,7 +206,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                             m_programNames.Add(pro.Name);
                         }
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_dranoRoPrograms.AddRange(dranoRoRoundingPrograms);
                             this.lvw_program.ItemsSource = dranoRoRoundingPrograms;
@@ -266,7 +266,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                             dranoRoCommonPrograms.Add(itemModel);
                             m_programNames.Add(pro.Name);
                         }
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_dranoRoPrograms.AddRange(dranoRoCommonPrograms);
                             this.lvw_program.ItemsSource = dranoRoCommonPrograms;

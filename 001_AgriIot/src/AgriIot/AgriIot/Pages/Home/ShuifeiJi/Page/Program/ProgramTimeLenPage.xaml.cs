@@ -63,7 +63,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        public async System.Threading.Tasks.Task RequestControlPointData(int id)
+        public async global::System.Threading.Tasks.Task RequestControlPointData(int id)
         {
             try
             {

@@ -1,0 +1,11 @@
+// Stand-in for Microcharts: ChartEntry, one point of a chart (its value and labels), which the app's chart entries extend.
+namespace Microcharts
+{
+    public class ChartEntry
+    {
+        public ChartEntry(float value) { Value = value; }
+        public float Value { get; }
+        public string Label { get; set; }
+        public string ValueLabel { get; set; }
+    }
+}
