@@ -12,5 +12,6 @@ namespace Plugin.Badge.Abstractions
             BindableProperty.CreateAttached("BadgeColor", typeof(Color), typeof(TabBadge), Color.Default);
 
         public static void SetBadgeText(BindableObject view, string value) => view.SetValue(BadgeTextProperty, value);
+        public static string GetBadgeText(BindableObject view) => (string)view.GetValue(BadgeTextProperty);
     }
 }

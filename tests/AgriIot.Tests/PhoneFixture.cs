@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using AgriIot.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,6 +16,7 @@ namespace AgriIot.Tests
     {
         static readonly WebApplication s_app;
         public static readonly string Url;
+        public static readonly HttpClient Http;
 
         static Cloud()
         {
@@ -20,7 +24,10 @@ namespace AgriIot.Tests
             s_app.StartAsync().GetAwaiter().GetResult();
             Url = s_app.Urls.First().TrimEnd('/') + "/";
             Environment.SetEnvironmentVariable("AGRIIOT_SERVER", Url);
+            Http = new HttpClient { BaseAddress = new Uri(Url) };
         }
+
+        public static FarmState State => s_app.Services.GetRequiredService<FarmState>();
 
         public static void Ensure() { }
     }

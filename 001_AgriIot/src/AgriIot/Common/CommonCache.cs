@@ -1,3 +1,6 @@
+using AgriIot.PlatServe;
+using Xamarin.Forms;
+
 namespace AgriIot.Common
 {
     /// <summary>
@@ -17,9 +20,13 @@ namespace AgriIot.Common
         }
 
         /// <summary>
-        /// 是否已登录(退出登录或登录超时置 false)
+        /// 是否已登录(退出登录或登录超时置 false)；保存在本机，记住密码时下次启动据此自动登录
         /// </summary>
-        public bool Islogin { get; set; }
+        public bool Islogin
+        {
+            get => DependencyService.Get<IUserPreferences>().GetBoolean("islogin");
+            set => DependencyService.Get<IUserPreferences>().SetBoolean("islogin", value);
+        }
 
         /// <summary>
         /// 高级模式
