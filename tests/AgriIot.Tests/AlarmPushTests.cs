@@ -26,7 +26,7 @@ namespace AgriIot.Tests
             for (int i = 0; i < 20 && !screen.Contains($"报警 ({before + 1})"); i++)
                 screen = phone.Run("wait 200");
             MessagingCenter.Unsubscribe<LoginPage, MessagePushModelAnalog>(this, "Analog");
-            Assert.Contains($"[2] 报警 ({before + 1})", screen);
+            Assert.True(screen.Contains($"[2] 报警 ({before + 1})"), screen);
             Assert.NotNull(pushed);
             Assert.Equal(1001, pushed.PointId);
             Assert.Equal("38.2", pushed.Value);

@@ -44,10 +44,22 @@ namespace AgriIot.Tests
             Environment.SetEnvironmentVariable("AGRIIOT_DATA", DataDir);
         }
 
-        protected static Phone.Phone StartPhone() => AgriIot.Phone.Phone.Start();
+        protected static Phone.Phone StartPhone()
+        {
+            SwitchOff();
+            return AgriIot.Phone.Phone.Start();
+        }
+
+        // the phone is switched off: its app's live connection to the cloud ends with it
+        static void SwitchOff()
+        {
+            if (Xamarin.Forms.Application.Current?.MainPage?.Navigation.NavigationStack.FirstOrDefault() is AgriIot.Pages.LoginPage login)
+                login.StopHubAsync().GetAwaiter().GetResult();
+        }
 
         public virtual void Dispose()
         {
+            SwitchOff();
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
         }
     }
