@@ -134,10 +134,21 @@ namespace AgriIot.Phone
         public Element Find(string key)
         {
             var all = VisibleElements().ToList();
-            return all.FirstOrDefault(e => e.StyleId == key)
+            return PageNamed(key, all) ?? all.FirstOrDefault(e => e.StyleId == key)
                 ?? all.FirstOrDefault(e => TextOf(e) == key)
                 ?? all.FirstOrDefault(e => e is Entry en && en.Placeholder == key)
+                ?? all.FirstOrDefault(e => !(e is InputView) && ValueOf(e) == key)   // a custom view showing key (a segment)
+                ?? all.FirstOrDefault(e => e is Image img && img.Source?.ToString() == key)   // an unnamed image by the file it shows
+                ?? all.FirstOrDefault(e => e is ImageButton ib && ib.Source?.ToString() == key)
+                ?? all.FirstOrDefault(e => e is View v && v.GestureRecognizers.Count > 0 && e.GetType().Name == key)   // an unnamed tappable view by its type, as shown
                 ?? throw new InvalidOperationException("nothing named or showing \"" + key + "\" on the screen");
+        }
+
+        /// <summary>The visible element that the page's own XAML names key (not a list row's element of the same name).</summary>
+        Element PageNamed(string key, List<Element> visible)
+        {
+            var e = CurrentPage?.FindByName(key) as Element;
+            return e != null && visible.Contains(e) ? e : null;
         }
 
         void Tap(string key)
@@ -145,7 +156,8 @@ namespace AgriIot.Phone
             var page = CurrentPage;
             var item = page?.ToolbarItems.FirstOrDefault(t => t.Text == key || t.StyleId == key);
             if (item != null) { item.Activate(); return; }
-            var e = Find(key);
+            // several elements with this name or text (a label and a list row's): the one that takes a tap
+            var e = PageNamed(key, VisibleElements().ToList()) ?? Topmost(VisibleElements().Where(x => (x.StyleId == key || TextOf(x) == key) && TakesTap(x)).ToList()) ?? Find(key);
             if (e is Span span)
             {
                 var taps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
@@ -157,14 +169,57 @@ namespace AgriIot.Phone
             if (!(e is VisualElement target) || !Taps.Tap(target)) throw new InvalidOperationException("\"" + key + "\" does nothing when tapped");
         }
 
+        /// <summary>The first of these, unless a popup laid over it (a later child of the same AbsoluteLayout, same bounds) holds another.</summary>
+        static Element Topmost(List<Element> matches)
+        {
+            var top = matches.FirstOrDefault();
+            foreach (var m in matches.Skip(1))
+            {
+                View upper = OverlayOf(m), lower = OverlayOf(top);
+                if (upper != null && lower != null && upper != lower && upper.Parent == lower.Parent && AbsoluteLayout.GetLayoutBounds(upper).Equals(AbsoluteLayout.GetLayoutBounds(lower))
+                    && ((AbsoluteLayout)upper.Parent).Children.IndexOf(upper) > ((AbsoluteLayout)lower.Parent).Children.IndexOf(lower)) top = m;
+            }
+            return top;
+        }
+
+        static View OverlayOf(Element e)
+        {
+            for (; e != null && !(e.Parent is AbsoluteLayout); e = e.Parent) { }
+            return e as View;
+        }
+
+        static bool TakesTap(Element e)
+        {
+            for (; e != null && !(e is Page); e = e.Parent)
+                if (e is Button || e is ImageButton || e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer || g is ClickGestureRecognizer)) return true;
+            return false;
+        }
+
         void Toggle(string key)
         {
-            switch (Find(key))
+            switch (FindToggle(key))
             {
+                // a disabled switch or check box lets the touch through to a tap gesture around it, as on Android
+                case VisualElement v when (v is Switch || v is CheckBox) && !v.IsEnabled:
+                    if (!(v.Parent is VisualElement around) || !Taps.Tap(around)) throw new InvalidOperationException("\"" + key + "\" is disabled");
+                    break;
                 case CheckBox c: c.IsChecked = !c.IsChecked; break;
                 case Switch s: s.IsToggled = !s.IsToggled; break;
                 default: throw new InvalidOperationException("\"" + key + "\" is not a check box or switch");
             }
+        }
+
+        /// <summary>"LIST N [K]": the (K-th, from 0) switch or check box in row N of list LIST; else the element named or showing key.</summary>
+        Element FindToggle(string key)
+        {
+            var parts = key.Split(' ');
+            if ((parts.Length == 2 || parts.Length == 3) && int.TryParse(parts[1], out var n) && Find(parts[0]) is ItemsViewBase list)
+            {
+                var row = list.Rows.FirstOrDefault(r => !r.IsHeader && r.Index == n) ?? throw new InvalidOperationException("no row " + n);
+                int k = parts.Length == 3 ? int.Parse(parts[2]) : 0;
+                return Walk(row.Content).Where(e => e is Switch || e is CheckBox).ElementAtOrDefault(k) ?? throw new InvalidOperationException("no switch " + k + " in row " + n);
+            }
+            return Find(key);
         }
 
         void Type(string key, string text)
@@ -182,6 +237,9 @@ namespace AgriIot.Phone
                 case Picker p: p.SelectedIndex = int.Parse(value); break;
                 case DatePicker d: d.Date = DateTime.Parse(value, CultureInfo.InvariantCulture); break;
                 case TimePicker t: t.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture); break;
+                // a time picker drawn by its renderer (AgriIot.Views.CustomTimePicker): the picked time goes to ReciveTime
+                case View v when v.GetType().GetProperty("ReciveTime") is PropertyInfo rt && rt.PropertyType == typeof(TimeSpan):
+                    rt.SetValue(v, TimeSpan.Parse(value, CultureInfo.InvariantCulture)); break;
                 default: throw new InvalidOperationException("\"" + key + "\" is not a picker");
             }
         }
@@ -233,6 +291,7 @@ namespace AgriIot.Phone
             var sb = new StringBuilder();
             var page = CurrentPage;
             if (page == null) return "(no app)\n";
+            Renderers.Realise(page);   // views added since the page appeared get their renderers too
             sb.Append("== ").Append(page.GetType().Name);
             if (!string.IsNullOrEmpty(page.Title)) sb.Append(" \"").Append(page.Title).Append('"');
             sb.AppendLine();
@@ -288,6 +347,9 @@ namespace AgriIot.Phone
                 var line = Describe(e) ?? (tappable ? e.GetType().Name : null);
                 if (line != null) sb.Append(' ', depth * 2).Append(line).Append(tappable ? " (tap)" : "").AppendLine();
             }
+            // what the element's renderer shows in its native view (map markers and polygons, chart series, web page)
+            if (e is VisualElement rv && Renderers.Of(rv) is Xamarin.Forms.Platform.Android.IVisualElementRenderer r)
+                foreach (var native in r.View.ScreenLines()) sb.Append(' ', depth * 2 + 2).AppendLine(native);
             if (e is Label) return;
             foreach (var c in children) Print(sb, c, depth);
         }
@@ -353,6 +415,7 @@ namespace AgriIot.Phone
             var value = ValueOf(e);
             if (e is Entry en && string.IsNullOrEmpty(en.Text)) value = "";
             if (e is Image img) value = img.Source?.ToString();
+            if (e is ImageButton ibt) value = ibt.Source?.ToString();
             if (value == null && e.StyleId == null && !(e is Layout) && !(e is BoxView)) value = null;
             if (value == null && e.StyleId == null) return e is Image || e is BoxView || e is Frame || e is Layout || e is ContentView ? null : e.GetType().Name;
             var sb = new StringBuilder(e.GetType().Name);

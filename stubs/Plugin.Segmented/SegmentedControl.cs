@@ -48,6 +48,18 @@ namespace Plugin.Segmented.Control
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SegmentedControlOption));
 
+        /// <summary>A touch on the segment selects it.</summary>
+        public SegmentedControlOption()
+        {
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += (sender, e) =>
+            {
+                if (Parent is SegmentedControl control)
+                    control.SelectedSegment = control.Children.IndexOf(this);
+            };
+            GestureRecognizers.Add(tap);
+        }
+
         public string Text
         {
             get => (string)GetValue(TextProperty);

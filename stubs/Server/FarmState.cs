@@ -118,7 +118,7 @@ namespace AgriIot.Server
             lock (m_lock)
             {
                 var rows = Alarms.OfType<JsonObject>()
-                    .Where(a => (int)a["status"] == 2 || (int)a["status"] == 3)
+                    .Where(a => (int)a["status"] == 0 || (int)a["status"] == 1)
                     .OrderByDescending(a => (string)a["alarmTime"], StringComparer.Ordinal)
                     .Select(a => a.DeepClone());
                 return new JsonArray(rows.ToArray());
@@ -214,14 +214,14 @@ namespace AgriIot.Server
                 ["id"] = $"a-{++m_alarmSeq:D4}",
                 ["alarmTime"] = now.ToString(TimeFormat, CultureInfo.InvariantCulture),
                 ["category"] = 2,
-                ["type"] = 0,
-                ["level"] = 4,
+                ["type"] = 3,
+                ["level"] = 3,
                 ["name"] = $"{pointName}超{kind}",
                 ["source"] = $"{point["deviceId"]}:{point["id"]}",
                 ["content"] = $"{(string)device?["name"]}{pointName}{number}{unit}，{(kind == "上限" ? "超过" : "低于")}{kind}{limit.ToString(CultureInfo.InvariantCulture)}{unit}",
-                ["status"] = 2,
+                ["status"] = 0,
                 ["acker"] = "",
-                ["ackTime"] = ""
+                ["ackTime"] = null
             };
             Alarms.Add(alarm);
             return (JsonObject)alarm.DeepClone();

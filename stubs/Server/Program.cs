@@ -484,33 +484,33 @@ namespace AgriIot.Server
                 }
             });
 
-            // 确认：未处理(2) → 已确认(3)
+            // 确认：未处理(0) → 已确认(1)（状态同 App 的 AlarmState：0 产生 1 响应 2 忽略 3 处理 4 评价）
             MapAlarmChange(app, "ack", (alarm, body, user) =>
             {
-                if ((int)alarm["status"] != 2)
+                if ((int)alarm["status"] != 0)
                     return "报警已确认";
-                alarm["status"] = 3;
+                alarm["status"] = 1;
                 alarm["acker"] = (string)user["account"];
                 alarm["ackTime"] = Now();
                 return null;
             });
 
-            // 忽略(误报警)：直接记为已处理
+            // 忽略(误报警)：未处理(0) → 已忽略(2)
             MapAlarmChange(app, "ignore", (alarm, body, user) =>
             {
-                if ((int)alarm["status"] > 3)
+                if ((int)alarm["status"] != 0)
                     return "报警已处理";
-                alarm["status"] = 4;
+                alarm["status"] = 2;
                 alarm["handler"] = (string)user["account"];
                 alarm["handleContent"] = "误报警，忽略";
                 alarm["handleTime"] = Now();
                 return null;
             });
 
-            // 提交处理结果：→ 4
+            // 提交处理结果：→ 已处理(3)
             MapAlarmChange(app, "handle", (alarm, body, user) =>
             {
-                if ((int)alarm["status"] > 3)
+                if ((int)alarm["status"] >= 2)
                     return "报警已处理";
                 var content = (string)Field(body, "Content");
                 if (string.IsNullOrWhiteSpace(content))
@@ -518,7 +518,7 @@ namespace AgriIot.Server
                 var level = Field(body, "Level");
                 if (level != null && (int)level >= 1 && (int)level <= 5)
                     alarm["level"] = (int)level;
-                alarm["status"] = 4;
+                alarm["status"] = 3;
                 alarm["handler"] = (string)user["account"];
                 alarm["handleContent"] = content;
                 alarm["handleImage"] = (string)Field(body, "Image") ?? "";
@@ -526,15 +526,15 @@ namespace AgriIot.Server
                 return null;
             });
 
-            // 评价：已提交处理(4) → 5
+            // 评价：已处理(3) → 已评价(4)
             MapAlarmChange(app, "grade", (alarm, body, user) =>
             {
-                if ((int)alarm["status"] != 4)
+                if ((int)alarm["status"] != 3)
                     return "报警尚未处理";
                 var score = Field(body, "Score");
                 if (score == null || (int)score < 1 || (int)score > 100)
                     return "评分无效";
-                alarm["status"] = 5;
+                alarm["status"] = 4;
                 alarm["grader"] = (string)user["account"];
                 alarm["gradeScore"] = (int)score;
                 alarm["gradeContent"] = (string)Field(body, "Content") ?? "";

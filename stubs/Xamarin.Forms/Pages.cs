@@ -95,6 +95,7 @@ namespace Xamarin.Forms
             if (HasAppeared) return;
             HasAppeared = true;
             if (Width <= 0) Layout(new Rectangle(0, 0, 360, 640));
+            Internals.Renderers.Realise(this);
             OnAppearing();
             Appearing?.Invoke(this, EventArgs.Empty);
         }

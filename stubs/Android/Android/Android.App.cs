@@ -22,6 +22,10 @@ namespace Android.App
 
     public class Activity : Context
     {
+        global::Android.Views.Window m_window;
+
+        public global::Android.Views.Window Window => m_window ?? (m_window = new global::Android.Views.Window(this));
+
         /// <summary>Runs OnCreate, as Android does when it starts the activity.</summary>
         public void PerformCreate(Bundle savedInstanceState)
         {

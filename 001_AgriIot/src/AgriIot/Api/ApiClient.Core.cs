@@ -76,7 +76,7 @@ namespace AgriIot.Api
             if (string.IsNullOrWhiteSpace(server))
                 server = DefaultServer;
             var fixedUri = new Uri(fixedUrl);
-            return new Uri(new Uri(server), fixedUri.PathAndQuery).ToString();
+            return new Uri(server).GetLeftPart(UriPartial.Authority) + fixedUri.PathAndQuery;
         }
 
         public static ApiClient GetInstance()

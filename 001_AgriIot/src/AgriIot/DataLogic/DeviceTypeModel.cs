@@ -5,7 +5,14 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 设备类型列表中的一台设备(第1个点位)
     /// </summary>
-    public class DeviceTypeModel : DeviceBaseModel, INotifyPropertyChanged
+    public class DeviceTypeModel : DeviceTypePointModel
+    {
+    }
+
+    /// <summary>
+    /// 设备列表项的点位部分(各类设备列表项共用; 各类列表项彼此不是 DeviceTypeModel)
+    /// </summary>
+    public class DeviceTypePointModel : DeviceBaseModel, INotifyPropertyChanged
     {
         #region 变量
         private string m_value;
@@ -157,7 +164,7 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 单路采集设备(2个点位)
     /// </summary>
-    public class OneDeviceTypeList : DeviceTypeModel
+    public class OneDeviceTypeList : DeviceTypePointModel
     {
         /// <summary>
         /// 第2个点位编号
@@ -168,7 +175,7 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 采集控制一体设备(1路控制 + 1路采集)
     /// </summary>
-    public class ControlDeviceTypeList : DeviceTypeModel
+    public class ControlDeviceTypeList : DeviceTypePointModel
     {
         /// <summary>
         /// 第2个点位编号
@@ -179,7 +186,14 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 两路控制设备
     /// </summary>
-    public class TwoKZDeviceTypeList : DeviceTypeModel
+    public class TwoKZDeviceTypeList : TwoWayDeviceTypeModel
+    {
+    }
+
+    /// <summary>
+    /// 两路设备的共同部分(两路控制、三路设备)
+    /// </summary>
+    public class TwoWayDeviceTypeModel : DeviceTypePointModel
     {
         private bool m_switching2;
         private bool m_isSwitch;
@@ -269,7 +283,7 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 三路设备
     /// </summary>
-    public class ThreeDeviceTypeList : TwoKZDeviceTypeList
+    public class ThreeDeviceTypeList : TwoWayDeviceTypeModel
     {
         private string m_value3;
         private bool m_switching3;
@@ -356,7 +370,7 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 四路采集设备
     /// </summary>
-    public class FourDeviceTypeList : DeviceTypeModel
+    public class FourDeviceTypeList : DeviceTypePointModel
     {
         private string m_value3;
         private string m_value4;

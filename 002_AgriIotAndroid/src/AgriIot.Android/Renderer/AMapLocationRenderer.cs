@@ -12,6 +12,7 @@ using AndroidX.Core.Content;
 using Com.Amap.Api.Location;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(AgriIot.Droid.Renderer.AMapLocationRenderer))]
 namespace AgriIot.Droid.Renderer
 {
     public class AMapLocationRenderer : Java.Lang.Object, ILocation, IAMapLocationListener

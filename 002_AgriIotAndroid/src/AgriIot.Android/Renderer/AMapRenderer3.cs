@@ -21,6 +21,7 @@ using AgriIot.Api.Models;
 using Color = Android.Graphics.Color;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(AgriIot.Views.CustomMapLandConverView), typeof(AgriIot.Droid.Renderer.AMapLandConverRenderer))]
 namespace AgriIot.Droid.Renderer
 {
     public class AMapLandConverRenderer : ViewRenderer<CustomMapLandConverView, TextureMapView>, IAMapLocationListener

@@ -17,6 +17,7 @@ using AgriIot.Droid.Renderer;
 using static Android.Graphics.Drawables.TransitionDrawable;
 using System.Threading.Tasks;
 
+[assembly: ExportRenderer(typeof(AgriIot.Views.CustomWKWebView), typeof(AgriIot.Droid.Renderer.AndroidWebViewRenderer))]
 namespace AgriIot.Droid.Renderer
 {
     public class AndroidWebViewRenderer : ViewRenderer<CustomWKWebView, Android.Webkit.WebView>
@@ -70,7 +71,7 @@ namespace AgriIot.Droid.Renderer
             m_webView.ScrollBarSize = 0;
             m_webView.ScrollBarStyle = ScrollbarStyles.InsideOverlay;//滚动条在WebView内侧显示
 
-            syncCookie(ApiClient.GetInstance().Token);
+            syncCookie(ApiClient.GetInstance().Token ?? "");//登录前还没有令牌
             SetNativeControl(m_webView);
 
 
@@ -118,7 +119,7 @@ namespace AgriIot.Droid.Renderer
         [Obsolete]
         private void syncCookie(string cookieList)
         {
-            string domain = "http://203.0.113.10:5001//real";
+            string domain = ApiClient.ServerUrl("http://203.0.113.10:5001//real");
             CookieSyncManager cookieManager;
             cookieManager = CookieSyncManager.CreateInstance(MainActivity.Current);
             Android.Webkit.CookieManager COOKIEMANAGER;

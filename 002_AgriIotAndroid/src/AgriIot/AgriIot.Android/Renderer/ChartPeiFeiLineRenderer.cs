@@ -22,13 +22,13 @@ using AgriIot.Droid.Renderer;
 
 
 using AgriIot.Api.Models;
-using AP.MpAndroidChart.Utils;
 using Java.Text;
 
 using static Android.Icu.Text.CaseMap;
 using Color = Android.Graphics.Color;
 using Entry = MikePhil.Charting.Data.Entry;
 
+[assembly: ExportRenderer(typeof(AgriIot.Views.CustomPeiFeiChartView), typeof(AgriIot.Droid.Renderer.ChartPeiFeiLineRenderer))]
 namespace AgriIot.Droid.Renderer
 {
     public class ChartPeiFeiLineRenderer : ViewRenderer<CustomPeiFeiChartView, Android.Widget.RelativeLayout>, IAxisValueFormatter
