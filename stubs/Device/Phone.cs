@@ -156,6 +156,16 @@ namespace AgriIot.Phone
             var page = CurrentPage;
             var item = page?.ToolbarItems.FirstOrDefault(t => t.Text == key || t.StyleId == key);
             if (item != null) { item.Activate(); return; }
+            // "X #N": the N-th (from 0) element that is named or shows X and takes a tap (two add buttons of one image)
+            var nth = System.Text.RegularExpressions.Regex.Match(key, @"^(.+) #(\d+)$");
+            if (nth.Success)
+            {
+                var name = nth.Groups[1].Value;
+                var hit = VisibleElements().Where(x => (x.StyleId == name || TextOf(x) == name || ImageOf(x) == name) && TakesTap(x)).ElementAtOrDefault(int.Parse(nth.Groups[2].Value))
+                    ?? throw new InvalidOperationException("no " + key + " on the screen");
+                if (!(hit is VisualElement v) || !Taps.Tap(v)) throw new InvalidOperationException("\"" + key + "\" does nothing when tapped");
+                return;
+            }
             // several elements with this name or text (a label and a list row's): the one that takes a tap
             var e = PageNamed(key, VisibleElements().ToList()) ?? Topmost(VisibleElements().Where(x => (x.StyleId == key || TextOf(x) == key) && TakesTap(x)).ToList()) ?? Find(key);
             if (e is Span span)
@@ -169,24 +179,28 @@ namespace AgriIot.Phone
             if (!(e is VisualElement target) || !Taps.Tap(target)) throw new InvalidOperationException("\"" + key + "\" does nothing when tapped");
         }
 
-        /// <summary>The first of these, unless a popup laid over it (a later child of the same AbsoluteLayout, same bounds) holds another.</summary>
+        /// <summary>The first of these, unless a popup laid over it (a later child of the same AbsoluteLayout, at least as big) holds another.</summary>
         static Element Topmost(List<Element> matches)
         {
             var top = matches.FirstOrDefault();
             foreach (var m in matches.Skip(1))
             {
                 View upper = OverlayOf(m), lower = OverlayOf(top);
-                if (upper != null && lower != null && upper != lower && upper.Parent == lower.Parent && AbsoluteLayout.GetLayoutBounds(upper).Equals(AbsoluteLayout.GetLayoutBounds(lower))
+                if (upper != null && lower != null && upper != lower && upper.Parent == lower.Parent && Covers(AbsoluteLayout.GetLayoutBounds(upper), AbsoluteLayout.GetLayoutBounds(lower))
                     && ((AbsoluteLayout)upper.Parent).Children.IndexOf(upper) > ((AbsoluteLayout)lower.Parent).Children.IndexOf(lower)) top = m;
             }
             return top;
         }
+
+        static bool Covers(Rectangle upper, Rectangle lower) => upper.X == lower.X && upper.Y == lower.Y && upper.Width >= lower.Width && upper.Height >= lower.Height;
 
         static View OverlayOf(Element e)
         {
             for (; e != null && !(e.Parent is AbsoluteLayout); e = e.Parent) { }
             return e as View;
         }
+
+        static string ImageOf(Element e) => (e is Image img ? img.Source : (e as ImageButton)?.Source)?.ToString();
 
         static bool TakesTap(Element e)
         {
@@ -237,6 +251,8 @@ namespace AgriIot.Phone
                 case Picker p: p.SelectedIndex = int.Parse(value); break;
                 case DatePicker d: d.Date = DateTime.Parse(value, CultureInfo.InvariantCulture); break;
                 case TimePicker t: t.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture); break;
+                // a slider dragged to the value and let go
+                case Slider sl: sl.Value = double.Parse(value, CultureInfo.InvariantCulture); sl.SendDragCompleted(); break;
                 // a time picker drawn by its renderer (AgriIot.Views.CustomTimePicker): the picked time goes to ReciveTime
                 case View v when v.GetType().GetProperty("ReciveTime") is PropertyInfo rt && rt.PropertyType == typeof(TimeSpan):
                     rt.SetValue(v, TimeSpan.Parse(value, CultureInfo.InvariantCulture)); break;

@@ -76,8 +76,9 @@ namespace AgriIot.Server
             MapLedField(app, "switch-time", "switchTime", (led, v) => int.TryParse(v, out var t) && t > 0 ? Set(led, "switchTime", t) : "切换时间无效");
             MapLedField(app, "brightness", "brightness", (led, v) => int.TryParse(v, out var b) && b >= 1 && b <= 16 ? Set(led, "brightness", b) : "亮度为1到16");
             MapLedField(app, "show-name", "showName", (led, v) => bool.TryParse(v, out var b) ? Set(led, "showName", b) : "参数无效");
-            MapLedField(app, "power-up", null, (led, v) => Set(led, "power", true));
-            MapLedField(app, "power-off", null, (led, v) => Set(led, "power", false));
+            // 屏幕状态 status：1 开机 0 关机（页面的“开机”开关绑定它）
+            MapLedField(app, "power-up", null, (led, v) => Set(led, "status", 1));
+            MapLedField(app, "power-off", null, (led, v) => Set(led, "status", 0));
 
             app.MapGet("/api/v1/leds/{id:int}/regions/{region:int}/points", (int id, int region, FarmState state) =>
             {
@@ -215,12 +216,7 @@ namespace AgriIot.Server
                     if (value == null)
                         return Results.BadRequest();
                 }
-                return Change(state, state.Table("leds"), id.ToString(CultureInfo.InvariantCulture), "LED屏不存在", led =>
-                {
-                    if (((int)led["status"] & 1) == 1)
-                        return "LED屏不在线";
-                    return change(led, value);
-                });
+                return Change(state, state.Table("leds"), id.ToString(CultureInfo.InvariantCulture), "LED屏不存在", led => change(led, value));
             });
         }
     }

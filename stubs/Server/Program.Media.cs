@@ -237,6 +237,10 @@ namespace AgriIot.Server
 
             app.MapGet("/files/images/{name}", (string name) =>
                 s_images.TryGetValue(name, out var image) ? Results.Bytes(image.Bytes, "image/jpeg") : Results.NotFound());
+
+            // 新版安装包（关于我们 → 检查版本更新 → 立即更新）
+            app.MapGet("/ota/sxApp/{file}", (string file) =>
+                file.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) ? Results.Bytes(System.Text.Encoding.ASCII.GetBytes("PK stand-in apk " + file), "application/vnd.android.package-archive") : Results.NotFound());
             #endregion
 
             // 最近消息：设备上下线记录

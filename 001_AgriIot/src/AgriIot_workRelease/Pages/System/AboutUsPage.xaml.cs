@@ -75,12 +75,12 @@ namespace AgriIot.Pages.System
                 else if (itemData == stack_service)
                 {
                     title = "服务协议";
-                    url = "http://203.0.113.10:6021/ServiceAgree";
+                    url = Api.ApiClient.ServerUrl("http://203.0.113.10:6021/ServiceAgree");
                 }
                 else if (itemData == stack_private)
                 {
                     title = "隐私政策";
-                    url = "http://203.0.113.10:6021/PrivatePolycy";
+                    url = Api.ApiClient.ServerUrl("http://203.0.113.10:6021/PrivatePolycy");
                 }
                 else if (itemData == stack_version)
                 {
@@ -176,7 +176,7 @@ namespace AgriIot.Pages.System
         {
             b_showProgress = true;
             ShowProgressView(true);
-            DependencyService.Get<IVersionManager>().Update("http://203.0.113.20:6606/ota/sxApp/" + DependencyService.Get<IAppInfos>().AppPackageID + ".apk", this);
+            DependencyService.Get<IVersionManager>().Update(Api.ApiClient.ServerUrl("http://203.0.113.20:6606/ota/sxApp/" + DependencyService.Get<IAppInfos>().AppPackageID + ".apk"), this);
         }
 
         void ShowProgressView(bool show)
