@@ -156,6 +156,23 @@ namespace AgriIot.Phone
             var page = CurrentPage;
             var item = page?.ToolbarItems.FirstOrDefault(t => t.Text == key || t.StyleId == key);
             if (item != null) { item.Activate(); return; }
+            // "MAP marker N|TITLE", "MAP polygon N", "MAP LAT,LNG": a touch on a map drawn by the AMap stand-in, reported to the renderer as the SDK does
+            var onMap = System.Text.RegularExpressions.Regex.Match(key, @"^(\S+) (?:marker (.+)|polygon (\d+)|(-?[\d.]+),(-?[\d.]+))$");
+            if (onMap.Success && MapOf(onMap.Groups[1].Value) is Com.Amap.Api.Maps.AMap map)
+            {
+                var markers = map.Markers.Where(m => m.Visible).ToList();
+                var arg = onMap.Groups[2].Value;
+                if (onMap.Groups[2].Success)
+                    map.ClickMarker((int.TryParse(arg, out var n) ? markers.ElementAtOrDefault(n) : markers.FirstOrDefault(m => m.Title == arg)) ?? throw new InvalidOperationException("no marker " + arg + " on the map"));
+                else if (onMap.Groups[3].Success)
+                {
+                    // a point inside the polygon: the mean of its corners
+                    var polygon = map.Polygons.ElementAtOrDefault(int.Parse(onMap.Groups[3].Value)) ?? throw new InvalidOperationException("no polygon " + onMap.Groups[3].Value + " on the map");
+                    map.ClickMap(new Com.Amap.Api.Maps.Model.LatLng(polygon.Points.Average(p => p.Latitude), polygon.Points.Average(p => p.Longitude)));
+                }
+                else map.ClickMap(new Com.Amap.Api.Maps.Model.LatLng(double.Parse(onMap.Groups[4].Value, CultureInfo.InvariantCulture), double.Parse(onMap.Groups[5].Value, CultureInfo.InvariantCulture)));
+                return;
+            }
             // "X #N": the N-th (from 0) element that is named or shows X and takes a tap (two add buttons of one image)
             var nth = System.Text.RegularExpressions.Regex.Match(key, @"^(.+) #(\d+)$");
             if (nth.Success)
@@ -177,6 +194,20 @@ namespace AgriIot.Phone
             if (e is VisualElement ve && (e is Entry || e is Editor)) { ve.Focus(); return; }
             if (e is MenuItem mi) { mi.Activate(); return; }
             if (!(e is VisualElement target) || !Taps.Tap(target)) throw new InvalidOperationException("\"" + key + "\" does nothing when tapped");
+        }
+
+        /// <summary>The AMap of the visible element named key, when its renderer shows a map view; else null.</summary>
+        Com.Amap.Api.Maps.AMap MapOf(string key)
+        {
+            var e = VisibleElements().FirstOrDefault(x => x.StyleId == key) as VisualElement;
+            var views = new List<Android.Views.View>();
+            if (e != null && Renderers.Of(e) is Xamarin.Forms.Platform.Android.IVisualElementRenderer r) views.Add(r.View);
+            for (int i = 0; i < views.Count; i++)
+            {
+                if (views[i] is Com.Amap.Api.Maps.TextureMapView mv) return mv.Map;
+                if (views[i] is Android.Views.ViewGroup g) for (int c = 0; c < g.ChildCount; c++) views.Add(g.GetChildAt(c));
+            }
+            return null;
         }
 
         /// <summary>The first of these, unless a popup laid over it (a later child of the same AbsoluteLayout, at least as big) holds another.</summary>

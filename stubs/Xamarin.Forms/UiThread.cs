@@ -83,7 +83,7 @@ namespace Xamarin.Forms.Internals
         public static void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             var u = Current;
-            var timer = new Timer(null);
+            Timer timer = null;
             timer = new Timer(_ => u.Enqueue(() =>
             {
                 bool again;

@@ -490,6 +490,15 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
+        // 点位列表点击：选中/取消该测点
+        private void Point_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            if (e.Item is PointIdentity pointIdentity && !m_selectPoints.Remove(pointIdentity))
+            {
+                m_selectPoints.Add(pointIdentity);
+            }
+        }
+
         private void Peifang_Focused(object sender, FocusEventArgs e)
         {
             if (sender is CustomEntry)
