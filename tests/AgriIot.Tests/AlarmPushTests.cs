@@ -32,7 +32,7 @@ namespace AgriIot.Tests
             Assert.Equal("38.2", pushed.Value);
         }
 
-        static void Report(long pointId, string value)
+        internal static void Report(long pointId, string value)
         {
             var body = new StringContent($"{{\"pointId\":{pointId},\"value\":{value}}}", Encoding.UTF8, "application/json");
             Cloud.Http.PostAsync("sim/report", body).GetAwaiter().GetResult().EnsureSuccessStatusCode();

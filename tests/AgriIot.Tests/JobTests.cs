@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -44,6 +45,69 @@ namespace AgriIot.Tests
                 screen = phone.Run("wait 100");
             Assert.Contains("二号大棚电动阀 | VA-0001 | on", screen);
             Assert.Equal("1", (string)Cloud.State.Find(Cloud.State.Points, "1006")["value"]);
+        }
+
+        [Fact]
+        public void AWaterFertilizerProgramIsStarted()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 1");
+            phone.Run("tap dranoro_type");
+            phone.Run("pick lvwDevices 0");
+            var screen = phone.Run("tap 程序设置");
+            Assert.Contains("[0] 黄瓜滴灌 | [ ] | 未启用", screen);
+
+            screen = phone.Run("toggle lvw_program 0");
+            Assert.Contains("TOAST 修改成功", screen);
+            Assert.Contains("[0] 黄瓜滴灌 | [x] | 执行", screen);
+            var machine = Cloud.State.Table("waterFertilizers").OfType<JsonObject>().First(m => (int)m["deviceId"] == 104);
+            Assert.Equal(1, (int)((JsonArray)machine["commonPrograms"])[0]["status"]);
+        }
+    
+        [Fact]
+        public void ASoilReadingShowsLiveOnItsDevicePage()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 1");
+            var screen = phone.Run("pick cjl_type 0");
+            Assert.Contains("一号大棚土壤墒情", screen);
+
+            AlarmPushTests.Report(1004, "33.5");
+            for (int i = 0; i < 20 && !screen.Contains("土壤湿度 | 33.5%"); i++)
+                screen = phone.Run("wait 100");
+            Assert.Contains("土壤湿度 | 33.5%", screen);
+        }
+
+        [Fact]
+        public void ATimerIsSwitchedOffFromTheSystemTab()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 3");
+            var screen = phone.Run("tap 定时程序");
+            Assert.Contains("[0] 早晨补水 | [x] | 启用", screen);
+
+            screen = phone.Run("toggle lvw_program 0");
+            Assert.Contains("[0] 早晨补水 | [ ] | 关闭", screen);
+            Assert.Equal(0, (int)Cloud.State.Find(Cloud.State.Table("timingPrograms"), "t1")["status"]);
+        }
+
+        [Fact]
+        public void TappingALandOnTheMapShowsItsSummary()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            var screen = phone.Run("pick sub_userModule 8");
+            Assert.Contains("Polygon", screen);
+
+            Assert.DoesNotContain("land_pop_simple", screen);
+
+            screen = phone.Run("tap main_mapView polygon 0");
+            var popup = screen.Substring(screen.IndexOf("Grid land_pop_simple"));
+            Assert.Contains("Label \"1号番茄大棚\"", popup);
+            Assert.Contains("Label \"番茄\"", popup);
         }
     }
 }
