@@ -109,5 +109,22 @@ namespace AgriIot.Tests
             Assert.Contains("Label \"1号番茄大棚\"", popup);
             Assert.Contains("Label \"番茄\"", popup);
         }
+    
+        [Fact]
+        public void APatrolTaskIsStarted()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 7");
+            var screen = phone.Run("pick lvw_tasks 0");
+            Assert.Contains("Label \"大棚日常巡查\"", screen);
+            Assert.Contains("Button btn_end \"结果提交\" (disabled)", screen);
+
+            screen = phone.Run("tap btn_start");
+            Assert.Contains("Button btn_end \"结果提交\"\n", screen.Replace("\r", ""));
+            var task = Cloud.State.Find(Cloud.State.Table("patrolTasks"), "1");
+            Assert.Equal(1, (int)task["status"]);
+            Assert.False(string.IsNullOrEmpty((string)task["realStartTime"]));
+        }
     }
 }

@@ -52,5 +52,20 @@ namespace AgriIot.Tests
             Assert.IsType<AgriIot.Pages.Home.HomePage>(phone.CurrentPage);
             Assert.Equal("demo", ((Entry)Application.Current.MainPage.Navigation.NavigationStack[0].FindByName("entAccount")).Text);
         }
+    
+        [Fact]
+        public void LoggingOutEndsTheRememberedLogin()
+        {
+            var phone = StartPhone();
+            LogIn(phone, true);
+            phone.Run("tab 3");
+            Assert.IsType<MainTabbedPage>(Application.Current.MainPage.Navigation.NavigationStack.Last());
+            phone.Run("tap 退出登录");
+            Assert.IsType<LoginPage>(phone.CurrentPage);
+
+            phone = StartPhone();
+            phone.Run("wait 300");
+            Assert.IsType<LoginPage>(phone.CurrentPage);
+        }
     }
 }
