@@ -126,5 +126,51 @@ namespace AgriIot.Tests
             Assert.Equal(1, (int)task["status"]);
             Assert.False(string.IsNullOrEmpty((string)task["realStartTime"]));
         }
+    
+        [Fact]
+        public void AnLedBoardIsSwitchedOff()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 3");
+            phone.Run("tap LED大屏");
+            var screen = phone.Run("pick lvwDevices 0");
+            Assert.Contains("Label lblDeviceName \"大棚入口大屏\"", screen);
+            Assert.Contains("Switch swOnwork \"on\"", screen);
+
+            screen = phone.Run("toggle swOnwork");
+            Assert.Contains("TOAST 关机成功", screen);
+            Assert.Contains("Switch swOnwork \"off\"", screen);
+            Assert.Equal(0, (int)Cloud.State.Find(Cloud.State.Table("leds"), "1")["status"]);
+        }
+    
+        [Fact]
+        public void AnAlarmTriggerIsDisabled()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 3");
+            var screen = phone.Run("tap 预警设置");
+            Assert.Contains("[0] 高温报警 | [x] | 启用", screen);
+
+            screen = phone.Run("toggle lv_trigger 0");
+            Assert.Contains("[0] 高温报警 | [ ]", screen);
+            Assert.Equal(0, (int)Cloud.State.Find(Cloud.State.Table("triggers"), "tr1")["status"]);
+        }
+    
+        [Fact]
+        public void AnExpertIsBooked()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 4");
+            var screen = phone.Run("tap exp_order.png");
+            Assert.Contains("Label lbl_expert \"张教授\"", screen);
+
+            phone.Run("type editor_content 番茄叶片发黄，请上门指导");
+            screen = phone.Run("tap btnSave");
+            Assert.Contains("TOAST 已预约", screen);
+            Assert.Contains(Cloud.State.Table("orders").OfType<JsonObject>(), o => (string)o["content"] == "番茄叶片发黄，请上门指导");
+        }
     }
 }
