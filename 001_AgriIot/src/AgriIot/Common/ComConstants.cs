@@ -53,20 +53,17 @@ namespace AgriIot.Common
         };
 
         /// <summary>
-        /// 触发条件 1 温度大于 2 温度小于 3 土温大于 4 土温小于 5 湿度大于 6 湿度小于 7 干湿差大于 8 干温差小于 25 设备关 26 设备开
+        /// 触发条件 0 开关OFF 1 开关ON(控制点) 2 数值小于A 3 数值大于A 4 数值大于A且小于B 5 数值小于A或大于B 6 数值等于A(采集点)
         /// </summary>
         public static readonly Dictionary<int, ConditionName> DRANORO_Alarm_dictValues = new Dictionary<int, ConditionName>
         {
-            { 1, new ConditionName { Id = 1, Name = "温度大于" } },
-            { 2, new ConditionName { Id = 2, Name = "温度小于" } },
-            { 3, new ConditionName { Id = 3, Name = "土温大于" } },
-            { 4, new ConditionName { Id = 4, Name = "土温小于" } },
-            { 5, new ConditionName { Id = 5, Name = "湿度大于" } },
-            { 6, new ConditionName { Id = 6, Name = "湿度小于" } },
-            { 7, new ConditionName { Id = 7, Name = "干湿差大于" } },
-            { 8, new ConditionName { Id = 8, Name = "干湿差小于" } },
-            { 25, new ConditionName { Id = 25, Name = "设备关" } },
-            { 26, new ConditionName { Id = 26, Name = "设备开" } }
+            { 0, new ConditionName { Id = 0, Name = "开关OFF" } },
+            { 1, new ConditionName { Id = 1, Name = "开关ON" } },
+            { 2, new ConditionName { Id = 2, Name = "数值小于A" } },
+            { 3, new ConditionName { Id = 3, Name = "数值大于A" } },
+            { 4, new ConditionName { Id = 4, Name = "数值大于A且小于B" } },
+            { 5, new ConditionName { Id = 5, Name = "数值小于A或大于B" } },
+            { 6, new ConditionName { Id = 6, Name = "数值等于A" } }
         };
 
         /// <summary>

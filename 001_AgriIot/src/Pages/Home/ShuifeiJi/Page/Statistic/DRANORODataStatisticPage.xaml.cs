@@ -52,7 +52,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
         async void date_DateSelected(object sender, Xamarin.Forms.DateChangedEventArgs e)
         {
             if (Thread.VolatileRead(ref m_dataLoad) == 0) return;
-            await GetValveStatistics();
+            await RequestStatistics(m_selectIndex);
         }
 
         void IbtnBack_Click(object sender, EventArgs e)
@@ -186,7 +186,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
 
         void lv_trigger_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
-            var m = e.SelectedItem as DRANOROProgramStatistic;
+            var m = e.SelectedItem as DRANOROProgramStatisticModel;
             if (m != null)
             {
                 Navigation.PushAsync(new DRANOROProgramRecordPage(m_deviceId, m.Id));

@@ -4,8 +4,6 @@ using System.Linq;
 using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.DataLogic;
-using AgriIot.Pages.Dapush;
-using AgriIot.Pages.Home.Pumping;
 using AgriIot.Pages.Home.ShuifeiJi.ViewModel;
 using AgriIot.Serve;
 using AgriIot.Utils;
@@ -262,7 +260,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                     Result result = await ApiClient.GetInstance().DeleteWaterFertilizerCommonProgramAsync(m_deviceId, m_currentProgram.Id);
                     if (result.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();

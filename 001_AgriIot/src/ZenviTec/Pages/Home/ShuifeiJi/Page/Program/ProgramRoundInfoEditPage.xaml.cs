@@ -11,7 +11,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 {
     public partial class ProgramRoundInfoEditPage : ContentPage
     {
-        private async void RemovePoin_Tapped(object sender, System.EventArgs e)
+        private async void RemovePoin_Tapped(object sender, global::System.EventArgs e)
         {
             if (ApiClient.GetInstance().Level > 3)
             {
@@ -35,7 +35,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        private async void Delete_Program_Tapped(object sender, System.EventArgs e)
+        private async void Delete_Program_Tapped(object sender, global::System.EventArgs e)
         {
             if (ApiClient.GetInstance().Level > 3)
             {
@@ -50,7 +50,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                     Result result = await ApiClient.GetInstance().DeleteWaterFertilizerRoundingProgramAsync(m_deviceId, m_currentProgram.Id);
                     if (result.Status == 0)
                     {
-                        Device.BeginInvokeOnMainThread(() =>
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
                             m_parentReload.IsDataReUpdate = true;
                             Navigation.PopAsync();
@@ -69,7 +69,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             }
         }
 
-        private void AddOperation_Click(object sender, System.EventArgs e)
+        private void AddOperation_Click(object sender, global::System.EventArgs e)
         {
             Navigation.PushAsync(new AddProgramGroupPage(m_deviceId, m_currentProgram, m_roundGroupModels, m_parentReload));
         }

@@ -649,32 +649,5 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
                 DependencyService.Get<IKeyboardHelper>().HideKeyboard();
             }
         }
-
-        // 请求组数据
-        private async Task RequestRoudingGroups()
-        {
-            try
-            {
-                this.m_roundGroupModels.Clear();
-                ArrayResult<DRANORORoundingGroup> json = await ApiClient.GetInstance().GetDRANORORoundProgramGroupsAsync(this.m_deviceId, this.m_currentProgram.Id);
-                if (json.Status == 0 && json.Result != null)
-                {
-                    foreach (DRANORORoundingGroup item in json.Result)
-                    {
-                        this.m_roundGroupModels.Add(new DRANORORoundingGroupModel
-                        {
-                            Id = item.Id,
-                            Name = item.Name,
-                            OpenSpan = item.OpenSpan,
-                            ValvePoints = item.ValvePoints
-                        });
-                    }
-                }
-            }
-            catch
-            {
-                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
-            }
-        }
     }
 }
