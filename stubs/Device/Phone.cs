@@ -443,6 +443,7 @@ namespace AgriIot.Phone
                 case TextCell tc: return string.IsNullOrEmpty(tc.Detail) ? tc.Text : tc.Text + " / " + tc.Detail;
                 case Image img: return null;
                 case WebView w: return w.Source?.ToString();
+                case FormsVideoLibrary.VideoPlayer vp: return vp.Source?.ToString();
                 default:
                     if (e.GetType().Assembly != typeof(Element).Assembly && e is View)
                     {

@@ -408,18 +408,40 @@ namespace AgriIot.Server
                 lock (state.Lock)
                 {
                     var d = state.Find(state.Devices, id.ToString(CultureInfo.InvariantCulture));
-                    return d == null ? Fail("设备不存在") : Ok(JsonValue.Create(("8986" + string.Concat(((string)d["comCode"]).Select(c => (c % 10).ToString(CultureInfo.InvariantCulture)))).PadRight(20, '0')));
+                    return d == null ? Fail("设备不存在") : Ok(JsonValue.Create((string)d["simCard"]?["iccid"] ?? ("8986" + string.Concat(((string)d["comCode"]).Select(c => (c % 10).ToString(CultureInfo.InvariantCulture)))).PadRight(20, '0')));
                 }
             });
 
-            app.MapPut("/api/v1/gateways/{id:int}/restart", (int id, FarmState state) =>
-                Change(state, state.Devices, id.ToString(CultureInfo.InvariantCulture), "设备不存在", d =>
+            // 物联网卡流量（卡商接口的形状）：{agencyCode, iccid, sign}，按 iccid 给出设备的卡
+            app.MapPost("/facade/singleGprsInfoQueryIccid", async (HttpContext context, FarmState state) =>
+            {
+                var body = await ReadBody(context.Request);
+                var iccid = body == null ? null : Str(body, "iccid");
+                lock (state.Lock)
                 {
+                    var card = Rows(state.Devices).Select(d => d["simCard"] as JsonObject).FirstOrDefault(c => c != null && iccid != null && (string)c["iccid"] == iccid);
+                    if (card == null)
+                        return Json(new JsonObject { ["requestCode"] = "1", ["requestMsg"] = "物联网卡不存在" });
+                    var map = (JsonObject)card.DeepClone();
+                    map["remainGprs"] = Math.Max(0, (double)card["totalGprs"] - (double)card["useGprs"]);
+                    return Json(new JsonObject { ["requestCode"] = "0", ["requestMsg"] = "查询成功", ["resultMap"] = map });
+                }
+            });
+
+            // 重启成功的应答不带 msg（BasicInfoPage 在 Msg 为 null 时提示成功）
+            app.MapPut("/api/v1/gateways/{id:int}/restart", (int id, FarmState state) =>
+            {
+                lock (state.Lock)
+                {
+                    var d = state.Find(state.Devices, id.ToString(CultureInfo.InvariantCulture));
+                    if (d == null)
+                        return Fail("设备不存在");
                     if (((int)d["status"] & 1) == 1)
-                        return "设备不在线";
+                        return Fail("设备不在线");
                     d["lastTime"] = Now();
-                    return null;
-                }));
+                    return Json(new JsonObject { ["status"] = 0 });
+                }
+            });
 
             // TZ 子设备：所在网关、信号、电量
             app.MapGet("/api/v1/gateways/devices/{id:int}/device-info", (int id, FarmState state) =>
@@ -479,7 +501,7 @@ namespace AgriIot.Server
         }
 
         private static int[] FrePoints(JsonObject gateway) =>
-            gateway["frePoints"] is JsonArray a ? a.Select(n => (int)n).ToArray() : new[] { 470, 472, 474, 476 };
+            gateway["frePoints"] is JsonArray a ? a.Select(n => (int)n).ToArray() : new[] { 1, 5, 9, 13 };
 
         /// <summary>PUT api/v1/devices/{id}/{field}：JSON 或表单，change 返回拒绝原因或 null。</summary>
         private static void MapDeviceField(WebApplication app, string field, string required, Func<JsonObject, JsonObject, string> change)

@@ -15,7 +15,7 @@ namespace AgriIot.Server
         {
             var row = (JsonObject)e.DeepClone();
             row.Remove("cropIds");
-            row["strSex"] = (int)e["sex"] == 1 ? "男" : "女";
+            row["strSex"] = (int)e["sex"] == 0 ? "男" : "女";
             return row;
         }
 
@@ -137,7 +137,7 @@ namespace AgriIot.Server
                     })));
             });
 
-            // 当前生育期：指标带上点位的当前值，越出上下限为 1
+            // 当前生育期：指标带上点位的当前值，低于下限为 1，高于上限为 2
             app.MapGet("/api/edms/v1/plants/{id}/current-period", (string id, FarmState state) =>
             {
                 lock (state.Lock)
@@ -155,7 +155,7 @@ namespace AgriIot.Server
                         var value = Dbl(point?["value"]);
                         feature["value"] = Str(point?["value"]) ?? "";
                         feature["updateTime"] = Str(point?["updateTime"]) ?? "";
-                        feature["status"] = value < (double)f["low"] || value > (double)f["high"] ? 1 : 0;
+                        feature["status"] = value < (double)f["low"] ? 1 : value > (double)f["high"] ? 2 : 0;
                         return (JsonNode)feature;
                     }).ToArray());
                     return Ok(row);

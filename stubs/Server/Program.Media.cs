@@ -207,7 +207,10 @@ namespace AgriIot.Server
                     else
                     {
                         var nearest = Rows(state.Devices).OrderBy(d => Math.Pow((double)d["lng"] - lng, 2) + Math.Pow((double)d["lat"] - lat, 2)).FirstOrDefault();
-                        address = "河南省郑州市" + ((string)nearest?["address"] ?? "");
+                        // 保存过的安装地址已带省市
+                        address = (string)nearest?["address"] ?? "";
+                        if (!address.StartsWith("河南省郑州市", StringComparison.Ordinal))
+                            address = "河南省郑州市" + address;
                     }
                 }
                 return Json(new JsonObject

@@ -35,6 +35,10 @@ namespace AgriIot.Server
                 && (control == null || (control.Value ? (int)p["signalType"] == 0 && (int)p["rwMode"] == 1 : (int)p["signalType"] == 1)));
         }
 
+        /// <summary>子设备（deviceId 为 null 时所有设备）的阀门：可写的开关量点位。</summary>
+        private static IEnumerable<JsonObject> SubDeviceValves(FarmState state, int? deviceId) =>
+            Rows(state.Points).Where(p => (deviceId == null || (int)p["deviceId"] == deviceId) && (int)p["signalType"] == 0 && (int)p["rwMode"] == 1);
+
         /// <summary>GET：找到水肥机后由 read 给出结果（lock 内）。</summary>
         private static void MapWfGet(WebApplication app, string path, Func<FarmState, JsonObject, HttpRequest, IResult> read)
         {
@@ -193,16 +197,17 @@ namespace AgriIot.Server
 
             MapWfGet(app, "/host-devices", (state, m, r) => Ok(JsonValue.Create((long)m["hostDevice"])));
 
-            // 阀门点位（带流量）
+            // 阀门点位（带流量）：水肥机的阀门，或网关子设备的可写开关点位
             app.MapGet("/api/mqtt/v1/valves/{deviceId:int}/valve-points", (int deviceId, FarmState state) =>
             {
                 lock (state.Lock)
                 {
                     var machine = Machine(state, deviceId);
-                    if (machine == null)
-                        return Fail("水肥机不存在");
                     var device = state.Find(state.Devices, deviceId.ToString(CultureInfo.InvariantCulture));
-                    var rows = Part(machine, "valvePoints").OfType<JsonObject>().Select(v =>
+                    if (machine == null && device == null)
+                        return Fail("设备不存在");
+                    var valves = machine != null ? Part(machine, "valvePoints").OfType<JsonObject>() : SubDeviceValves(state, deviceId);
+                    var rows = valves.Select(v =>
                     {
                         var row = Pick(v, "id", "name", "register", "flow");
                         row["deviceCode"] = (string)device?["comCode"];
@@ -222,7 +227,8 @@ namespace AgriIot.Server
                     return Results.BadRequest();
                 lock (state.Lock)
                 {
-                    var valve = Rows(state.Table("waterFertilizers")).SelectMany(m => Part(m, "valvePoints").OfType<JsonObject>()).FirstOrDefault(v => (long)v["id"] == id);
+                    var valve = Rows(state.Table("waterFertilizers")).SelectMany(m => Part(m, "valvePoints").OfType<JsonObject>()).FirstOrDefault(v => (long)v["id"] == id)
+                        ?? SubDeviceValves(state, null).FirstOrDefault(p => (long)p["id"] == id);
                     if (valve == null)
                         return Fail("阀门不存在");
                     var flow = Dbl(body, "Flow");

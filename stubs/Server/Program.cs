@@ -78,9 +78,9 @@ namespace AgriIot.Server
         private static async Task CheckToken(HttpContext context, Func<Task> next)
         {
             var path = context.Request.Path;
-            // 第三方风格的接口（萤石开放平台、高德逆地理编码、虫情图片）和安装包下载不要令牌
+            // 第三方风格的接口（萤石开放平台、高德逆地理编码、虫情图片、物联网卡）和安装包下载不要令牌
             if (path.StartsWithSegments("/connect/token") || path.StartsWithSegments("/sim") || path.StartsWithSegments("/api/lapp") || path.StartsWithSegments("/files")
-                || path.StartsWithSegments("/v3") || path.StartsWithSegments("/pest") || path.StartsWithSegments("/ota"))
+                || path.StartsWithSegments("/v3") || path.StartsWithSegments("/pest") || path.StartsWithSegments("/ota") || path.StartsWithSegments("/facade"))
             {
                 await next();
                 return;
@@ -237,11 +237,13 @@ namespace AgriIot.Server
             return text == "1" ? true : text == "0" ? false : null;
         }
 
-        /// <summary>分组路径形如 "1,2,"：空路径为全部，否则取该分组及其下级。</summary>
+        /// <summary>分组路径形如 "1,2,"：空路径为全部，否则取该分组及其下级；页面也会写成筛选表达式（grouppath like'1,2,%'）。</summary>
         private static bool InGroup(JsonObject row, string groupPath)
         {
             if (string.IsNullOrWhiteSpace(groupPath))
                 return true;
+            if (System.Text.RegularExpressions.Regex.IsMatch(groupPath, @"\blike\b|[=<>]", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+                return Where(groupPath)(row);
             var path = Str(row["groupPath"]) ?? "";
             return path.StartsWith(groupPath.Trim(), StringComparison.Ordinal);
         }

@@ -317,7 +317,9 @@ namespace Xamarin.Forms
 
     public class ProgressBar : View
     {
-        public static readonly BindableProperty ProgressProperty = P.Make<ProgressBar, double>(nameof(Progress));
+        // kept between 0 and 1, as on a phone
+        public static readonly BindableProperty ProgressProperty = BindableProperty.Create(nameof(Progress), typeof(double), typeof(ProgressBar), 0.0,
+            coerceValue: (b, v) => Math.Min(1.0, Math.Max(0.0, (double)v)));
         public static readonly BindableProperty ProgressColorProperty = P.Make<ProgressBar, Color>(nameof(ProgressColor), Color.Default);
         public double Progress { get { return (double)GetValue(ProgressProperty); } set { SetValue(ProgressProperty, value); } }
         public Color ProgressColor { get { return (Color)GetValue(ProgressColorProperty); } set { SetValue(ProgressColorProperty, value); } }

@@ -494,9 +494,11 @@ namespace Xamarin.Forms.Internals
     {
         public static bool Tap(VisualElement target)
         {
+            // a view inside a disabled parent takes no touch
+            for (Element e = target; e != null; e = e.Parent)
+                if (e is VisualElement ve && !ve.IsEnabled) return false;
             for (Element e = target; e != null; e = e.Parent)
             {
-                if (e is VisualElement ve && (!ve.IsEnabled)) return false;
                 if (e is Button b) { b.SendClicked(); return true; }
                 if (e is ImageButton ib) { ib.SendClicked(); return true; }
                 if (e is View v)

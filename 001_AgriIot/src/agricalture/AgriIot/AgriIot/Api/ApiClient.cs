@@ -145,7 +145,7 @@ namespace AgriIot.Api
             {
                 mthreePartClient = new HttpClient(m_handler);
             }
-            var response = await mthreePartClient.PostAsync("https://iots.shingsou.com/facade/singleGprsInfoQueryIccid", new StringContent(jsonString));
+            var response = await mthreePartClient.PostAsync(ServerUrl("https://iots.shingsou.com/facade/singleGprsInfoQueryIccid"), new StringContent(jsonString));
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 var result = await response.Content.ReadAsStringAsync();
