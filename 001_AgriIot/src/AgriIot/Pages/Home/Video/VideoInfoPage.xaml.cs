@@ -1,3 +1,4 @@
+using AgriIot.Api;
 using AgriIot.Api.Models;
 using AgriIot.Serve;
 using Xamarin.Forms;
@@ -28,7 +29,7 @@ namespace AgriIot.Pages.Home.Video
         }
         #endregion
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
             BindingContext = m_video;
@@ -36,6 +37,12 @@ namespace AgriIot.Pages.Home.Video
             if (!string.IsNullOrEmpty(m_video.Url))
             {
                 videoView.Source = m_video.Url;
+            }
+            // 列表只带摄像机的部分信息(如更新时间)，详情从服务器取
+            var result = await ApiClient.GetInstance().GetCamerasInfoAsync(m_video.Id);
+            if (result.Status == 0 && result.Result != null)
+            {
+                BindingContext = result.Result;
             }
         }
 
