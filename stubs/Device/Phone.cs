@@ -397,6 +397,13 @@ namespace AgriIot.Phone
             // what the element's renderer shows in its native view (map markers and polygons, chart series, web page)
             if (e is VisualElement rv && Renderers.Of(rv) is Xamarin.Forms.Platform.Android.IVisualElementRenderer r)
                 foreach (var native in r.View.ScreenLines()) sb.Append(' ', depth * 2 + 2).AppendLine(native);
+            // a Microcharts chart view (SkiaSharp draws it, no renderer): its chart's entries, as a native chart's series
+            if (e is Microcharts.Forms.ChartView cv && cv.Chart != null)
+            {
+                var values = (cv.Chart.Entries ?? Enumerable.Empty<Microcharts.ChartEntry>()).Select(x => x.Value.ToString("0.##", CultureInfo.InvariantCulture)).ToList();
+                sb.Append(' ', depth * 2 + 2).Append("Series \"").Append(cv.Chart.GetType().Name).Append("\" (").Append(values.Count).Append(" points) ")
+                    .AppendLine(string.Join(" ", values.Count > 12 ? values.Take(6).Concat(new[] { "..." }).Concat(values.Skip(values.Count - 6)) : values));
+            }
             if (e is Label) return;
             foreach (var c in children) Print(sb, c, depth);
         }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -171,6 +173,43 @@ namespace AgriIot.Tests
             screen = phone.Run("tap btnSave");
             Assert.Contains("TOAST 已预约", screen);
             Assert.Contains(Cloud.State.Table("orders").OfType<JsonObject>(), o => (string)o["content"] == "番茄叶片发黄，请上门指导");
+        }
+    
+        [Fact]
+        public void AWaterTankValveIsSwitchedOnFromItsDeviceList()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 1");
+            phone.Run("pick kzl_type 4");
+            var screen = phone.Run("pick lvwPoints 0");
+            Assert.Contains("[3] 水罐液位 | 2.35m", screen);
+
+            // the valve's switch (under the busy indicator while the command runs) shows the state the cloud pushed
+            var valveOn = new Regex("Label \"补水阀\"\n(ActivityIndicator .*\n)?Switch \"on\"");
+            screen = phone.Run("tap sw_bushuifa").Replace("\r", "");
+            for (int i = 0; i < 20 && !valveOn.IsMatch(screen); i++)
+                screen = phone.Run("wait 100").Replace("\r", "");
+            Assert.Matches(valveOn, screen);
+            Assert.Equal("1", (string)Cloud.State.Find(Cloud.State.Points, "2013")["value"]);
+        }
+
+        [Fact]
+        public void ADeviceTypeListsItsDevicesAndARowChartsItsHistory()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 1");
+            var screen = phone.Run("pick cjl_type 2");
+            Assert.Contains("[0] 一号大棚HOBO记录仪 | 温度 | 23.4℃", screen);
+            Assert.Contains("[1] 二号大棚HOBO记录仪 | 温度 | 21.9℃", screen);
+
+            screen = phone.Run("pick lvwPoints 0");
+            var rows = (List<AgriIot.DataLogic.PointValue>)((Xamarin.Forms.ListView)phone.CurrentPage.FindByName("lvwData")).ItemsSource;
+            var chart = (Microcharts.Forms.ChartView)((AgriIot.Views.ChartView)phone.CurrentPage.FindByName("chartView")).Content;
+            Assert.NotEmpty(rows);
+            Assert.Equal(rows.Select(r => float.Parse(r.Value, CultureInfo.InvariantCulture)), chart.Chart.Entries.Select(e => e.Value));
+            Assert.Contains($"Series \"LineChart\" ({rows.Count} points)", screen);
         }
     }
 }

@@ -18,6 +18,11 @@ namespace AgriIot.Views
         public static readonly BindableProperty ChartDatasProperty = BindableProperty.Create(nameof(ChartDatas),
             typeof(List<SensorDataEntry>), typeof(ChartView));
 
+        public ChartView()
+        {
+            InitializeComponent();
+        }
+
         public string ChartTitle
         {
             get => (string)GetValue(ChartTitleProperty);

@@ -13,6 +13,15 @@ namespace AgriIot.Views
 			BackgroundColor = Color.FromRgb(231, 248, 237);
 		}
 
+		/// <summary>
+		/// 只读(不弹出键盘, 由 Focused 打开选择)
+		/// </summary>
+		public bool ReadOnly
+		{
+			get => IsReadOnly;
+			set => IsReadOnly = value;
+		}
+
 
 	}
 	public interface IGetRender{

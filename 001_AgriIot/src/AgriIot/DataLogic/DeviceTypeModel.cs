@@ -7,6 +7,10 @@ namespace AgriIot.DataLogic
     /// </summary>
     public class DeviceTypeModel : DeviceTypePointModel
     {
+        /// <summary>
+        /// 点位读写方式(0 只读)
+        /// </summary>
+        public int RwMode { get; set; }
     }
 
     /// <summary>

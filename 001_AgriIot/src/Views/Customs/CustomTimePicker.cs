@@ -54,5 +54,10 @@ namespace AgriIot.Views
             set => m_reciveTime = value;
         }
 
+        /// <summary>
+        ///     时间显示格式(如 HH:mm)
+        /// </summary>
+        public string Format { get; set; }
+
     }
 }

@@ -87,6 +87,22 @@ namespace AgriIot.DataLogic
         public int Store { get; set; }
 
         /// <summary>
+        /// 读写方式(RwMode)
+        /// </summary>
+        public enum enumRWMode
+        {
+            ro = 0
+        }
+
+        /// <summary>
+        /// 存储方式(Store): 开关量的存储
+        /// </summary>
+        public enum enumDeviceStore
+        {
+            Bool = 1
+        }
+
+        /// <summary>
         /// 排序
         /// </summary>
         public int OrderNo { get; set; }

@@ -205,7 +205,7 @@ namespace AgriIot.Pages.System
                                 }
                                 else
                                 {
-                                    if (value == 100)
+                                    if (value == 1)
                                     {
                                         ShowProgressView(false);
                                     }

@@ -102,6 +102,7 @@ namespace AgriIot.Pages.Home.Device
                                 DeviceType = point.DeviceType,
                                 ComCode = point.DeviceCode,
                                 SignalType = point.SignalType,
+                                RwMode = point.RwMode,
                                 TypeId = point.DeviceTypeId,
                                 Value = point.Value,
                                 Status = point.DeviceStatus,
@@ -168,7 +169,7 @@ namespace AgriIot.Pages.Home.Device
         {
             if (e.SelectedItem is DeviceTypeModel model)
             {
-                Navigation.PushAsync(new HistoricalDataPage(model.Id, model.Name, model.Unit));
+                Navigation.PushAsync(new HistoricalDataPage(model.PointId, model.Name, model.Unit));
             }
             lvwPoints.SelectedItem = null;
         }

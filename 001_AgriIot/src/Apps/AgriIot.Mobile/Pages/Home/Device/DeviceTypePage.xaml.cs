@@ -38,42 +38,4 @@ namespace AgriIot.Pages.Home.Device
             });
         }
     }
-
-
-    public class DeviceTypeTemplateSelector : DataTemplateSelector
-    {
-        public DataTemplate DigitalReadTemplate { get; set; }
-        public DataTemplate DigitalWriteTemplate { get; set; }
-        public DataTemplate AnalogReadTemplate { get; set; }
-        public DataTemplate RainFallTemplate { get; set; }
-
-        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
-        {
-
-
-            if (item is DeviceTypeModel info)
-            {
-
-                if (info.SignalType == IotSignalType.Digital)
-                {
-                    if (info.RwMode == RwModeEnum.Read)
-                    {
-                        return info.TypeId switch
-                        {
-                            (int)RainIotType.Rainfall => RainFallTemplate,
-                            _ => DigitalReadTemplate,
-
-
-                        };
-                    }
-                    return DigitalWriteTemplate;
-                }
-
-                return AnalogReadTemplate;
-
-            }
-
-            return AnalogReadTemplate;
-        }
-    }
 }
