@@ -188,6 +188,20 @@ namespace AgriIot.Server
                     return Json(Array(rows));
                 }
             });
+
+            // 重庆虫情平台（CQCB1）：某时段的拍照记录，{code, msg, data:[{imei, picUrl, photoTime 毫秒}]}
+            app.MapGet("/open/getTelemeterInterval", (string imei, string startAt, string endAt, FarmState state) =>
+            {
+                lock (state.Lock)
+                {
+                    var rows = Rows(state.Table("pestImages")).Where(p => (string)p["imei"] == imei && InRange((string)p["dataTime"], startAt, endAt))
+                        .OrderByDescending(p => (string)p["dataTime"], StringComparer.Ordinal).Select(p => (JsonNode)new JsonObject
+                        {
+                            ["imei"] = imei, ["picUrl"] = p["image"]?.DeepClone(), ["photoTime"] = new DateTimeOffset(ParseTime((string)p["dataTime"]).Value).ToUnixTimeMilliseconds()
+                        });
+                    return Json(new JsonObject { ["code"] = 200, ["msg"] = "success", ["data"] = new JsonArray(rows.ToArray()) });
+                }
+            });
             #endregion
 
             #region 逆地理编码（高德 v3 形状）

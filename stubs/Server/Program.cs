@@ -78,9 +78,9 @@ namespace AgriIot.Server
         private static async Task CheckToken(HttpContext context, Func<Task> next)
         {
             var path = context.Request.Path;
-            // 第三方风格的接口（萤石开放平台、高德逆地理编码、虫情图片、物联网卡）和安装包下载不要令牌
+            // 第三方风格的接口（萤石开放平台、高德逆地理编码、虫情图片、重庆虫情平台、物联网卡）和安装包下载不要令牌
             if (path.StartsWithSegments("/connect/token") || path.StartsWithSegments("/sim") || path.StartsWithSegments("/api/lapp") || path.StartsWithSegments("/files")
-                || path.StartsWithSegments("/v3") || path.StartsWithSegments("/pest") || path.StartsWithSegments("/ota") || path.StartsWithSegments("/facade"))
+                || path.StartsWithSegments("/v3") || path.StartsWithSegments("/pest") || path.StartsWithSegments("/open") || path.StartsWithSegments("/ota") || path.StartsWithSegments("/facade"))
             {
                 await next();
                 return;

@@ -209,9 +209,9 @@ namespace AgriIot.Api
             {
                 string username = "<username>";
                 string password = "<password>";
-                var response = await mthreePartClient.GetAsync(
+                var response = await mthreePartClient.GetAsync(ServerUrl(
                     "http://open.cdbeyond.com/open/getTelemeterInterval?startAt=" + start
-                    + "&endAt=" + end + "&imei=" + imei + "&username=" + username + "&password=" + password);
+                    + "&endAt=" + end + "&imei=" + imei + "&username=" + username + "&password=" + password));
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     var result = await response.Content.ReadAsStringAsync();
