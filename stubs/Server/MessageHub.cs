@@ -21,12 +21,13 @@ namespace AgriIot.Server
         }
 
         /// <summary>The app sets a point's value (a switch, a valve): 0 when done.</summary>
-        public async Task<int> SetValue(long id, string value)
+        public int SetValue(long id, string value)
         {
             var report = m_state.Report(id, value, DateTime.Now);
             if (report == null)
                 return InvalidValue;
-            await Push(m_hub, report);
+            // the device reports its new value after the command is answered, as a real one does
+            _ = Task.Delay(100).ContinueWith(_ => Push(m_hub, report));
             return Ok;
         }
 

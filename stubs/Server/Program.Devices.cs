@@ -7,6 +7,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.SignalR;
 
 namespace AgriIot.Server
 {
@@ -368,13 +369,31 @@ namespace AgriIot.Server
                 d["isNetwork"] = enabled;
                 return null;
             });
-            MapDeviceField(app, "auto-task", "Status", (d, body) =>
+            // 自动任务：设备收下任务后，按 autoTask.points（模式、参数1、参数2 的点位）上报新值，推送给 app
+            app.MapPut("/api/v1/devices/{id:int}/auto-task", async (int id, HttpContext context, FarmState state, IHubContext<MessageHub> hub) =>
             {
-                d["autoTask"] = new JsonObject
+                var body = await ReadInput(context.Request);
+                if (body == null || Field(body, "Status") == null)
+                    return Results.BadRequest();
+                var values = new[] { Int(body, "Status") ?? 0, Dbl(body, "Param1") ?? 0, Dbl(body, "Param2") ?? 0 };
+                JsonArray points = null;
+                var result = Change(state, state.Devices, id.ToString(CultureInfo.InvariantCulture), "设备不存在", d =>
                 {
-                    ["status"] = Int(body, "Status"), ["param1"] = Dbl(body, "Param1") ?? 0, ["param2"] = Dbl(body, "Param2") ?? 0, ["param3"] = Dbl(body, "Param3") ?? 0
-                };
-                return null;
+                    points = d["autoTask"]?["points"] as JsonArray;
+                    d["autoTask"] = new JsonObject
+                    {
+                        ["status"] = Int(body, "Status"), ["param1"] = Dbl(body, "Param1") ?? 0, ["param2"] = Dbl(body, "Param2") ?? 0, ["param3"] = Dbl(body, "Param3") ?? 0,
+                        ["points"] = points?.DeepClone()
+                    };
+                    return null;
+                });
+                for (int i = 0; points != null && i < points.Count && i < values.Length; i++)
+                {
+                    var report = state.Report((long)points[i], values[i].ToString(CultureInfo.InvariantCulture), DateTime.Now);
+                    if (report != null)
+                        await MessageHub.Push(hub, report);
+                }
+                return result;
             });
 
             // 删除设备及其点位

@@ -429,40 +429,24 @@ namespace AgriIot.DataLogic
     /// <summary>
     /// 阀门类设备(3个点位)
     /// </summary>
-    public class ZDFDeviceTypeList : DeviceTypeModel
+    public class ZDFDeviceTypeList : ThreeDeviceTypeList
     {
-        private string m_value3;
-        private string m_twoUpdateTime;
-
-        public long PointIdTwo { get; set; }
         public long PointIdThree { get; set; }
         public string PointName3 { get; set; }
-        public string Unit3 { get; set; }
 
-        public string Value3
+        public new string Value3
         {
-            get { return m_value3; }
+            get { return base.Value3; }
             set
             {
-                m_value3 = value;
-                OnPropertyChanged("Value3");
+                base.Value3 = value;
                 OnPropertyChanged("FullValue3");
             }
         }
 
         public string FullValue3
         {
-            get { return m_value3 + Unit3; }
-        }
-
-        public string TwoUpdateTime
-        {
-            get { return m_twoUpdateTime; }
-            set
-            {
-                m_twoUpdateTime = value;
-                OnPropertyChanged("TwoUpdateTime");
-            }
+            get { return FullValueThree; }
         }
     }
 

@@ -459,6 +459,7 @@ namespace AgriIot.DataLogic
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Value"));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BooleanValue"));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("FullValue"));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("FullValue3"));
             }
 
             get

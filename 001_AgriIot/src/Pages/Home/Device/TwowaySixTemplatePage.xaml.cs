@@ -134,21 +134,18 @@ namespace AgriIot.Pages.Home.Device
                         {
                             var temp = devices[i + 3];
                             item.PointName4 = temp.Name;
-                            item.ThreePointId = temp.Id;          
                             item.Value4 = temp.Value;
                         }
                         if (i + 4 < devices.Length)
                         {
                             var temp = devices[i + 4];
                             item.PointName5 = temp.Name;
-                            item.ThreePointId = temp.Id;
                             item.Value5 = temp.Value;
                         }
                         if (i + 5 < devices.Length)
                         {
                             var temp = devices[i + 5];
                             item.PointName6 = temp.Name;
-                            item.ThreePointId = temp.Id;
                             item.Value6 = temp.Value;
                         }
 

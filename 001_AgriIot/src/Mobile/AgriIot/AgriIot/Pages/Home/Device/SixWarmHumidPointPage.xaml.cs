@@ -63,7 +63,7 @@ namespace AgriIot.Pages.Device
 
                         try
                         {
-                            if (m_pointTionary.TryGetValue(model.DeviceId, out var point))
+                            if (m_pointTionary.TryGetValue(model.PointId, out var point))
                             {
                                 point.Value = model.Value;
 
