@@ -183,8 +183,8 @@ namespace AgriIot.Phone
                 if (!(hit is VisualElement v) || !Taps.Tap(v)) throw new InvalidOperationException("\"" + key + "\" does nothing when tapped");
                 return;
             }
-            // several elements with this name or text (a label and a list row's): the one that takes a tap
-            var e = PageNamed(key, VisibleElements().ToList()) ?? Topmost(VisibleElements().Where(x => (x.StyleId == key || TextOf(x) == key) && TakesTap(x)).ToList()) ?? Find(key);
+            // several elements with this name or text (a label and a list row's): the one that takes a tap or input
+            var e = PageNamed(key, VisibleElements().ToList()) ?? Topmost(VisibleElements().Where(x => (x.StyleId == key || TextOf(x) == key) && (TakesTap(x) || x is InputView)).ToList()) ?? Find(key);
             if (e is Span span)
             {
                 var taps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();

@@ -20,14 +20,18 @@ namespace AgriIot.Server
             m_hub = hub;
         }
 
-        /// <summary>The app sets a point's value (a switch, a valve): 0 when done.</summary>
-        public async Task<int> SetValue(long id, string value)
+        /// <summary>The app sets a point's value (a switch, a valve): 0 when done. The field's report of the new value follows the answer, as a device's does.</summary>
+        public Task<int> SetValue(long id, string value)
         {
             var report = m_state.Report(id, value, DateTime.Now);
             if (report == null)
-                return InvalidValue;
-            await Push(m_hub, report);
-            return Ok;
+                return Task.FromResult(InvalidValue);
+            _ = Task.Run(async () =>
+            {
+                await Task.Delay(100);
+                await Push(m_hub, report);
+            });
+            return Task.FromResult(Ok);
         }
 
         /// <summary>Sends the point's new value, the land status it changed and the alarm it raised, to every connected app (as JSON strings).</summary>
