@@ -154,7 +154,7 @@ namespace AgriIot.Pages.Home.Device
         private bool CheckCurrentState(bool bcheckHandleAuto)
         {
             bool ret = false;
-            WenshiDapeng1Model download = BindingContext as WenshiDapeng1Model;
+            DantongdaoShuifeijiModel download = BindingContext as DantongdaoShuifeijiModel;
             if (download != null)
             {
                 List<PointDataModel> list = download.NormalModel;
@@ -304,7 +304,7 @@ namespace AgriIot.Pages.Home.Device
             Grid btn = sender as Grid;
             if (btn != null)
             {
-                WenshiDapeng1Model item = btn.BindingContext as WenshiDapeng1Model;
+                DantongdaoShuifeijiModel item = btn.BindingContext as DantongdaoShuifeijiModel;
                 if (item != null)
                 {
                     PointDataModel model = null;
