@@ -6,18 +6,6 @@ namespace AgriIot.Tests
     /// <summary>The device type pages of the 设备 tab and the device page that the lists open by default.</summary>
     public class DevicePagesATests : PhoneTest
     {
-        /// <summary>The row of list that shows text.</summary>
-        static string Row(string screen, string list, string text) =>
-            Regex.Match(screen.Substring(screen.IndexOf(list)), @"\[(\d+)\] " + Regex.Escape(text) + " ").Groups[1].Value;
-
-        static string WaitFor(Phone.Phone phone, string text)
-        {
-            var screen = phone.Run("show");
-            for (int i = 0; i < 20 && !screen.Contains(text); i++)
-                screen = phone.Run("wait 100");
-            return screen;
-        }
-
         [Fact]
         public void ReadingsShowLiveOnTheTypePagesOfOneTwoAndThreePoints()
         {

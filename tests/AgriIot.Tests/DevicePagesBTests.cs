@@ -6,21 +6,12 @@ namespace AgriIot.Tests
     /// <summary>The device pages of the 设备 tab's type rows (controllers, sensors, auto tasks), reached from the start.</summary>
     public class DevicePagesBTests : PhoneTest
     {
-        static string WaitFor(Phone.Phone phone, string text)
-        {
-            var screen = phone.Run("show");
-            for (int i = 0; i < 30 && !screen.Contains(text); i++)
-                screen = phone.Run("wait 100");
-            return screen;
-        }
-
         [Fact]
         public void ADoubleControllerIsSwitchedFromItsPointsPageAndAnOfflineOneIsRefused()
         {
             var phone = StartPhone();
             LoginTests.LogIn(phone, false);
-            phone.Run("tab 1");
-            phone.Run("pick kzl_type 1");
+            OpenTypeRow(phone, "kzl_type", "双路控制");
             var screen = phone.Run("pick lvwPoints 0");
             Assert.Contains("Label lblTitle \"温室双路控制器\"", screen);
             screen = phone.Run("toggle lvwPoints 5");
@@ -40,8 +31,7 @@ namespace AgriIot.Tests
         {
             var phone = StartPhone();
             LoginTests.LogIn(phone, false);
-            phone.Run("tab 1");
-            var screen = phone.Run("pick kzl_type 8");
+            var screen = OpenTypeRow(phone, "kzl_type", "智能安防设备");
             Assert.Contains("果园智能安防 | AF-0001 | 强 | on | 烟雾浓度 | 12ppm", screen);
 
             phone.Run("toggle lvwPoints 0");
@@ -54,13 +44,12 @@ namespace AgriIot.Tests
         {
             var phone = StartPhone();
             LoginTests.LogIn(phone, false);
-            phone.Run("tab 1");
-            phone.Run("pick kzl_type 6");
+            OpenTypeRow(phone, "kzl_type", "强双向电磁阀控制器");
             AlarmPushTests.Report(3515, "75");
             Assert.Contains("1路开度 | 75%", WaitFor(phone, "1路开度 | 75%"));
 
             phone.Run("back");
-            phone.Run("pick cjl_type 3");
+            OpenTypeRow(phone, "cjl_type", "六合一传感器");
             var screen = phone.Run("pick lvwPoints 0");
             Assert.Contains("[0] 1层 | 62%RH/23.1℃", screen);
             AlarmPushTests.Report(3522, "55");
@@ -77,8 +66,7 @@ namespace AgriIot.Tests
         {
             var phone = StartPhone();
             LoginTests.LogIn(phone, false);
-            phone.Run("tab 1");
-            var screen = phone.Run("pick kzl_type 10");
+            var screen = OpenTypeRow(phone, "kzl_type", "六路控制+二路采集");
             Assert.Contains("[0] 一号大棚加湿控制器 | DP-0001 | off | 58%RH | ", screen);
 
             phone.Run("tap 上限");

@@ -6,20 +6,6 @@ namespace AgriIot.Tests
     /// <summary>The pages of gateways, weather stations, toilets, switch testers, insect lamps and pest monitors, opened from the device tab as a user does it.</summary>
     public class DevicePagesCTests : PhoneTest
     {
-        /// <summary>Opens the device tab's type row that shows this name.</summary>
-        static string OpenTypeRow(Phone.Phone phone, string list, string name)
-        {
-            var screen = phone.Run("tab 1");
-            return phone.Run($"pick {list} {Regex.Match(screen, $@"\[(\d+)\] {name} \|").Groups[1].Value}");
-        }
-
-        static string WaitFor(Phone.Phone phone, string text, string screen)
-        {
-            for (int i = 0; i < 20 && !screen.Contains(text); i++)
-                screen = phone.Run("wait 100");
-            return screen;
-        }
-
         [Fact]
         public void ASubGatewayOpensFromItsGatewayAndListsItsDevice()
         {
@@ -115,7 +101,7 @@ namespace AgriIot.Tests
             AlarmPushTests.Report(4052, "26.1");
             try
             {
-                Assert.Contains("温度 | 26.1℃", WaitFor(phone, "26.1℃", screen));
+                Assert.Contains("温度 | 26.1℃", WaitFor(phone, "26.1℃"));
             }
             finally
             {

@@ -7,13 +7,6 @@ namespace AgriIot.Tests
     {
         static string Value(string pointId) => (string)Cloud.State.Find(Cloud.State.Points, pointId)["value"];
 
-        static string WaitFor(Phone.Phone phone, string text, string screen)
-        {
-            for (int i = 0; i < 20 && !screen.Replace("\r", "").Contains(text); i++)
-                screen = phone.Run("wait 100");
-            return screen;
-        }
-
         [Fact]
         public void EachCabinetModelOpensItsPageAndTheGreenhouseRefusesCurtainsInAutoMode()
         {
@@ -100,8 +93,8 @@ namespace AgriIot.Tests
             LoginTests.LogIn(phone, false);
             phone.Run("pick land_regions 0");
             var screen = phone.Run("pick sub_regions 2");
-            Assert.Contains("[0] 主泵(果园老式水肥机)", screen);
-            Assert.Contains("ALERT : 设备离线，禁止操作", phone.Run("toggle lvw_devices 0"));
+            var row = Row(screen, "lvw_devices", "主泵(果园老式水肥机)");
+            Assert.Contains("ALERT : 设备离线，禁止操作", phone.Run("toggle lvw_devices " + row));
             phone.Run("answer 确定");
             Assert.Equal("0", Value("4641"));
         }

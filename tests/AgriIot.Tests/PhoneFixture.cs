@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using AgriIot.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -48,6 +49,23 @@ namespace AgriIot.Tests
         {
             SwitchOff();
             return AgriIot.Phone.Phone.Start();
+        }
+
+        /// <summary>The number of the row of list that shows text.</summary>
+        protected static string Row(string screen, string list, string text) =>
+            Regex.Match(screen.Substring(screen.IndexOf(list)), @"\[(\d+)\] " + Regex.Escape(text) + " ").Groups[1].Value;
+
+        /// <summary>Opens the device tab's type row of list that shows name.</summary>
+        protected static string OpenTypeRow(Phone.Phone phone, string list, string name) =>
+            phone.Run($"pick {list} {Row(phone.Run("tab 1"), list, name)}");
+
+        /// <summary>The screen (after the one given) once it shows text, or after 3 s.</summary>
+        protected static string WaitFor(Phone.Phone phone, string text, string screen = null)
+        {
+            screen = screen ?? phone.Run("show");
+            for (int i = 0; i < 30 && !screen.Replace("\r", "").Contains(text); i++)
+                screen = phone.Run("wait 100");
+            return screen;
         }
 
         // the phone is switched off: its app's live connection to the cloud ends with it
