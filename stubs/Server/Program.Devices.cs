@@ -427,7 +427,7 @@ namespace AgriIot.Server
                 lock (state.Lock)
                 {
                     var d = state.Find(state.Devices, id.ToString(CultureInfo.InvariantCulture));
-                    return d == null ? Fail("设备不存在") : Ok(JsonValue.Create((string)d["simCard"]?["iccid"] ?? ("8986" + string.Concat(((string)d["comCode"]).Select(c => (c % 10).ToString(CultureInfo.InvariantCulture)))).PadRight(20, '0')));
+                    return d == null ? Fail("设备不存在") : Ok(JsonValue.Create((string)d["simCard"]?["iccid"]));
                 }
             });
 
@@ -470,12 +470,13 @@ namespace AgriIot.Server
                     var d = state.Find(state.Devices, id.ToString(CultureInfo.InvariantCulture));
                     if (d == null)
                         return Fail("设备不存在");
-                    var gateway = Rows(state.Devices).FirstOrDefault(g => (string)g["comCode"] == (string)d["pComCode"]);
-                    return Ok(new JsonObject
-                    {
-                        ["isOnline"] = ((int)d["status"] & 1) == 0, ["gatewayMac"] = (string)gateway?["comCode"] ?? "", ["frePoint"] = (int?)gateway?["frePoints"]?[0] ?? 470,
-                        ["signal"] = (int)d["signal"], ["channel"] = 1, ["power"] = (int)d["power"], ["version"] = "V1.2.0", ["temperature"] = 26.5
-                    });
+                    if (d["tzInfo"] is not JsonObject info)
+                        return Fail("设备不是子设备");
+                    var row = (JsonObject)info.DeepClone();
+                    row["isOnline"] = ((int)d["status"] & 1) == 0;
+                    row["gatewayMac"] = (string)d["pComCode"];
+                    row["signal"] = (int)d["signal"];
+                    return Ok(row);
                 }
             });
 
@@ -486,11 +487,12 @@ namespace AgriIot.Server
                     var d = state.Find(state.Devices, id.ToString(CultureInfo.InvariantCulture));
                     if (d == null)
                         return Fail("设备不存在");
-                    var fre = FrePoints(d);
+                    if (d["frePoints"] is not JsonArray fre)
+                        return Fail("设备不是网关");
                     return Ok(new JsonObject
                     {
-                        ["isOnline"] = ((int)d["status"] & 1) == 0, ["frePoint1"] = fre[0], ["frePoint2"] = fre[1], ["frePoint3"] = fre[2], ["frePoint4"] = fre[3],
-                        ["version"] = "V2.0.3", ["netCard"] = "89860000000000000001"
+                        ["isOnline"] = ((int)d["status"] & 1) == 0, ["frePoint1"] = (int)fre[0], ["frePoint2"] = (int)fre[1], ["frePoint3"] = (int)fre[2], ["frePoint4"] = (int)fre[3],
+                        ["version"] = (string)d["version"], ["netCard"] = (string)d["simCard"]?["iccid"]
                     });
                 }
             });
@@ -518,9 +520,6 @@ namespace AgriIot.Server
             });
             #endregion
         }
-
-        private static int[] FrePoints(JsonObject gateway) =>
-            gateway["frePoints"] is JsonArray a ? a.Select(n => (int)n).ToArray() : new[] { 1, 5, 9, 13 };
 
         /// <summary>PUT api/v1/devices/{id}/{field}：JSON 或表单，change 返回拒绝原因或 null。</summary>
         private static void MapDeviceField(WebApplication app, string field, string required, Func<JsonObject, JsonObject, string> change)

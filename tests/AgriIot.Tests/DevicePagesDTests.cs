@@ -14,6 +14,9 @@ namespace AgriIot.Tests
             LoginTests.LogIn(phone, false);
             phone.Run("tab 1");
             phone.Run("tap plc_type");
+            // 运行状态 (PLC point 1017) at 1 shows on
+            Assert.Contains("[0] 1 | on", phone.Run("pick lvwDevices 0"));
+            phone.Run("back");
             foreach (var (row, page) in new[] { (2, "SXWenShiDaPeng2Page"), (3, "ChuShuiGuanPage"), (4, "HBTelnelorGongshuiPage") })
             {
                 Assert.Contains("== " + page, phone.Run($"pick lvwDevices {row}"));

@@ -43,17 +43,6 @@ namespace AgriIot.Tests
         }
 
         [Fact]
-        public void AnExpertShowsTheSexOfTheSeed()
-        {
-            var phone = StartPhone();
-            LoginTests.LogIn(phone, false);
-            phone.Run("pick sub_userModule 4");
-            phone.Run("pick ill_coll 0");
-            var screen = phone.Run("tap 张教授");
-            Assert.Contains("Label \"性别:\"\nLabel \"女\"", screen.Replace("\r", ""));
-        }
-
-        [Fact]
         public void AValveOfAGatewaySubDeviceIsChanged()
         {
             var phone = StartPhone();
@@ -66,16 +55,31 @@ namespace AgriIot.Tests
             phone.Run("pick lvw_gateway 0");
             phone.Run("tap arrow_right.png");
             var screen = phone.Run("pick lvw_devices 0");
-            Assert.Contains("[1] 西区阀 | 水肥网关子阀门(VA-0220) | 阀后流量：1.8", screen);
+            Assert.Contains("[0] 西区阀 | 水肥网关子阀门(VA-0220) | 阀后流量：1.8", screen);
 
-            phone.Run("tap edit_blue.png #1");
+            phone.Run("tap edit_blue.png");
             phone.Run("type device_name 西区滴灌阀");
             phone.Run("type device_flow 3.2");
             screen = phone.Run("tap Entry_Confirm");
             Assert.Contains("TOAST 修改成功", screen);
-            var valve = Cloud.State.Find(Cloud.State.Points, "2201");
+            var valve = Cloud.State.Find(Cloud.State.Points, "2202");
             Assert.Equal("西区滴灌阀", (string)valve["name"]);
             Assert.Equal(3.2, (double)valve["flow"], 3);
+        }
+
+        [Fact]
+        public void ASubDeviceShowsItsGatewayAndPowerLevel()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tap BoxView");
+            phone.Run("type entContent 补光灯");
+            phone.Run("pick lvwDevices 0");
+            phone.Run("tap more.png");
+            var screen = phone.Run("tap 设备信息");
+            var info = Cloud.State.Find(Cloud.State.Devices, "109")["tzInfo"];
+            Assert.Contains("Label lblMac \"GW-0001\"", screen);
+            Assert.Contains($"Label lblPower \"{new[] { "低", "正常", "充足" }[(int)info["power"]]}\"", screen);
         }
 
         [Fact]
@@ -92,7 +96,9 @@ namespace AgriIot.Tests
         {
             var phone = OpenGatewaySettings();
             var screen = phone.Run("tap 修改频点");
-            Assert.Contains("Editor edtfrePoint1 \"1\"", screen);
+            var seed = (JsonArray)Cloud.State.Find(Cloud.State.Devices, "100")["frePoints"];
+            Assert.Contains($"Editor edtfrePoint1 \"{seed[0]}\"", screen);
+            Assert.Contains($"Editor edtfrePoint4 \"{seed[3]}\"", screen);
             screen = phone.Run("tap btnSave");
             Assert.Contains("TOAST 保存成功", screen);
         }

@@ -50,6 +50,29 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void AGatewaySubValveIsSwitchedFromTheMachinesDeviceManagement()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 1");
+            phone.Run("tap dranoro_type");
+            phone.Run("pick lvwDevices 0");
+            var screen = phone.Run("tap 设备管理");
+            Assert.Contains("[1] 水肥网关子阀门 | VA-0220 | 强 | ", screen);
+            try
+            {
+                phone.Run("toggle lvw_devices 1");
+                for (int i = 0; i < 20 && (string)Cloud.State.Find(Cloud.State.Points, "2202")["value"] != "1"; i++)
+                    phone.Run("wait 100");
+                Assert.Equal("1", (string)Cloud.State.Find(Cloud.State.Points, "2202")["value"]);
+            }
+            finally
+            {
+                AlarmPushTests.Report(2202, "0");
+            }
+        }
+
+        [Fact]
         public void AWaterFertilizerProgramIsStarted()
         {
             var phone = StartPhone();
@@ -79,7 +102,8 @@ namespace AgriIot.Tests
             AlarmPushTests.Report(1004, "33.5");
             for (int i = 0; i < 20 && !screen.Contains("土壤湿度 | 33.5%"); i++)
                 screen = phone.Run("wait 100");
-            Assert.Contains("土壤湿度 | 33.5%", screen);
+            // each row holds the four points of its own device
+            Assert.Matches(@"\[0\] .* 一号大棚土壤墒情 .* 土壤湿度 \| 33.5% \| 土壤温度 \| 18.2℃ \| 土壤电导率 \| 0.48mS/cm \| 土壤PH \| 6.5\r?\n", screen);
         }
 
         [Fact]

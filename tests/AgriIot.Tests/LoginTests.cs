@@ -51,6 +51,14 @@ namespace AgriIot.Tests
             phone.Run("wait 300");
             Assert.IsType<AgriIot.Pages.Home.HomePage>(phone.CurrentPage);
             Assert.Equal("demo", ((Entry)Application.Current.MainPage.Navigation.NavigationStack[0].FindByName("entAccount")).Text);
+
+            // unticked at the next login: the start after it stays on the login page
+            phone.Run("back");
+            phone.Run("toggle chkRememberPassword");
+            phone.Run("tap 登录");
+            phone = StartPhone();
+            phone.Run("wait 300");
+            Assert.IsType<LoginPage>(phone.CurrentPage);
         }
     
         [Fact]

@@ -56,6 +56,7 @@ namespace AgriIot.Views
                 }
             }
             ChartDatas = datas;
+            chartView.Chart = new LineChart() { Entries = datas };
         }
 
         /// <summary>
@@ -76,6 +77,7 @@ namespace AgriIot.Views
                 }
             }
             ChartDatas = datas;
+            chartView.Chart = new LineChart() { Entries = datas };
         }
 
         public System.Drawing.Color GetXamarinDrawingColor(int id)

@@ -109,6 +109,8 @@ namespace AgriIot.Pages
                         DependencyService.Get<IUserPreferences>().SetString("account", account);
                         await SaveRememberedPasswordAsync(password);
                     }
+                    else
+                        DependencyService.Get<IUserPreferences>().SetBoolean("remember", false);
                     CommonCache.GetInstance().Islogin = true;
                     indicator.IsRunning = false;
                     indicator.IsVisible = false;
