@@ -470,9 +470,8 @@ namespace AgriIot.Server
                     var d = state.Find(state.Devices, id.ToString(CultureInfo.InvariantCulture));
                     if (d == null)
                         return Fail("设备不存在");
-                    if (d["tzInfo"] is not JsonObject info)
-                        return Fail("设备不是子设备");
-                    var row = (JsonObject)info.DeepClone();
+                    // 设备上报的频点、通道、电量、版本、温度（未上报过的设备只有在线状态、网关和信号）
+                    var row = (JsonObject)d["tzInfo"]?.DeepClone() ?? new JsonObject();
                     row["isOnline"] = ((int)d["status"] & 1) == 0;
                     row["gatewayMac"] = (string)d["pComCode"];
                     row["signal"] = (int)d["signal"];
