@@ -390,7 +390,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
         {
             if (this.slider_view.IsVisible)
             {
-                this.m_sliderValue = Convert.ToInt32(value);
+                this.m_sliderValue = value;
                 this.lbl_slider.Text = (this.m_sliderValue * 100).ToString() + "%";
             }
         }
