@@ -75,7 +75,7 @@ namespace AgriIot.Pages.Home.Device
                         {
                             try
                             {
-                                if (m_dictionary.TryGetValue(model.PointId, out var point))
+                                if (m_dictionary.TryGetValue(model.PointId, out var point) || m_pointTionary.TryGetValue(model.PointId, out point))
                                 {
                                     point.Value = model.Value;
                                     point.UpdateTime = model.Time;
@@ -105,7 +105,7 @@ namespace AgriIot.Pages.Home.Device
                         {
                             try
                             {
-                                if (m_dictionary.TryGetValue(model.PointId, out var point))
+                                if (m_dictionary.TryGetValue(model.PointId, out var point) || m_pointTionary.TryGetValue(model.PointId, out point))
                                 {
                                     point.Value = model.Value.ToString();
                                     point.UpdateTime = model.Time;
@@ -372,10 +372,13 @@ namespace AgriIot.Pages.Home.Device
 
                                 cts.Token.Register(() =>
                                 {
-                                    m_tokenSources.TryRemove(point.Id, out var _);
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        m_tokenSources.TryRemove(point.Id, out var _);
 
-                                    point.Switching1 = false;
-                                    m_switchesNumber = true;
+                                        point.Switching1 = false;
+                                        m_switchesNumber = true;
+                                    });
                                 });
                             }
                             else
