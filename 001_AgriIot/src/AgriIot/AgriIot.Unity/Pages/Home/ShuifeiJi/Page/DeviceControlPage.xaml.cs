@@ -442,11 +442,11 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                         vm.OpenTimeDescription = false;
                         vm.ProtectionTitle = "";
                     }
-                    vm.ManualOverride = shuifeiJiModel.ObjectList[0].Hand == 0 ? false : true;
-                    vm.AirVolumeThreshold = shuifeiJiModel.ObjectList[0].AirVolumeThreshold;
+                    vm.ManualOverride = obj.Hand == 0 ? false : true;
+                    vm.AirVolumeThreshold = obj.AirVolumeThreshold;
 
-                    vm.AirVolumeInterval = shuifeiJiModel.ObjectList[0].AirVolumeInterval;
-                    if (shuifeiJiModel.ObjectList[0].DoorSwitch == 1)
+                    vm.AirVolumeInterval = obj.AirVolumeInterval;
+                    if (obj.DoorSwitch == 1)
                     {
                         vm.OutFall = true;
                     }
@@ -455,7 +455,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                         vm.OutFall = false;
                         vm.OutFallSelect = false;
                     }
-                    if (shuifeiJiModel.ObjectList[0].ControlType == 0)
+                    if (obj.ControlType == 0)
                     {
                         vm.ManualOverride = false;
                     }
@@ -464,12 +464,12 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                         vm.ManualOverride = true;
 
                     }
-                    vm.HasOpenTime = shuifeiJiModel.ObjectList[0].HasOpenTime;
-                    if (shuifeiJiModel.ObjectList[0].OpenTime > 0)
+                    vm.HasOpenTime = obj.HasOpenTime;
+                    if (obj.OpenTime > 0)
                     {
                         vm.TimingControl = true;
-                        vm.MendiangDesignatedTimeEnd = shuifeiJiModel.ObjectList[0].OpenTime.ToString() + ":" + shuifeiJiModel.ObjectList[0].OpenMinute.ToString();
-                        vm.MendiangDesignatedTime = shuifeiJiModel.ObjectList[0].CloseTime.ToString() + ":" + shuifeiJiModel.ObjectList[0].CloseMinute.ToString();
+                        vm.MendiangDesignatedTimeEnd = obj.OpenTime.ToString() + ":" + obj.OpenMinute.ToString();
+                        vm.MendiangDesignatedTime = obj.CloseTime.ToString() + ":" + obj.CloseMinute.ToString();
                     }
                     vm.UpdateTime = "最后更新:" + obj.UpdateTime;
 
