@@ -29,17 +29,23 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         }
 
 
+        private bool sliderResetting;
+
         private void SliderisOpen_ValueChanged(object sender, ValueChangedEventArgs e)
         {
+            if (sliderResetting) return;
             int value = (int)e.NewValue;
+            sliderResetting = true;
             if (value == 1)
             {
                 SliderisOpen.Value = 0;
+                sliderResetting = false;
                 updateStatus(DataList[isOpenSelectId] as JObject, 0);
             }
             else
             {
                 SliderisOpen.Value = 1;
+                sliderResetting = false;
                 updateStatus(DataList[isOpenSelectId] as JObject, 1);
             }
         }
@@ -143,7 +149,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                                     RevokePage.IsVisible = false;
                                 });
                             });
-                            CheckBox.IsChecked = !CheckBox.IsChecked;
+                            CheckBox.IsChecked = json.Value<int>("IsOpen") == 1;
                             CheckBox.TextColor = CheckBox.IsChecked ? Color.FromHex("#60B279") : Color.FromHex("#18BAB3");
                         });
                     }
@@ -172,15 +178,19 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void SliderChxk_ValueChanged(object sender, ValueChangedEventArgs e)
         {
+            if (sliderResetting) return;
             int value = (int)e.NewValue;
+            sliderResetting = true;
             if (value == 1)
             {
                 SliderChxk.Value = 0;
+                sliderResetting = false;
                 updateStatus(DataList[isOpenSelectId] as JObject, 0);
             }
             else
             {
                 SliderChxk.Value = 1;
+                sliderResetting = false;
                 updateStatus(DataList[isOpenSelectId] as JObject, 1);
             }
         }
@@ -316,11 +326,11 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void NullSliderOpen_Clicked(object sender, EventArgs e)
         {
-            SliderisOpen.IsVisible = false;
+            SliderinfoPage.IsVisible = false;
             SliderisOpen.WidthRequest = SliderView.Width + 30;
-            SliderisOpen.ScaleTo(0, 100).ContinueWith(task =>
+            SliderinfoPage.ScaleTo(0, 100).ContinueWith(task =>
             {
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => SliderisOpen.IsVisible = false);
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => SliderinfoPage.IsVisible = false);
             });
         }
 
