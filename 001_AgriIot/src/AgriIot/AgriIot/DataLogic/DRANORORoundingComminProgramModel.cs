@@ -319,7 +319,8 @@ namespace AgriIot.DataLogic
                 foreach (var titme in this.OpenTimes)
                 {
                     if ((otime >= titme && otime <= (titme + maxspan)) ||
-                        ((otime + span) >= titme && (otime + span <= titme + maxspan)))
+                        ((otime + span) >= titme && (otime + span <= titme + maxspan)) ||
+                        (otime <= titme && (otime + span) >= (titme + maxspan)))
                     {
                         return true;
                     }
