@@ -147,12 +147,14 @@ namespace AgriIot.Pages.Home
 
 		private void OffAlmLmt_Tapped(object sender, EventArgs e)
 		{// 采集周期
+			if (m_deviceInfo == null) return;
 			Navigation.PushAsync(new AcqCycleModifyPage(m_deviceId, m_deviceInfo.Cycle, this));
 		}
 
 
 		private void DeviceName_Tapped(object sender, EventArgs e)
 		{// 设备名称
+			if (m_deviceInfo == null) return;
 			Navigation.PushAsync(new NameModifyPage(m_deviceId, m_deviceInfo.Name, this));
 		}
 
@@ -208,10 +210,12 @@ namespace AgriIot.Pages.Home
 
 						};//结束
 
-
+						return true;
 					}
 
-					return true;
+					indicator.IsRunning = false;
+					wangka_indicator.IsRunning = false;
+					return false;
 				}
 				else
 				{//水肥机
@@ -238,8 +242,11 @@ namespace AgriIot.Pages.Home
                             Version=TzGatewayEx.Version,
                             NetCard=TzGatewayEx.NetCard
                         };
+						return true;
 					}
-					return true;
+					indicator.IsRunning = false;
+					wangka_indicator.IsRunning = false;
+					return false;
 
 
 				}
@@ -359,22 +366,30 @@ namespace AgriIot.Pages.Home
 		private async void gprs_info_Tapped(object sender, EventArgs e)
 		{
 			wangka_indicator.IsRunning = true;
-			if (m_deviceInfo.TypeId == 0)
-			{//水肥机
-				var result = await ApiClient.GetInstance().GetDeviceNetCardAsync(m_deviceId);
-				if (result.Status == 0)
-				{
-					string TheWangKaBiaoHao = result.Result;
-					if (!string.IsNullOrWhiteSpace(TheWangKaBiaoHao))
+			try
+			{
+				if (m_deviceInfo.TypeId == 0)
+				{//水肥机
+					var result = await ApiClient.GetInstance().GetDeviceNetCardAsync(m_deviceId);
+					if (result.Status == 0)
 					{
-						await Navigation.PushAsync(new GPRSDetailPage(TheWangKaBiaoHao));
+						string TheWangKaBiaoHao = result.Result;
+						if (!string.IsNullOrWhiteSpace(TheWangKaBiaoHao))
+						{
+							await Navigation.PushAsync(new GPRSDetailPage(TheWangKaBiaoHao));
+						}
+						else
+						{
+							DependencyService.Get<IMessage>().ShortAlert("物联网卡编号不存在");
+						}
 					}
-					else
-					{
-						DependencyService.Get<IMessage>().ShortAlert("物联网卡编号不存在");
-					}
+					wangka_indicator.IsRunning = false;
 				}
+			}
+			catch (Exception)
+			{
 				wangka_indicator.IsRunning = false;
+				DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
 			}
 		}
 
