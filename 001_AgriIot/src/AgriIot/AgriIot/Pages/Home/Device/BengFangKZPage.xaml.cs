@@ -43,6 +43,7 @@ namespace AgriIot.Pages.Home.Device
                     Factory = "1#皂化燃烧系统",
                     Items = Items
                 };
+                list.Add(switchLayout);
             }
 
             BindableLayout.SetItemsSource(Stack_Layout, list);
