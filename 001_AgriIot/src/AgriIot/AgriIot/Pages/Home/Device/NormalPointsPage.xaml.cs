@@ -183,7 +183,7 @@ namespace AgriIot.Pages.Home.Device
                     {
                         foreach (var point in devicePoint.Result)
                         {
-                            m_pointDataList.Add(new PointDataModel
+                            var pointData = new PointDataModel
                             {
                                 Id = point.Id,
                                 Name = point.Name,
@@ -194,7 +194,9 @@ namespace AgriIot.Pages.Home.Device
                                 Unit = point.Unit,
                                 UpdateTime = DateTime.TryParse(point.UpdateTime,
                                     out DateTime updateTime) ? updateTime.ToString("MM-dd HH:mm:ss") : "01-01 00:00:00"
-                            });
+                            };
+                            m_pointDataList.Add(pointData);
+                            m_dictionary[pointData.Id] = pointData;
                         }
                     }
                     this.CvwPoints.ItemsSource = this.m_pointDataList;
