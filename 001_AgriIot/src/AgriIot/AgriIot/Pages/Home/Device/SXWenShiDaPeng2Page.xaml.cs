@@ -64,10 +64,10 @@ namespace AgriIot.Pages.Home.Device
 		{
 			InitializeComponent();
 			///初始化組態
+			uid = controller.UID;
 			initConfiguration(controller);
 
 			lblTitle.Text = controller.Name;
-			uid = controller.UID;
 			param = "ValueOnDeck[" + controller.UID + "{0}].Value";
 			cus_wkview.IsVisible = false;
 			switch (controller.State)
@@ -564,9 +564,9 @@ namespace AgriIot.Pages.Home.Device
 			if (uid == "17469880205954")
 			{
 				//call_api_change
-				System.Threading.Thread.Sleep(5000);
+				await System.Threading.Tasks.Task.Delay(5000);
 				await call_api_change(uid, TurnControlValue.turnOn);
-				System.Threading.Thread.Sleep(1000);
+				await System.Threading.Tasks.Task.Delay(1000);
 				await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 				UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 			}
@@ -574,7 +574,7 @@ namespace AgriIot.Pages.Home.Device
 			{
 				//call_api_change
 				await call_api_change(uid, TurnControlValue.turnOn);
-				System.Threading.Thread.Sleep(1000);
+				await System.Threading.Tasks.Task.Delay(1000);
 				await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 				UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 			}
@@ -590,7 +590,7 @@ namespace AgriIot.Pages.Home.Device
 			await call_api_change(uid, TurnControlValue.turnBackwardWorkAll);
 			await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 			UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
-			System.Threading.Thread.Sleep(5000);
+			await System.Threading.Tasks.Task.Delay(5000);
 			await call_api_change(uid, TurnControlValue.turnBackwardRestAll);
 			await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOn);
 			UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
@@ -606,7 +606,7 @@ namespace AgriIot.Pages.Home.Device
 			{
 				//call_api_change
 				await call_api_change(uid, TurnControlValue.turnOn);
-				System.Threading.Thread.Sleep(1000);
+				await System.Threading.Tasks.Task.Delay(1000);
 				await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 				UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 			}
@@ -614,7 +614,7 @@ namespace AgriIot.Pages.Home.Device
 			{
 				//call_api_change
 				await call_api_change(uid, TurnControlValue.turnOn);
-				System.Threading.Thread.Sleep(1000);
+				await System.Threading.Tasks.Task.Delay(1000);
 				await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 				UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 			}
@@ -630,7 +630,7 @@ namespace AgriIot.Pages.Home.Device
 			await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 			UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 
-			System.Threading.Thread.Sleep(5000);
+			await System.Threading.Tasks.Task.Delay(5000);
 			await call_api_change(uid, TurnControlValue.turnBackwardRestAll);
 			await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOn);
 			UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
@@ -646,7 +646,7 @@ namespace AgriIot.Pages.Home.Device
 			{
 				//call_api_change
 				await call_api_change(uid, TurnControlValue.turnOn);
-				System.Threading.Thread.Sleep(1000);
+				await System.Threading.Tasks.Task.Delay(1000);
 				await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 				UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 			}
@@ -654,7 +654,7 @@ namespace AgriIot.Pages.Home.Device
 			{
 				//call_api_change
 				await call_api_change(uid, TurnControlValue.turnOn);
-				System.Threading.Thread.Sleep(1000);
+				await System.Threading.Tasks.Task.Delay(1000);
 				await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 				UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 			}
@@ -670,7 +670,7 @@ namespace AgriIot.Pages.Home.Device
 			await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOff);
 			UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
 
-			System.Threading.Thread.Sleep(5000);
+			await System.Threading.Tasks.Task.Delay(5000);
 			await call_api_change(uid, TurnControlValue.turnBackwardRestAll);
 			await call_api_change_timeAutune(timeAutuneId, TurnControlValue.turnOn);
 			UtilityService.ChangeAutomationDay(timeAutuneId, autotime, LoginInfo.Instance.UserInfo.token);
@@ -719,7 +719,7 @@ namespace AgriIot.Pages.Home.Device
 				else
 				{
 					await LoginInfo.Instance.SignalRclient.InvokeAsync("InspectClient", HomeDevicePage.InspectInfoUid);
-					call_signalR();
+					if (++num < 5) call_signalR();
 				}
 			});
 		}
@@ -731,7 +731,7 @@ namespace AgriIot.Pages.Home.Device
 		/// <param name="value">1.開啟=》91/關閉=》92</param>
 		public async System.Threading.Tasks.Task call_api_change(string uid, string value)
 		{
-			Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
+			await Xamarin.Forms.Device.InvokeOnMainThreadAsync(async () =>
 		   {
 			   LoadingHelper.HideLoading();
 			   if (IsBusy)
