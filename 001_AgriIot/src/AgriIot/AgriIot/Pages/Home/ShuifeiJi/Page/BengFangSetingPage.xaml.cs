@@ -224,8 +224,10 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 IsClicking = true;
                 Task.Factory.StartNew(async () =>
                 {
-                    while (true)
+                    while (boo && Parent != null)
                     {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
                         // 执行比较耗时的UI操作  操作
                         if (item_datas != null && item_datas.Count > 0)
                         {
@@ -242,6 +244,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                             }
                         }
                         lvwPoints.ItemsSource = item_datas;
+                        });
 
                         await Task.Delay(1000);
                     }
@@ -291,6 +294,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
         private void _Entry_Cancel_Clicked(object sender, EventArgs e)
         {
             pop_view.IsVisible = false;
+            CacheSource.Clear();
 
         }
         LoginModel loginModel = new LoginModel();
@@ -349,7 +353,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 int idx = 0;
                 for (int i = 0; i < _points.Count; i++)
                 {
-                    if (TempData.name.Contains(_points[i].name))
+                    if (_points[i].name != null && TempData.name.Contains(_points[i].name))
                     {
                         idx = i;
                         break;
@@ -415,6 +419,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 {
                     App.Current.MainPage.DisplayAlert("Heading", "The Data Is Incorrect", "OK");
                 }
+                CacheSource.Clear();
                 this.pop_view.IsVisible = false;
                 IsAtBenfang = false;
                 SendTimeInfo.ClearValue();
