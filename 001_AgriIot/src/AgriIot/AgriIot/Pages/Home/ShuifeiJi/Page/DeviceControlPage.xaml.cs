@@ -189,7 +189,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             }
             var item = (Lands)e.CurrentSelection[0];
             listview.ItemsSource = new List<object>();
-            var responder = await HttpUnity.GetData<List<object>>("selectDevice", HttpParameter.Get().Add("lands", item.LandID));
+            var responder = await HttpUnity.GetData<List<Dictionary<string, object>>>("selectDevice", HttpParameter.Get().Add("lands", item.LandID));
 
             var datas = await HttpUnity.GetData<DeviceControlGroupModel>("GetDeviceData", HttpParameter.Get().Add("userId", ApiConfig.userId));
             Dictionary<string, object> dic = new Dictionary<string, object>();
@@ -197,7 +197,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             dic.Add("dev_info", datas.result.dev_info);
             datas.result.dataLists = dic;
 
-            listview.ItemsSource = datas?.result?.dataLists;
+            listview.ItemsSource = responder?.result;
         }
 
         private async void DeleteBtn_Clicked(object sender, EventArgs e)
