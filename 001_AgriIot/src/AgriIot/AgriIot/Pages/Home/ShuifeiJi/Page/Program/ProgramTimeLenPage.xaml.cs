@@ -48,6 +48,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                         SeepSpan = item.SeepSpan,
                         CycleRun = item.CycleRun
                     });
+                    m_finalSelectDicControlPoint.TryAdd(item.DeviceCode + "," + item.Register, null);
                 }
             }
         }
