@@ -493,7 +493,7 @@ namespace AgriIot.Pages.Map
 
         private void ConditionListview_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var states = (IList<PointState>)more_point_listview.ItemsSource;
+            var states = (IList<PointState>)condition_listview.ItemsSource;
             foreach (var item in states)
             {
                 item.IsSelected = item.Status == ((PointState)e.SelectedItem).Status;
