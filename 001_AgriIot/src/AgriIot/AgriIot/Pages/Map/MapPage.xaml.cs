@@ -226,6 +226,7 @@ namespace AgriIot.Pages.Map
                 {
                     if (result.Result != null)
                     {
+                        m_root.Clear();
                         foreach (var item in result.Result)
                         {
                             DevGroup group = new DevGroup(item);
