@@ -249,7 +249,7 @@ namespace AgriIot.Pages.System.Timing
             int i;
             for ( i = 1; i < timeSpans.Count; i++)
             {
-                if (timeSpans[i].TotalMinutes <= timeEndSpans[i - 1].TotalMinutes)
+                if (timeSpans[0].TotalMinutes <= timeEndSpans[i].TotalMinutes && timeSpans[i].TotalMinutes <= timeEndSpans[0].TotalMinutes)
                 {
                     DependencyService.Get<IMessage>().ShortAlert("时间端冲突，请重新选择");
                     return;
