@@ -29,6 +29,7 @@ namespace AgriIot.Pages.System.Trigger
                 new BindingDataModel { Name="云端数据阈值", Value=4 },
                 new BindingDataModel { Name="命令下发失败", Value=5 }
             };
+            condition_listview.ItemsSource = condition;
             lbl_condition.GestureRecognizers.Add(new ModifiedTapGestureRecognizer()
             {
                 Command = new Command(() =>
@@ -80,7 +81,7 @@ namespace AgriIot.Pages.System.Trigger
             }
             else
             {
-                actions.MobilePhones.Add(lvw_liaison.ItemsSource.Cast<BindingDataModel>().Where(x => x.Status).FirstOrDefault().Remark);
+                actions.MobilePhones.Add(lvw_liaison.ItemsSource.Cast<BindingDataModel>().Where(x => x.Status).FirstOrDefault()?.Remark);
             }
 
             var alerts = new TriggerAlertsModel
@@ -91,12 +92,18 @@ namespace AgriIot.Pages.System.Trigger
             };
 
             var operators = new List<string> { ">", "<", ">=", "<=", "==", "!==", "空", "不为空" };//条件操作符
+            int opIndex = string.IsNullOrEmpty(entry_a.Text) ? -1 : entry_a.Text[0] - 97;
+            if (opIndex < 0 || opIndex >= operators.Count)
+            {
+                Application.Current.MainPage.DisplayToastAsync("条件操作符无效");
+                return;
+            }
             var model = new TriggerRequestModel
             {
                 TriggerName = lbl_entryName.Text,
                 IsEnable = true,
                 TriggerLogic =
-                    new List<string> {operators[(int)(entry_a.Text.FirstOrDefault() -97)] + " " 
+                    new List<string> {operators[opIndex] + " " 
                     + (string.IsNullOrEmpty(entry_b.Text) ? entry_a.Text : entry_b.Text) },
                 TriggerLogicModel = logic,
                 TriggerActions = new List<string> { },
