@@ -582,13 +582,13 @@ namespace AgriIot.Api
             try
             {
                 var inputStr = $@"{{
-                    ""deviceName"": ""{name}"",
-                    ""comCode"": ""{comCode}"",
-                    ""deviceType"": ""{deviceType}"",
-                    ""appKey"": ""{appKey}"",
-                    ""appSecret"": ""{appSecret}"",
-                    ""channel"": ""{channel}"",
-                    ""deviceUrl"": ""{url}""
+                    ""deviceName"": ""{JsonStr(name)}"",
+                    ""comCode"": ""{JsonStr(comCode)}"",
+                    ""deviceType"": ""{JsonStr(deviceType)}"",
+                    ""appKey"": ""{JsonStr(appKey)}"",
+                    ""appSecret"": ""{JsonStr(appSecret)}"",
+                    ""channel"": ""{JsonStr(channel)}"",
+                    ""deviceUrl"": ""{JsonStr(url)}""
                 }}";
                 m_nomalClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", m_token);
                 var content = new StringContent(inputStr);
@@ -636,6 +636,20 @@ namespace AgriIot.Api
             return new Result { Status = -10, Msg = "网络异常" };
         }
 
+
+        private static string JsonStr(string s)
+        {
+            if (s == null) return string.Empty;
+            var sb = new System.Text.StringBuilder(s.Length);
+            foreach (var c in s)
+            {
+                if (c == '"') sb.Append("\\\"");
+                else if (c == '\\') sb.Append("\\\\");
+                else if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
+                else sb.Append(c);
+            }
+            return sb.ToString();
+        }
 
         #region 分组、地块、设备类型与测点
         /// <summary>
