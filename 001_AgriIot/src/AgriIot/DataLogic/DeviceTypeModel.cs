@@ -71,6 +71,7 @@ namespace AgriIot.DataLogic
                 OnPropertyChanged("Value");
                 OnPropertyChanged("FullValue");
                 OnPropertyChanged("BooleanValue");
+                OnPropertyChanged("FourFullValue");
             }
         }
 
@@ -112,6 +113,7 @@ namespace AgriIot.DataLogic
                 OnPropertyChanged("Value2");
                 OnPropertyChanged("FullValue2");
                 OnPropertyChanged("BooleanValueTwo");
+                OnPropertyChanged("FourFullValue");
             }
         }
 
