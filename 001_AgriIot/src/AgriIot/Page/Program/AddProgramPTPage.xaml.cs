@@ -42,6 +42,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
             double startValue = 0;
             double stopValue = 0;
+            int dayIndex = this.m_selDayIndex;
 
             List<int> timeOpen = new List<int>();
 
@@ -82,25 +83,25 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                             switch (day.Id)
                             {
                                 case 7:
-                                    m_selDayIndex += 1;
+                                    dayIndex += 1;
                                     break;
                                 case 1:
-                                    m_selDayIndex += 2;
+                                    dayIndex += 2;
                                     break;
                                 case 2:
-                                    m_selDayIndex += 4;
+                                    dayIndex += 4;
                                     break;
                                 case 3:
-                                    m_selDayIndex += 8;
+                                    dayIndex += 8;
                                     break;
                                 case 4:
-                                    m_selDayIndex += 16;
+                                    dayIndex += 16;
                                     break;
                                 case 5:
-                                    m_selDayIndex += 32;
+                                    dayIndex += 32;
                                     break;
                                 case 6:
-                                    m_selDayIndex += 64;
+                                    dayIndex += 64;
                                     break;
                             }
                         }
@@ -145,7 +146,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
             {
                 Name = entryName,
                 TriggerMode = m_selCondition.Id,
-                TimingMode = m_selDayIndex,
+                TimingMode = dayIndex,
                 OpenTimes = timeOpen.ToArray(),
                 TriggerPoints = this.m_finalSelectTriggerPoints.ToArray(),
                 StartValue = startValue,
