@@ -377,8 +377,11 @@ namespace AgriIot.Pages.Home.Device
                     {
                         m_tokenSources.TryRemove(point.Id, out _);
                         Interlocked.Decrement(ref m_switchCount);
-                        this.indicator_1.IsRunning = false;
-                        this.indicator_2.IsRunning = false;
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        {
+                            this.indicator_1.IsRunning = false;
+                            this.indicator_2.IsRunning = false;
+                        });
                     }));
                 }
                 else
