@@ -325,6 +325,7 @@ namespace AgriIot.Pages.Home.Device
             _ = Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
             {
                 timeView.IsVisible = false;
+                bgStack.IsVisible = false;
             });
         }
 
@@ -346,13 +347,13 @@ namespace AgriIot.Pages.Home.Device
 
                             if (int.Parse(item.Data.Substring(2, 8)) != 0)
                             {
-                                entry_dl.Text = (int.Parse(item.Data.Substring(18, 8), System.Globalization.NumberStyles.HexNumber) / 100.0).ToString();
+                                entry_dl.Text = (int.Parse(item.Data.Substring(20, 8), System.Globalization.NumberStyles.HexNumber) / 100.0).ToString();
 
-                                entry_ds.Text = int.Parse(item.Data.Substring(10, 8), System.Globalization.NumberStyles.HexNumber).ToString();
+                                entry_ds.Text = int.Parse(item.Data.Substring(4, 8), System.Globalization.NumberStyles.HexNumber).ToString();
 
                                 new_timepicker.Time = new TimeSpan(
-                                    int.Parse(item.Data.Substring(26, 2), System.Globalization.NumberStyles.HexNumber),
                                     0,
+                                    int.Parse(item.Data.Substring(28, 4), System.Globalization.NumberStyles.HexNumber),
                                     0);
                             }
                         }
@@ -438,7 +439,14 @@ namespace AgriIot.Pages.Home.Device
             {
                 int minutes = (new_timepicker.Time.Hours * 60) + new_timepicker.Time.Minutes;
 
-                data = $"0101{int.Parse(entry_ds.Text).ToString("X").PadLeft(8, '0')}00000000{((int)(double.Parse(entry_dl.Text) * 100)).ToString("X").PadLeft(8, '0')}{minutes.ToString("X").PadLeft(4, '0')}";
+                if (!int.TryParse(entry_ds.Text, out int ds) || !double.TryParse(entry_dl.Text, out double dl))
+                {
+                    SetIndicatorStates(false);
+                    _ = DisplayAlert("通知", "请输入有效的数值", "确定");
+                    return;
+                }
+
+                data = $"0101{ds.ToString("X").PadLeft(8, '0')}00000000{((int)(dl * 100)).ToString("X").PadLeft(8, '0')}{minutes.ToString("X").PadLeft(4, '0')}";
             }
             else
             {
@@ -494,9 +502,9 @@ namespace AgriIot.Pages.Home.Device
                 {
                     entry.Text = "1";
                 }
-                if (result > 24)
+                if (result > 1440)
                 {
-                    entry.Text = "24";
+                    entry.Text = "1440";
                 }
             }
             catch (Exception)
