@@ -130,7 +130,7 @@ namespace AgriIot.Pages.Home.Device
                 this.grid_auto.RowDefinitions.Add(
                     new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }
                     );
-                if (n < layoutSize[1])
+                if (n < childrenArr.Count)
                 {
                     this.grid_auto.Children.Add(childrenArr[n], 0, i);
                     if ((n + 1) < childrenArr.Count)
@@ -155,9 +155,9 @@ namespace AgriIot.Pages.Home.Device
                 {
                     Label data = (Label)l;
                     cmdStr = data.Text;
-                    data.Text = data.Text.Remove(data.Text.Length - 3);
-                    Console.WriteLine(data.TextType + "/" + data.Text);
-                    temp = data.Text;
+                    string trimmed = data.Text != null && data.Text.Length >= 3 ? data.Text.Remove(data.Text.Length - 3) : data.Text;
+                    Console.WriteLine(data.TextType + "/" + trimmed);
+                    temp = trimmed;
                 }
                 if (l is StackLayout)
                 {
