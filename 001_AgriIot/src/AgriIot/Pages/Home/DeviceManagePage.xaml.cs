@@ -110,6 +110,7 @@ namespace AgriIot.Pages.Home
                     }
                 }
                 item.DeviceCount = item.Devices.Count;
+                if (item.ChildGroups != null)
                 foreach (var item1 in item.ChildGroups)
                 {
                     foreach (var item2 in item1.Devices)
@@ -141,6 +142,7 @@ namespace AgriIot.Pages.Home
                     }
                 }
    
+                if (item.ChildGroups != null)
                 foreach (var item1 in item.ChildGroups)
                 {
                     foreach (var item2 in item1.Devices)
