@@ -396,6 +396,7 @@ namespace AgriIot.Pages.Home.Expert
                 catch
                 {
                     MessageTipUtils.ShowInformation("这里出错了.....");
+                    return;
                 }
             }
             else
@@ -534,6 +535,8 @@ namespace AgriIot.Pages.Home.Expert
 
         async void TapGestureRecognizer_Tapped(System.Object sender, System.EventArgs e)
         {
+            if (currentPlant == null)
+                return;
             string result;
             try
             {
