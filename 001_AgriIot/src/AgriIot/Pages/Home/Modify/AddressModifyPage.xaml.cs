@@ -178,6 +178,14 @@ namespace AgriIot.Pages.Home.Modify
                 Result result = await ApiClient.GetInstance().ModifyDevicePositionAsync(m_deviceInfo.Id, m_item.lng, m_item.lat, address);
                 if(result.Status == 0)
                 {
+                    lock (this)
+                    {
+                        if (!m_disposed)
+                        {
+                            Delete();
+                            m_disposed = true;
+                        }
+                    }
                     await Navigation.PopAsync();
                 }
                 else
