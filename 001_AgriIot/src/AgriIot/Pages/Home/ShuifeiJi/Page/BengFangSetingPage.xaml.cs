@@ -246,7 +246,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                         {
                             m_tokenSources.TryRemove(point.Id, out CancellationTokenSource s);
                             Interlocked.Decrement(ref m_switchCount);
-                            point.Switching1 = false;
+                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                         });
                     }
                     else
