@@ -36,7 +36,14 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
         {
             cc.ItemsSource = null;
 
-            cc.ItemsSource = App.sh;
+            if (!Equals(Cons.storePath, "FBF"))
+            {
+                cc.ItemsSource = App.sh.FindAll(at => !at.ComCode.Equals("SK"));
+            }
+            else
+            {
+                cc.ItemsSource = App.sh;
+            }
             cc.IsRefreshing = false;
         }
 
