@@ -332,7 +332,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = ((int)(m_sliderValue * 100) + "%");
             }
         }
