@@ -393,8 +393,8 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
-                lbl_slider.Text = (m_sliderValue * 100) + "%";
+                m_sliderValue = value;
+                lbl_slider.Text = Math.Round(m_sliderValue * 100) + "%";
             }
         }
 
