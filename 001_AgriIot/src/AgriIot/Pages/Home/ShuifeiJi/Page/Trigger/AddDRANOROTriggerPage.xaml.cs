@@ -215,6 +215,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Trigger
 
         void Level_Focused(object sender, FocusEventArgs e)
         {
+            m_clickedCondition = false;
             DependencyService.Get<IKeyboardHelper>().HideKeyboard();
 
             UpdateConditionDataView(true);
@@ -332,18 +333,18 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Trigger
             }
 
             int cdtn = m_conditionNames[m_condition_index].Id;
-            float paramA = 0f;
-            float paramB = 0f;
+            double paramA = 0;
+            double paramB = 0;
 
             var paramAStr = entry_a.Text;
             if (paramAStr != null && BitUtils.IsNumeric(paramAStr))
             {
-                paramA = Convert.ToSingle(paramAStr);
+                paramA = Convert.ToDouble(paramAStr);
             }
             var paramBStr = entry_b.Text;
             if (paramBStr != null && BitUtils.IsNumeric(paramBStr))
             {
-                paramB = Convert.ToSingle(paramBStr);
+                paramB = Convert.ToDouble(paramBStr);
             }
 
             if (m_condition_index == 1)
@@ -371,8 +372,8 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Trigger
                     PointRegister = m_firstDevice.Register,
                     PointName = m_firstDevice.Name,
                     Cdtn = cdtn,
-                    ParamA = Convert.ToDouble(paramAStr),
-                    ParamB = Convert.ToDouble(paramBStr),
+                    ParamA = paramA,
+                    ParamB = paramB,
                     Status = 1,
                     AlarmLevel = m_selLevel.Id
                 };
