@@ -23,7 +23,7 @@ namespace AgriIot.Pages.Home.Statistic
         /// </summary>
         private bool m_disposed = false;
 
-        private readonly List<ConditionName> m_conditionNames;
+        private readonly List<ConditionName> m_conditionNames = new List<ConditionName>();
         private IDataUpdatable m_parentReload;
         private int m_condition_index = -1;
  
@@ -221,6 +221,7 @@ namespace AgriIot.Pages.Home.Statistic
 
         private void ConditionListview_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            m_condition_index = m_conditionNames.IndexOf(e.SelectedItem as ConditionName);
             UpdateConditionDataView(false);
         }
          
