@@ -67,6 +67,7 @@ namespace AgriIot.Pages.Home.Video
                     if (rules.Result != null)
                     {
                         var groups = rules.Result;
+                        m_root.Clear();
                         if (groups.Length > 0)
                         {
                             m_root.Add(new DevGroup(new DeviceGroup() { Id = groups[0].Id, Name = groups[0].Name, Area = groups[0].Area, OrderNo = groups[0].OrderNo, ParentId = groups[0].ParentId, GroupPath = groups[0].GroupPath, CreateTime = groups[0].CreateTime }));
