@@ -58,6 +58,7 @@ namespace AgriIot.Pages
 
         private void AddNotify()
         {
+            MessagingCenter.Unsubscribe<LoginPage, MessagePushAlarm>(this, "Alarm");
             MessagingCenter.Subscribe<LoginPage, MessagePushAlarm>(this, "Alarm", (LoginPage sender, MessagePushAlarm model) =>
             {
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
