@@ -223,6 +223,7 @@ namespace AgriIot.Pages.Map
 
             condition_listview.ItemsSource = new ObservableCollection<Device.Mode.Control.Condition>(Device.Mode.Control.ModesHelper.ModeCondition);
             More_Point.IsVisible = false;
+            point_stack.IsVisible = false;
             conditionStack.IsVisible = false;
         }
 
@@ -254,6 +255,7 @@ namespace AgriIot.Pages.Map
                 item.Select = true;
             }
             More_Point.IsVisible = false;
+            point_stack.IsVisible = false;
             conditionStack.IsVisible = false;
         }
 
@@ -283,6 +285,7 @@ namespace AgriIot.Pages.Map
 
             More_Point.IsVisible = true;
             conditionStack.IsVisible = true;
+            point_stack.IsVisible = true;
             bgStack.IsVisible = true;
         }
         /// <summary>
@@ -386,7 +389,7 @@ namespace AgriIot.Pages.Map
                     mode_Model.Type_Id = 1;
                     mode_Model.Designation = Device.Mode.ModeClass.Eauto;
                     mode_Model.Designation_Name = Device.Mode.ModeClass.Eauto.ToString();
-                    mode_Model.UpDamp = "50%";
+                    mode_Model.UpDamp = entry_updamp.Text?.Trim().TrimEnd('%') + "%";
                     groupInfo_model.Mode.Add(mode_Model);
                 }
                 groupInfo_models.Add(groupInfo_model);
