@@ -164,6 +164,12 @@ namespace AgriIot.Pages.Map
                 DependencyService.Get<IMessage>().ShortAlert("请添加地块关联测点");
                 return;
             }
+
+            if (m_current == null)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("请选择分组");
+                return;
+            }
             IotLandInput land = new IotLandInput
             {
                 Name = landName,
