@@ -60,8 +60,6 @@ namespace AgriIot.Pages.Patrol
             LoadWordCategory(listParams);
 
             collect_type.ItemsSource = collectAllList;
-
-            LoadTaskDataList(listParams);
         }
 
         /// <summary>
@@ -86,7 +84,7 @@ namespace AgriIot.Pages.Patrol
             SetSelected(collectAllList[0]);
             (collect_type.SelectedItem as WorkOrderTypesListModel).DefaultOrSelected = "#4285F6";
 
-
+            LoadTaskDataList(listParams);
         }
         /// <summary>
         /// 获取到 当天的任务数据
@@ -147,15 +145,16 @@ namespace AgriIot.Pages.Patrol
                 }
                 collect_type.ScrollTo(e.CurrentSelection[0]);
             }
-            if (collectAllList.Count < 1)
+            if (collectAllList.Count < 1 || e.CurrentSelection.Count < 1)
             {
                 return;
             }
 
             // 从 CollectionWorkOrderTypesListModel 中直接读取
-            taskAllList = collectTaskList[2].WorkOrderlist;
+            var selectedType = e.CurrentSelection[0] as WorkOrderTypesListModel;
+            taskAllList = selectedType.WorkOrderlist;
 
-            if (collectTaskList[2].All == collectTaskList[2].Received + collectTaskList[2].Underway + collectTaskList[2].Timeout)
+            if (selectedType.All == selectedType.Received + selectedType.Underway + selectedType.Timeout)
             {
                 lvw_tasks.ItemsSource = null;
                 lvw_tasks.ItemsSource = taskAllList;
@@ -593,6 +592,7 @@ namespace AgriIot.Pages.Patrol
             };
             Grid.SetRow(entry_search, 0);
             Grid.SetColumn(entry_search, 2);
+            entry_search.Completed += entry_search_Completed;
             stack_history.Children.Add(entry_search);
 
             var searchButton = new ImageButton
