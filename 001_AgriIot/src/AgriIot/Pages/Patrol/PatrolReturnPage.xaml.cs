@@ -23,6 +23,7 @@ namespace AgriIot.Pages.Patrol
     public partial class PatrolReturnPage : ContentPage
     {
         int m_dataLoad = 0;
+        bool m_resultPosted = false;
         string m_imagesNames = string.Empty;
         PatrolTaskModel m_currentModel = null;
         IotGrowCycle m_selectGrowCycle = null;
@@ -325,7 +326,12 @@ namespace AgriIot.Pages.Patrol
                 GrowName = m_selectGrowCycle.Name,
                 Status = (m_selectStatus != null ) ? m_selectStatus.Id : 0,
             };
+            m_resultPosted = false;
             await RequestPatrolTaskConfirm(input);
+            if (!m_resultPosted)
+            {
+                return;
+            }
             //进行巡田任务已完成
             await RequestPatrolTaskFinish(2);
         }
@@ -363,6 +369,7 @@ namespace AgriIot.Pages.Patrol
                 var result = await ApiClient.GetInstance().PostFarmPatrolResultsAsync(input);
                 if (result.Status == 0)
                 {
+                    m_resultPosted = true;
                     await Navigation.PopAsync();
                     DependencyService.Get<IMessage>().ShortAlert("任务反馈已提交");
                 }
@@ -405,6 +412,7 @@ namespace AgriIot.Pages.Patrol
                 if (result)
                 {
                     m_collectionImages.Remove(record);
+                    m_imagesNames = string.Join(",", m_collectionImages.Select(img => img.Name));
                 }
             }
             colle_images.SelectedItem = null;
