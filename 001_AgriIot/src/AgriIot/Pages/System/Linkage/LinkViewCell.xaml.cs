@@ -41,6 +41,13 @@ namespace AgriIot.Pages.System.Linkage
             }
         }
 
+        private void RevertCheck(DataLogic.LinkageModel item)
+        {
+            b_load = false;
+            check_box.IsChecked = item.BStatus;
+            b_load = true;
+        }
+
         async void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             if (!b_load)
@@ -59,11 +66,15 @@ namespace AgriIot.Pages.System.Linkage
                         DependencyService.Get<IMessage>().ShortAlert("修改成功");
                     }
                     else
-                        DependencyService.Get<IMessage>().ShortAlert(ret.Msg);                    
+                    {
+                        RevertCheck(itemModel);
+                        DependencyService.Get<IMessage>().ShortAlert(ret.Msg);
+                    }
 
                 }
                 catch (Exception)
                 {
+                    RevertCheck(itemModel);
                     DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
             }
