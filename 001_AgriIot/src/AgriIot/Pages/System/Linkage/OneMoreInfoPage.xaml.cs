@@ -249,6 +249,9 @@ namespace AgriIot.Pages.System.Linkage
                     linkPoints.Add(new LinkPoint { DeviceName = select.DeviceName, PointName = select.Name, PointId = select.Id });
                 }
 
+                m_selectPoints.Clear();
+                try
+                {
                 Result res = await ApiClient.GetInstance().PostLinkPointsAsync(m_Id, linkPoints.ToArray<LinkPoint>());
                 if (res.Status == 0)
                 {
@@ -258,6 +261,11 @@ namespace AgriIot.Pages.System.Linkage
                 else
                 {
                     DependencyService.Get<IMessage>().ShortAlert(res.Msg);
+                }
+                }
+                catch (Exception)
+                {
+                    DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
             }
         }
@@ -290,6 +298,8 @@ namespace AgriIot.Pages.System.Linkage
                 bool res1 = await DisplayAlert(string.Empty, "是否要删除测点?", "是", "否");
                 if(res1)
                 {
+                    try
+                    {
                     Result res = await ApiClient.GetInstance().DelLinkPointsAsync(item.Id);
                     if (res.Status == 0)
                     {
@@ -304,6 +314,11 @@ namespace AgriIot.Pages.System.Linkage
                     else
                     {
                         DependencyService.Get<IMessage>().ShortAlert(res.Msg);
+                    }
+                    }
+                    catch (Exception)
+                    {
+                        DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                     }
                 }
             }
@@ -366,7 +381,7 @@ namespace AgriIot.Pages.System.Linkage
                     param2 = Convert.ToSingle(strParam2);
                 }
 
-                if (m_conditionName.Id == 1)
+                if (m_conditionName != null && m_conditionName.Id == 1)
                 {
                     if (param1 > param2)
                     {
@@ -375,6 +390,8 @@ namespace AgriIot.Pages.System.Linkage
                     }
                 }
 
+                try
+                {
                 if (entry == entry_a)
                 {
                     Result res = await ApiClient.GetInstance().ModifyLinkParam1Async(m_Id, param1);
@@ -400,6 +417,11 @@ namespace AgriIot.Pages.System.Linkage
                     {
                         DependencyService.Get<IMessage>().ShortAlert(res.Msg);
                     }
+                }
+                }
+                catch (Exception)
+                {
+                    DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
                 }
             }
         }
