@@ -193,8 +193,12 @@ namespace AgriIot.Pages.Patrol
             Navigation.PopAsync();
         }
 
-        private void ImageButton_Clicked(object sender, EventArgs e)
+        private async void ImageButton_Clicked(object sender, EventArgs e)
         {
+            if (m_lands.Count == 0 && !string.IsNullOrEmpty(m_currentTask.LandIds))
+            {
+                await RequestPatrolTaskLand();
+            }
             if (m_lands != null)
             {
                 Navigation.PushAsync(new PatrolAMapViewPage(m_lands));
