@@ -86,9 +86,13 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
 
 
             Init();
-            end_day.Date = DateTime.Now;
-            start_day.Date = DateTime.Now.AddDays(-1);
-            this.status = 1;
+            if (status < 1 || status > 3)
+            {
+                end_day.Date = DateTime.Now;
+                start_day.Date = DateTime.Now.AddDays(-1);
+                status = 1;
+            }
+            this.status = status;
 
 
         }
@@ -531,7 +535,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
 
             if (status == 1)
             {
-                dranoroStatisticModelList = (statisticModelList.Where(i => i.day >= start_day.Date && i.day <= end_day.Date)).ToList();
+                dranoroStatisticModelList = (statisticModelList.Where(i => i.day.Date >= start_day.Date && i.day.Date <= end_day.Date)).ToList();
                 lbl_Sum.Text = Math.Round(dranoroStatisticModelList.Sum(x => x.releaseDoseValue), 2).ToString();
                 
                 lv_statistic.SeparatorVisibility = SeparatorVisibility.None;
@@ -543,7 +547,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
             }
             else if (status == 2)
             {
-                time = (statisticModelList.Where(i => i.day >= start_day.Date && i.day <= end_day.Date)).ToList();
+                time = (statisticModelList.Where(i => i.day.Date >= start_day.Date && i.day.Date <= end_day.Date)).ToList();
                 dranoroStatisticModelList = time.Where(i => i.day.DayOfWeek == DayOfWeek.Monday).ToList();
                 dranoroStatisticModelList.AddRange((time.Where(i => i.day.DayOfWeek == DayOfWeek.Tuesday)).ToList());
                 dranoroStatisticModelList.AddRange((time.Where(i => i.day.DayOfWeek == DayOfWeek.Wednesday)).ToList());
@@ -559,9 +563,9 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
 
 
             }
-            else if (status == 3)
+            else
             {
-                time = (statisticModelList.Where(i => i.day >= start_day.Date && i.day <= end_day.Date)).ToList();
+                time = (statisticModelList.Where(i => i.day.Date >= start_day.Date && i.day.Date <= end_day.Date)).ToList();
                 lbl_Sum.Text = Math.Round(time.Sum(x => x.releaseDoseValue), 2).ToString();
                 lv_statistic.SeparatorVisibility = SeparatorVisibility.None;
                 lv_statistic.SetBinding(ListView.ItemsSourceProperty, new Binding("Data.DRANORODataStatisticInfoList"));
@@ -591,6 +595,9 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
             {
                 return;
             }
+
+            typeStack.IsVisible = true;
+            groupView.IsVisible = true;
 
             var msgList = new List<string>();
 
