@@ -105,7 +105,7 @@ namespace AgriIot.Pages.Home.Device
                 TextColor = Color.FromRgb(148, 159, 181)
             };
             AuxiliaryMethod.LabelSetRoundAngle(alert1, 20, 1, Color.FromHex("#424878"));
-            double processor2 = humidity * (100 - 0) / 150;
+            double processor2 = humidity * (100 - 0) / 100;
             IProgress<double> progress2 = new Progress<double>(p =>
             {
                 ProgressBar2.Progress = p / 100;
