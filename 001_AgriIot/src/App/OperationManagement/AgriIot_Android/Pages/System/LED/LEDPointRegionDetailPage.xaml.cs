@@ -53,6 +53,7 @@ namespace AgriIot.Pages.System.LED
                 m_currentDevice = v;
 
                 var pointList = await PointInit(m_currentDevice.Id);
+                lvw_points.ItemsSource = pointList;
                 foreach (var p in pointList)
                 {
                     if (p.Name.Equals(m_point.PointName))
