@@ -205,17 +205,17 @@ namespace AgriIot.Pages.Home
                             if (Convert.ToDouble(envirModel.Value) > Convert.ToDouble(alarm.F_Range_One_F_Min))
                             {
                                 alarm.F_IfCurrentAlarm = "1";
-                                item.IsAlarm = Global.Alarm;
+                                item.IsAlarm = true;
                             }
-                            else item.IsAlarm = Global.Alarm;
+                            else item.IsAlarm = false;
                             break;
                         case "GreaterValue":
                             if (Convert.ToDouble(envirModel.Value) > Convert.ToDouble(alarm.F_Range_One_F_Max))
                             {
                                 alarm.F_IfCurrentAlarm = "1";
-                                item.IsAlarm = Global.Alarm;
+                                item.IsAlarm = true;
                             }
-                            else item.IsAlarm = Global.Alarm;
+                            else item.IsAlarm = false;
                             break;
                         default:
                             break;
@@ -242,6 +242,8 @@ namespace AgriIot.Pages.Home
                 }
                 List<AlarmInfoModel> alarmInfo = JArray.Parse(await organService.Api.List4(Storage.ConvertRequest(Operator.And, ("F_RoleId", userInfo.F_SecretKey))).ConfigureAwait(false))
                             .ToArray<JToken>().Select(x => x.ToObject<AlarmInfoModel>()).ToList();
+                LocalStorage.Add(LocalStorageKEY._LocalStorageKEY.AlarmInfo, alarmInfo);
+                return true;
 
             }
             catch (TimeoutException)
