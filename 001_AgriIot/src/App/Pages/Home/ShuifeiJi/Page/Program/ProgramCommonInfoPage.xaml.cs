@@ -81,6 +81,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                 {
                     if (cg_collview.BindingContext is WeekDayViewModel weekModel)
                     {
+                        m_selDayIndex = 0;
                         var days = weekModel.WeekDayModels.ToList();
                         foreach (var weekDay in days)
                         {
