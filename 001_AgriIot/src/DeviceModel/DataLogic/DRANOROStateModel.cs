@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace AgriIot.DataLogic
 {
-    public class DRANORODeviceTypeState
+    public class DRANORODeviceTypeState : INotifyPropertyChanged
     {
         public DeviceType DeviceType { set; get; }
 
