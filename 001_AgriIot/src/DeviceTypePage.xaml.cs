@@ -10,7 +10,9 @@ namespace AgriIot.Pages.Home.Device
     {
         public DeviceTypePage()
         {
+            InitializeComponent();
             BindingContext = new DeviceTypePageViewModel(Navigation, DeviceType.GroundDevice);
+            LoadDataTemplate();
         }
 
         private void LoadDataTemplate()
