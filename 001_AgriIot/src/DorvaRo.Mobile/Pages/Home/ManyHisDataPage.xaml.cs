@@ -292,11 +292,9 @@ namespace AgriIot.Pages.Home
                     hu_curStr.Add(sensorDevice.DataStr);
                 }
                 this.chartView.Chart = new LineChart() { Entries = hu_entries, LabelTextSize = 16, Margin = 20 };
-                DataTitle.Children.Clear();
-                foreach (var item in hu_curStr)
+                for (int k = 0; k < hu_curStr.Count; k++)
                 {
-                    var label = new Label() { FontSize = 10, Text = item, HorizontalOptions = LayoutOptions.CenterAndExpand };
-                    DataTitle.Children.Add(label);
+                    hu_entries[k].Label = hu_curStr[k];
                 }
             }
             this.indicator.IsRunning = false;
@@ -332,11 +330,9 @@ namespace AgriIot.Pages.Home
                     curStr.Add(sensorDevice.DataStr);
                 }
                 this.temp_chartView.Chart = new LineChart() { Entries = entries, LabelTextSize = 16, Margin = 20 };
-                DataTitleTwo.Children.Clear();
-                foreach (var item in curStr)
+                for (int k = 0; k < curStr.Count; k++)
                 {
-                    var label = new Label() { FontSize = 10, Text = item, HorizontalOptions = LayoutOptions.CenterAndExpand };
-                    DataTitleTwo.Children.Add(label);
+                    entries[k].Label = curStr[k];
                 }
             }
             this.indicator.IsRunning = false;
