@@ -216,7 +216,7 @@ namespace AgriIot.Api.Models
             {
                 m_value = value;
 
-                if (m_value.Equals("1")||m_value.ToLower().Equals("true"))
+                if (m_value != null && (m_value.Equals("1")||m_value.ToLower().Equals("true")))
                 {
                     ValueString = "开";
                     ValueColor = "Green";
