@@ -271,13 +271,19 @@ namespace IOTPlatform.Pages.Home
                             m_tokenSources.TryAdd(point.PointId, tokenSource);
                             tokenSource.Token.Register(() =>
                             {
-                                if (!m_disposed)
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    m_tokenSources.TryRemove(point.PointId, out _);
-                                    Interlocked.Decrement(ref m_switchCount);
-                                    point.IsSwitch = true;
-                                    point.Switching1 = false;
-                                }
+                                    lock (this)
+                                    {
+                                        if (!m_disposed)
+                                        {
+                                            m_tokenSources.TryRemove(point.PointId, out _);
+                                            Interlocked.Decrement(ref m_switchCount);
+                                            point.IsSwitch = true;
+                                            point.Switching1 = false;
+                                        }
+                                    }
+                                });
                             });
                         }
                         else
