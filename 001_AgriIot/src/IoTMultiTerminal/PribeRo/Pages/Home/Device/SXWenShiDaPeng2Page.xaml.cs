@@ -148,7 +148,10 @@ namespace AgriIot.Pages.Home.Device
                                 return;
                             }
 
-                            UIPluginExtension.ShowHud("正在处理请稍等...", true);
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                UIPluginExtension.ShowHud("正在处理请稍等...", true);
+                            });
                             var czModel = GlobalDataCacheForMemory.GetData(item);
                             var data = new CzOperateModel
                             {
@@ -165,7 +168,8 @@ namespace AgriIot.Pages.Home.Device
                             try
                             {
                                 var deviceNameList = GlobalDataCacheForMemory.GetData(this.GetType().ToString() + "脱机第一种", null);
-                                lvNORMALALLWARING.ItemsSource = new ObservableCollection<PointDataModel>(AzureBlobHelper.CloneInit<List<PointDataModel>>(deviceNameList ?? GlobalDataCacheForMemory.GetDataModel("WenshiDapeng2Page")));
+                                var items = new ObservableCollection<PointDataModel>(AzureBlobHelper.CloneInit<List<PointDataModel>>(deviceNameList ?? GlobalDataCacheForMemory.GetDataModel("WenshiDapeng2Page")));
+                                Device.BeginInvokeOnMainThread(() => lvNORMALALLWARING.ItemsSource = items);
                             }
                             catch (Exception eee)
                             {
@@ -177,7 +181,7 @@ namespace AgriIot.Pages.Home.Device
                             {
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    UIPluginExtension.ShowHud("操作成功,待核查", false, 1);
+                                    UIPluginExtension.ShowHud("操作失败，请重试", false, 1);
 
                                 });
                                 return;
@@ -422,7 +426,11 @@ namespace AgriIot.Pages.Home.Device
                                         var res2 = MyService._DeviceService.SendDeviceCZCommand(GlobalDataCacheForMemory.GetDataServerModel("取数BS.-1."), bda);
                                         if (res2 == null || res2.Status != 200)
                                         {
-                                            App.Current.MainPage.DisplayAlert("告警", "操作失败，请重试", "OK");
+                                            Device.BeginInvokeOnMainThread(() =>
+                                            {
+                                                UIPluginExtension.ShowHud("操作失败，请重试", false, 1);
+                                            });
+                                            return;
                                         }
                                         Device.BeginInvokeOnMainThread(() =>
                                        {
@@ -491,7 +499,11 @@ namespace AgriIot.Pages.Home.Device
                                     var res2 = MyService._DeviceService.SendDeviceCZCommand(GlobalDataCacheForMemory.GetDataServerModel("取数BS.-1."), bda);
                                     if (res2 == null || res2.Status != 200)
                                     {
-                                        App.Current.MainPage.DisplayAlert("告警", "操作失败，请重试", "OK");
+                                        Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            UIPluginExtension.ShowHud("操作失败，请重试", false, 1);
+                                        });
+                                        return;
                                     }
                                     Device.BeginInvokeOnMainThread(() =>
                                    {
@@ -553,7 +565,7 @@ namespace AgriIot.Pages.Home.Device
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        UIPluginExtension.ShowHud("操作成功,待核查", false, 1);
+                        UIPluginExtension.ShowHud("操作失败，请重试", false, 1);
                     });
 
                     return;
@@ -617,7 +629,7 @@ namespace AgriIot.Pages.Home.Device
                     {
                         isxuanz = true;
 
-                        lvNORMALALLWARING.ItemsSource = normalModel;
+                        Device.BeginInvokeOnMainThread(() => lvNORMALALLWARING.ItemsSource = normalModel);
                     }
                     catch
                     { }
@@ -627,7 +639,7 @@ namespace AgriIot.Pages.Home.Device
 
                         Device.BeginInvokeOnMainThread(() =>
                             {
-                                UIPluginExtension.ShowHud("操作成功,待核查", false, 1);
+                                UIPluginExtension.ShowHud("操作失败，请重试", false, 1);
                             });
 
                         return;
@@ -691,7 +703,7 @@ namespace AgriIot.Pages.Home.Device
                         try
                         {
                             isxuanz = true;
-                            lvNORMALALLWARING.ItemsSource = normalModel;
+                            Device.BeginInvokeOnMainThread(() => lvNORMALALLWARING.ItemsSource = normalModel);
                         }
                         catch
                         { }
@@ -700,7 +712,7 @@ namespace AgriIot.Pages.Home.Device
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                UIPluginExtension.ShowHud("操作成功,待核查", false, 1);
+                                UIPluginExtension.ShowHud("操作失败，请重试", false, 1);
                             });
 
                             return;
@@ -747,7 +759,7 @@ namespace AgriIot.Pages.Home.Device
                         {
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                App.Current.MainPage.DisplayAlert("告警", "操作成功请静等 清空操作执行完毕", "OK");
+                                App.Current.MainPage.DisplayAlert("告警", "操作失败，请重试", "OK");
                             });
 
                             return;
