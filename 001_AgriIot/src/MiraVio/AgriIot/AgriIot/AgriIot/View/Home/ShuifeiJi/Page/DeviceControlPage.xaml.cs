@@ -37,6 +37,27 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                await  vm.RefreshDataAsync();
             });
 
+            MessagingCenter.Send(this, MessageType.ShuifeijiOptionsRefreshSn, vm.Model.Sn);
+        }
+
+        private int timerGeneration;
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            StartRefreshTimers();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            timerGeneration++;
+        }
+
+        private void StartRefreshTimers()
+        {
+            var gen = ++timerGeneration;
+
             //定时刷新电源信号值
             Device.StartTimer(TimeSpan.FromSeconds(AgriGlobal.RefreshDataTime), () =>
             {
@@ -46,7 +67,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 {
                     vm.UpdatePowerAnsSignalInfo(gate[0].Sn);
                 }
-                return true;
+                return gen == timerGeneration;
             });
 
             //定时刷新获取传感器设备数据
@@ -57,7 +78,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                  vm.UpdateTempAndHumidityInfo(device.Sn); 
                 }
                
-                return true;
+                return gen == timerGeneration;
             });
 
             //定时刷新传感器在线状态
@@ -67,9 +88,8 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 {
                     vm.UpdateOnlineStatus(device.Sn);
                 }
-                    return true;
+                    return gen == timerGeneration;
             });
-            MessagingCenter.Send(this, MessageType.ShuifeijiOptionsRefreshSn, vm.Model.Sn);
         }
 
         async void OnSizeChanged(object sender, EventArgs e)
