@@ -589,6 +589,7 @@ namespace AgriIot.DataLogic
             set
             {
                 m_value2 = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("FullValue3"));
             }
         }
 

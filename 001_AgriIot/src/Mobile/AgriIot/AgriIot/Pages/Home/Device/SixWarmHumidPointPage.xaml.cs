@@ -16,6 +16,7 @@ namespace AgriIot.Pages.Device
     public partial class SixWarmHumidPointPage : ContentPage
     {
         private readonly ConcurrentDictionary<long, PointDataModel> m_pointTionary = new ConcurrentDictionary<long, PointDataModel>();
+        private readonly ConcurrentDictionary<long, PointDataModel> m_point2Tionary = new ConcurrentDictionary<long, PointDataModel>();
         private bool m_disposed;
         private int m_dataLoad;
         private readonly int m_deviceId;
@@ -69,6 +70,10 @@ namespace AgriIot.Pages.Device
 
                                 point.UpdateTime = model.Time;
                             }
+                            else if (m_point2Tionary.TryGetValue(model.PointId, out var row))
+                            {
+                                row.Value2 = model.Value;
+                            }
                         }
                         catch
                         {
@@ -83,6 +88,7 @@ namespace AgriIot.Pages.Device
         private async Task PointInit()
         {
             m_pointTionary.Clear();
+            m_point2Tionary.Clear();
 
             if (m_deviceId == 0)
                 return;
@@ -121,6 +127,8 @@ namespace AgriIot.Pages.Device
                                 itemPoint.PointName2 = point2.Name;
                                 itemPoint.Unit2 = point2.Unit;
                                 itemPoint.Value2 = point2.Value;
+
+                                m_point2Tionary.TryAdd(point2.Id, itemPoint);
                             }
 
                             itemPoint.OrderNo = i;
