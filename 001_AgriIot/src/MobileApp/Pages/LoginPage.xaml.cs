@@ -172,7 +172,7 @@ namespace AgriIot.Pages
         private void DisAgree_Tapped(object sender, EventArgs e)
         {
             DependencyService.Get<IUserPreferences>().SetBoolean("check_private", false);
-           stack_zhengce.IsVisible = false;
+           stack_zhengce.IsVisible = true;
            ShowPopWebView(false);
         }
         /// <summary>
