@@ -95,7 +95,7 @@ namespace AgriIot.Pages.Alarm
         {
             foreach (var _item in m_collectionStar)
             {
-                if (_item.Id < selModel.Id)
+                if (_item.Id <= selModel.Id)
                 {
                     _item.Source = _item.SourceOn;
                 }
