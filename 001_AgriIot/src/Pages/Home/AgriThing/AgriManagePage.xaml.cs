@@ -86,6 +86,15 @@ namespace AgriIot.Pages.Home.AgriThing
                         lbl_crop.Text = plant.Name;
                         await RequestFarmTasksData(data.Id);
                     }
+                    else
+                    {
+                        m_currentPeriod = null;
+                        grow_model.BindingContext = null;
+                        lbl_crop.Text = plant.Name;
+                        m_farmTasks.Clear();
+                        lvw_tasks.ItemsSource = null;
+                        lvw_tasks.HeightRequest = 0;
+                    }
                 }
             }
             catch { DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常"); }
