@@ -17,6 +17,9 @@ namespace AgriIot.Pages.Home.Device
     public partial class BengFangKZPage : ContentPage
     {
         private AppConfigModel appConfig = null;
+        private string currentDeviceId = null;
+        private bool isActive = false;
+        private int pollGeneration = 0;
 
         #region 页面创建及关闭事件处理
         public BengFangKZPage()
@@ -39,15 +42,30 @@ namespace AgriIot.Pages.Home.Device
             this.lblTitle.Text = deviceName;
             //获取对象的值/触发刷新页面显示的方法
             SubscribesToMsg(deviceId);
+            currentDeviceId = deviceId;
+            isActive = true;
 
             //首次打开页面时，需要获取实时采集数据，并触发
             GetDataCache(deviceId);
 
         }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            if (!isActive && currentDeviceId != null)
+            {
+                isActive = true;
+                SubscribesToMsg(currentDeviceId);
+                GetDataCache(currentDeviceId);
+            }
+        }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
 
+            isActive = false;
+            pollGeneration++;
             UnsubscribesOfMsg();//销毁消息订阅
         }
         #endregion
@@ -72,7 +90,8 @@ namespace AgriIot.Pages.Home.Device
             string roPrefixName = "WeiChuan";//10-16DI  17-32DO
             string StorageProName = "SP_SetStContByDtuId12";
 
-            while (true)
+            int generation = pollGeneration;
+            while (generation == pollGeneration)
             {
 
                 sever_ApiResult = await AjaxService.TongXinDeviceData(roPrefixName, StorageProName, tongXinModel);
