@@ -169,7 +169,7 @@ namespace AgriIot.Pages.Home.Device
                             var deviceList = result.Result;
 
                             m_devices.Clear();
-                            for (var i = 0; i < deviceList.Length; i += 5)
+                            for (var i = 0; i < deviceList.Length; i += (m_typeId == 56 ? 6 : 5))
                             {
                                 var point1 = deviceList[i];
                                 var dingLiang = new DingLiangTypeList
