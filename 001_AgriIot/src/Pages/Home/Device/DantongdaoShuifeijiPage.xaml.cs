@@ -21,6 +21,9 @@ namespace AgriIot.Pages.Home.Device
         // 将外部传入的参数user转化成ReceiveViewModel类型的变量DeviceInfo
         EleAutomationHardReceiveViewModel DeviceInfo;
 
+        // 定时器批次，页面消失或重新出现时递增，旧批次定时器随之停止
+        private int timerGeneration;
+
         private Label lblTitle;
         private CustomWKWebView cus_wkview;
         private StackLayout Stack_Layout;
@@ -64,9 +67,16 @@ namespace AgriIot.Pages.Home.Device
             StartReceive();
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            timerGeneration++;
+        }
+
         //启动数据接收
         void StartReceive()
         {
+            int generation = ++timerGeneration;
             //定时器定时发送数据
             Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(15), () =>
             {
@@ -116,7 +126,7 @@ namespace AgriIot.Pages.Home.Device
 
                     }
                     
-                    return false;
+                    return generation == timerGeneration;
                 }
                 return false;
             });
@@ -150,13 +160,17 @@ namespace AgriIot.Pages.Home.Device
                     {
 
                     }
-                    return false;
+                    return generation == timerGeneration;
                 }
                 return false;
             });
 
             Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != timerGeneration)
+                {
+                    return false;
+                }
                 if (isOpen == true &&  needControlFlag)
                 {
                     needControlFlag = false;
