@@ -57,7 +57,7 @@ namespace AgriIot.Pages.Home.Device
                         {
                             try
                             {
-                                if (m_dictionary.TryGetValue(model.DeviceId, out DeviceTypeModel value))
+                                if (m_dictionary.TryGetValue(model.DeviceId, out DeviceTypeModel value) && value.PointId == model.PointId)
                                 {
                                     value.Value = model.Value.ToString();
                                     value.UpdateTime = model.Time;
