@@ -241,8 +241,11 @@ namespace IOTPlatform.Pages.Home
                                     {
                                         m_tokenSources.TryRemove(point.PointId, out _);
                                         Interlocked.Decrement(ref m_switchCount);
-                                        point.IsSwitch = true;
-                                        point.Switching1 = false;
+                                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            point.IsSwitch = true;
+                                            point.Switching1 = false;
+                                        });
                                     });
                                 }
                                 else
@@ -306,8 +309,11 @@ namespace IOTPlatform.Pages.Home
                                     {
                                         m_tokenSources.TryRemove(point.PointIdTwo, out _);
                                         Interlocked.Decrement(ref m_switchCount);
-                                        point.IsSwitch = true;
-                                        point.Switching2 = false;
+                                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            point.IsSwitch = true;
+                                            point.Switching2 = false;
+                                        });
                                     });
                                 }
                                 else
