@@ -170,7 +170,7 @@ namespace AgriIot.Pages.Home
         {
 
           
-            ObservableCollection<DeviceGroup> templist = JsonHelper.Deserialize<ObservableCollection<DeviceGroup>>(Preferences.Get("DeviceGroupList", string.Empty));
+            ObservableCollection<DeviceGroup> templist = JsonHelper.Deserialize<ObservableCollection<DeviceGroup>>(JsonHelper.Deserialize<ApiResponse>(Preferences.Get("DeviceGroupList", string.Empty)).data.ToString());
             if (!string.IsNullOrEmpty(ParentGroupId))
             {
                 templist = new ObservableCollection<DeviceGroup>(templist.Where(v => v.ParentId == ParentGroupId));
@@ -222,7 +222,7 @@ namespace AgriIot.Pages.Home
             }
 
             var list = device_groups;
-            var device_listcopy= JsonHelper.Deserialize<ObservableCollection<Device>>(view.data.ToString());
+            var device_listcopy= JsonHelper.Deserialize<ObservableCollection<Device>>(JsonHelper.Deserialize<ApiResponse>(devices).data.ToString());
 
             if (!string.IsNullOrEmpty(ParentGroupId))
             {
@@ -269,14 +269,15 @@ namespace AgriIot.Pages.Home
 
         protected void GroupNext_Tapped(object sender, EventArgs args)
         {
-            var list = JsonHelper.Deserialize<ObservableCollection<DeviceGroup>>(Preferences.Get("DeviceGroupList", string.Empty));
-            list = new ObservableCollection<DeviceGroup>(list.Where(v => v.ParentId == ParentGroupId));//分组集合
+            var list = JsonHelper.Deserialize<ObservableCollection<DeviceGroup>>(JsonHelper.Deserialize<ApiResponse>(Preferences.Get("DeviceGroupList", string.Empty)).data.ToString());
+            var tapped = (DeviceGroup)((View)sender).BindingContext;
+            list = new ObservableCollection<DeviceGroup>(list.Where(v => v.ParentId == tapped.Id.ToString()));//分组集合
             if (list.Count() <= 0)
             {
                 DisplayAlert("Message", "此目录下暂无设备分组！", "OK");
                 return;
             }//如果为空 提示消息此目录为最低层 不能进入下一级目录
-            ParentGroupId = list.FirstOrDefault().Id.ToString();
+            ParentGroupId = tapped.Id.ToString();
             LoadGroup();//加载目录
         }
 
@@ -300,7 +301,8 @@ namespace AgriIot.Pages.Home
             }
             else
             {
-                list= new ObservableCollection<DeviceGroup>(list.Where(v => v.Id == list.FirstOrDefault().ParentId));
+                var parentGuid = new Guid(list.FirstOrDefault().ParentId);
+                list= new ObservableCollection<DeviceGroup>(device_groups.Where(v => v.Id == parentGuid));
                 if (list.Count <= 0)
                 {
                     DisplayAlert("Message", "此目录下暂无设备分组！", "OK");
