@@ -81,7 +81,7 @@ namespace AgriIot.Pages.Home
 
                 rootpage.IsPresented = true;
                 rootpage.Detail = mainpage;
-                (selected as NavigationPage).PushAsync(new DveShuiFeiJiPage("1"));
+                await this.Navigation.PopAsync();
             }
             else
             {
@@ -247,7 +247,7 @@ namespace AgriIot.Pages.Home
             }
             String UserId = CacheUtil.GetCacheItem(Global.CacheKey_UserId);
 
-            String CollentURL = App.TopServerUrl + "/device?userId=" + UserId + "&groupId=" + group[0].GroupId.ToString();
+            String CollentURL = App.TopServerUrl + "/device?userId=" + UserId + "&groupId=" + group[0].GroupId.ToString() + "&" + "terminalType=" + (int)currentTerminalType;
             await App.Http.RequestGetWithMsg(CollentURL,
                 new DataConverter<Response<List<Device>, String>>(),
                 (vb) =>
