@@ -421,7 +421,7 @@ namespace AgriIot.Pages.Home
             m_current = group;
 
             ibtnGroupBack.IsVisible = !m_current.IsRoot;
-            GroupListView.ItemsSource = m_root;
+            GroupListView.ItemsSource = m_current.Children;
         }
 
         public async Task DealwithData(string grouppath)
