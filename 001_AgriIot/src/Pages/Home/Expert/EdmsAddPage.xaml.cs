@@ -69,6 +69,12 @@ namespace AgriIot.Pages.Home.EDMS
                 return;
             }
 
+            if (m_currentCrop == null || m_currentExpert == null)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("请选择作物和专家");
+                return;
+            }
+
             QuestionInput input = new QuestionInput()
             {
                 CropId = m_currentCrop.Id,
@@ -83,12 +89,23 @@ namespace AgriIot.Pages.Home.EDMS
         // 添加问题
         private async Task AddQuestionAsync(QuestionInput input)
         {
-            Result result = await ApiClient.GetInstance().AddQuestionsAsync(input);
-            if (result.Status == 0)
+            try
             {
-                await Navigation.PopAsync();
-                DependencyService.Get<IMessage>().ShortAlert("添加成功");
-                m_disposed = true;
+                Result result = await ApiClient.GetInstance().AddQuestionsAsync(input);
+                if (result.Status == 0)
+                {
+                    await Navigation.PopAsync();
+                    DependencyService.Get<IMessage>().ShortAlert("添加成功");
+                    m_disposed = true;
+                }
+                else
+                {
+                    DependencyService.Get<IMessage>().ShortAlert("添加失败");
+                }
+            }
+            catch
+            {
+                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }
 
@@ -164,7 +181,7 @@ namespace AgriIot.Pages.Home.EDMS
                     {
                         if (result.Data != null)
                         {
-                            m_imagesName += result.Data.Src;
+                            m_imagesName = result.Data.Src;
                             m_addImage.Name = result.Data.Src;  
                             img_photo.Source = m_addImage.Name; 
                         }
