@@ -108,6 +108,7 @@ namespace AgriIot.Pages.Home.Expert
         {
             var lines = 1;
             m_pestTreatment.Clear();
+            pest_coll.ItemsSource = null;
             try
             {
                 var result = await ApiClient.GetInstance().GetDisastersAsync(1, 1, plant.CropId, 1, "");
@@ -141,6 +142,7 @@ namespace AgriIot.Pages.Home.Expert
         {
             var lines = 1;
             m_illTreatment.Clear();
+            ill_coll.ItemsSource = null;
             try
             {
                 var result = await ApiClient.GetInstance().GetDisastersAsync(1, 1, plant.CropId, 0, "");
