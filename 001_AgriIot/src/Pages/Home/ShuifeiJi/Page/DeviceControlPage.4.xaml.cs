@@ -64,8 +64,15 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 _deviceId = _deviceControlPage.dev.Id;
                 if (!_isLoaded)
                 {
-                    await _connection.StartAsync();
-                    _isLoaded = true;
+                    try
+                    {
+                        await _connection.StartAsync();
+                        _isLoaded = true;
+                    }
+                    catch (Exception e)
+                    {
+                        await DisplayAlert("提示", e.ToString(), "ok");//弹框提醒
+                    }
                 }
 
                 if (_connection.State == HubConnectionState.Connected)
