@@ -458,6 +458,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
         private void Entry_Cancel_Clicked(object sender, EventArgs e)
         {
             groupView.IsVisible = false;
+            point_stack.IsVisible = false;
             slBackground.IsVisible = false;
         }
 
