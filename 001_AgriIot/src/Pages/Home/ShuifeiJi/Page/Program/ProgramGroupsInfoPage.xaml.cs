@@ -279,6 +279,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectValvePoints.Clear();
             ShowMorePointDataView(false);
         }
 
