@@ -65,6 +65,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                 {
                     await RequestRoundProgramData();
                     await RequestRoudingGroups();
+                    UpdateBindingViews();
                 }
             }
 
