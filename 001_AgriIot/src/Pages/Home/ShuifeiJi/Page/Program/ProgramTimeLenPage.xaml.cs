@@ -71,6 +71,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             InitializeComponent();
 			waterModel = taskPoint;
+			task = taskPoint;
 			gardenName = name;
 
 			BindingContext = task;
