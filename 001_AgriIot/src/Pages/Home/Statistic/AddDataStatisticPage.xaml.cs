@@ -173,6 +173,9 @@ namespace AgriIot.Pages.Home.Statistic
             if (liSelect == null)
                 return;
 
+            if (devpoints.Exists(p => p.PointId == liSelect.Lid))
+                return;
+
             if (devpoints.Count == maxPoints)
             {
                 App.Current.MainPage.DisplayAlert("提示", "最多只能选择" + maxPoints + "个点", "确定");
