@@ -63,7 +63,7 @@ namespace AgriIot.Pages.Home.Video
                 {
                     return;
                 }
-                m_videoList.Clear();
+                var videoList = new List<IotVideo>();
                 //搜索设备
                 var result = await ApiClient.GetInstance().GetCammerasKeywordAsync(key.TrimEnd());
                 if (result.Status == 0)
@@ -73,9 +73,10 @@ namespace AgriIot.Pages.Home.Video
                         foreach (var item in result.Result)
                         {
                             item.DevImage = (item.DeviceType == "枪机") ? "videostick.png" : ("videoball.png");//海康 视频类型分为枪机 和 球机 
-                            m_videoList.Add(item);
+                            videoList.Add(item);
                         }
                     }
+                    m_videoList = videoList;
                     lvwDevices.ItemsSource = null;
                     lvwDevices.ItemsSource = m_videoList;
                 }
