@@ -174,10 +174,10 @@ namespace AgriIot.Pages.Patrol
         {
             return m_patrolTasks.Where(item =>
                 item.TaskName.Contains(text) ||
-                item.Describe.Contains(text) ||
-                item.GrowName.Contains(text) ||
+                (item.Describe?.Contains(text) ?? false) ||
+                (item.GrowName?.Contains(text) ?? false) ||
                 item.PeopleInfoName.Contains(text) ||
-                item.User.Contains(text));
+                (item.User?.Contains(text) ?? false));
         }
     }
 }
