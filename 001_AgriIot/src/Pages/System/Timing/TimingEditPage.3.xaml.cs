@@ -171,8 +171,9 @@ namespace AgriIot.Pages.System.Timing
             if (isSuccess)
             {
                 DataBinding();
-                App.NotBusy();
             }
+            App.NotBusy();
+            refreshView.IsRefreshing = false;
         }
 
         private void AddButton(object sender, EventArgs e)
