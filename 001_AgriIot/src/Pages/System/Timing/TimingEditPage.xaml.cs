@@ -326,7 +326,7 @@ namespace AgriIot.Pages.System.Timing
             };
             var endtimes = new List<TimeSpan>
             {
-                timelen_timespan.Add(timelen_timespan)
+                time_timespan.Add(timelen_timespan)
             };
             foreach (var item in m_timingOpenSpans)
             {
@@ -335,9 +335,10 @@ namespace AgriIot.Pages.System.Timing
                 TimeSpan endtime = starttime.Add(TimeSpan.Parse(item.OpenSpan));
                 endtimes.Add(endtime);
             }
-            for (int i = 1; i < starttimes.Count; i++)
+            var order = Enumerable.Range(0, starttimes.Count).OrderBy(k => starttimes[k]).ToList();
+            for (int i = 1; i < order.Count; i++)
             {
-                if (starttimes[i].TotalMinutes <= endtimes[i - 1].TotalMinutes)
+                if (starttimes[order[i]].TotalMinutes <= endtimes[order[i - 1]].TotalMinutes)
                 {
                     DependencyService.Get<IMessage>().ShortAlert("时间端冲突，请重新选择");
                     return;
@@ -349,6 +350,7 @@ namespace AgriIot.Pages.System.Timing
                 OpenTime = time_timespan.ToString("hh\\:mm"),
                 OpenSpan = timelen_timespan.ToString("hh\\:mm")
             });
+            this.lvw_timespans.ItemsSource = null;
             this.lvw_timespans.ItemsSource = this.m_timingOpenSpans;
         }
 
