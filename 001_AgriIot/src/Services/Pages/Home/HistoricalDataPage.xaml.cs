@@ -178,7 +178,7 @@ namespace AgriIot.Pages.Home
                             bool bcontinue = false;
                             for (int i = tmpValue.Length - 1; i >= 0; i--)
                             {
-                                if (tmpValue[i].Value == 1)
+                                if (tmpValue[i].Value == 1 && !bcontinue)
                                 {
                                     bcontinue = true;
                                     tmpTime = DateTimeUtility.ParseToDateValue(tmpValue[i].Time);
