@@ -202,7 +202,7 @@ namespace AgriIot.Pages.Map
             {
                 var selectlocation = string.Empty;
                 var lastindex = 0;
-                if (e.CurrentSelection.LastOrDefault() != null && e.PreviousSelection.LastOrDefault() != null)
+                if (e.CurrentSelection.LastOrDefault() != null)
                     lastindex = (int)e.CurrentSelection.LastOrDefault();
                 else
                     lastindex = (int)e.PreviousSelection.LastOrDefault();
@@ -211,7 +211,7 @@ namespace AgriIot.Pages.Map
 
                 if (lastindex == 0)
                 {
-                    lvw_devices.ItemsSource = Devices.Where(m => m.DeviceType == SelectPositionType.Land).ToList();
+                    lvw_devices.ItemsSource = Devices?.Where(m => m.DeviceType == SelectPositionType.Land).ToList();
                     return;
                 }
 
