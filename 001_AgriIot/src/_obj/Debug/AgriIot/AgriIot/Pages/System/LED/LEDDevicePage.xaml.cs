@@ -76,7 +76,13 @@ namespace AgriIot.Pages.System.LED {
 				if (point == null) {
 					return;
 				}
-				Result result = await ApiClient.GetInstance().DeleteLEDPointsAsync(m_devId, point.Region, point.Id);
+				Result result;
+				try {
+					result = await ApiClient.GetInstance().DeleteLEDPointsAsync(m_devId, point.Region, point.Id);
+				} catch {
+					DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
+					return;
+				}
 				if (result.Status == 0) {
 					DependencyService.Get<IMessage>().ShortAlert("删除成功");
 					await InitPageData();
