@@ -40,6 +40,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
         public AddLandPage()
         {
             InitializeComponent();
+            Refresh();
         }
 
         public AddLandPage(LandListModel landListModel)
@@ -461,7 +462,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
                 return;
             }
 
-            if (deviceModels.Count == 0)
+            if (controlPoints.Count == 0)
             {
                 Toast.MakeText("没有控制点").Show();
                 return;
@@ -473,7 +474,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
                 return;
             }
 
-            if (landListModel.id == 0)
+            if (landListModel == null || landListModel.id == 0)
             {
                 ADD();
             }
@@ -592,6 +593,8 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
         {
             moredeviceModel = (ControlPoint)(sender as Image).BindingContext;
             stack_btn.IsVisible = true;
+            Entry_Confirm.IsVisible = true;
+            Entry_Cancel.IsVisible = true;
             point_stack.IsVisible = true;
 
             morePointList.Clear();
@@ -631,13 +634,15 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
             Entry_Confirm.IsVisible = false;
             Entry_Cancel.IsVisible = false;
             stack_btn.IsVisible = false;
+            point_stack.IsVisible = false;
         }
 
         private void Entry_Cancel_Clicked(object sender, EventArgs e)
         {
             Entry_Confirm.IsVisible = false;
             Entry_Cancel.IsVisible = false;
-            point_stack.IsVisible = true;
+            point_stack.IsVisible = false;
+            stack_btn.IsVisible = false;
         }
 
         /// <summary>
