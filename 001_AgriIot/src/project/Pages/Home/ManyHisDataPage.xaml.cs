@@ -110,6 +110,7 @@ namespace AgriIot.Pages.Home
                     try
                     {
                         var res0 = await ApiClient.GetInstance().GetPointData6Async(dpStartDate.Date.ToString("yyyy-MM-dd"), dpEndDate.Date.AddDays(1).ToString("yyyy-MM-dd"), t_ids);
+                        m_bottomList.Clear();
                         RequstTemperature(dpStartDate.Date.ToString("yyyy-MM-dd"), dpEndDate.Date.AddDays(1).ToString("yyyy-MM-dd"), temp_ids);
                         if (res0.Status == 0 && res0.Result != null && res0.Result.Length > 0)
                         {
@@ -155,7 +156,10 @@ namespace AgriIot.Pages.Home
 
         private async void RequstTemperature(string start, string end, long[] ids)
         {
+            try
+            {
             var res0 = await ApiClient.GetInstance().GetPointData6Async(start, end, ids);
+            m_bottomWenDuList.Clear();
             if (res0.Status == 0 && res0.Result != null && res0.Result.Length > 0)
             {
                 List<DataValue>[] dataValues = new List<DataValue>[6];
@@ -179,6 +183,11 @@ namespace AgriIot.Pages.Home
             {
                 temp_chartView.MoreCharts(null, null);
                 lvwDataTwo.ItemsSource = null;
+            }
+            }
+            catch (Exception)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("您的网络信号弱或网络异常");
             }
         }
 
