@@ -48,6 +48,7 @@ namespace AgriIot.Droid.Renderer
             {
                 Toast.MakeText(MainActivity.Current, "系统检测到未开启GPS定位服务,请开启", ToastLength.Short).Show();
                 Intent intent = new Intent(Android.Provider.Settings.ActionLocationSourceSettings);
+                intent.AddFlags(ActivityFlags.NewTask);
                 Android.App.Application.Context.StartActivity(intent);
             }
             return flag;
