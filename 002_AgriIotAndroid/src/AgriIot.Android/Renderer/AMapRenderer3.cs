@@ -35,6 +35,7 @@ namespace AgriIot.Droid.Renderer
         private AMapLocationClient m_locationClient = null;
         private AMapLocationClientOption m_clientOption = null;
         private MarkerOptions m_locationMarker;
+        private Marker m_locationMarkerHandle;
         private readonly List<List<LatLng>> m_listLandDatas = new List<List<LatLng>>();
         private readonly string Key_id = "key_id";
         private readonly string Key_name = "key_name";
@@ -632,11 +633,15 @@ namespace AgriIot.Droid.Renderer
                     m_locationMarker = new MarkerOptions().InvokePosition(latLng).
                         InvokeIcon(bitmapDescriptor).Anchor(0.3f, 0.3f);
 
-                    m_Amap.AddMarker(m_locationMarker);
+                    m_locationMarkerHandle = m_Amap.AddMarker(m_locationMarker);
                 }
                 else
                 {
                     m_locationMarker.InvokePosition(latLng);
+                    if (m_locationMarkerHandle != null)
+                    {
+                        m_locationMarkerHandle.Position = latLng;
+                    }
                 }
 
                 List<MapItem> mapItems = m_view.Data;
@@ -675,6 +680,10 @@ namespace AgriIot.Droid.Renderer
                         else
                         {
                             m_locationMarker.InvokePosition(latLng);
+                            if (m_locationMarkerHandle != null)
+                            {
+                                m_locationMarkerHandle.Position = latLng;
+                            }
                         }
                     }
                     else if (m_view.B_Location == 1)
