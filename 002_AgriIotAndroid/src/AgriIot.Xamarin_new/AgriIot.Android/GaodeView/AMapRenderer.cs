@@ -50,6 +50,7 @@ namespace AgriIot.Droid.Renderer
         AMapLocationClient m_locationClient = null;
         AMapLocationClientOption m_clientOption = null;
         MarkerOptions m_locationMarker = null;
+        Marker m_locationMarkerItem = null;
 
         List<Marker> m_uncacheMarkerList = new List<Marker>();
         Dictionary<string, Marker> m_cacheMarkerDict = new Dictionary<string, Marker>();
@@ -803,11 +804,13 @@ namespace AgriIot.Droid.Renderer
                     iv.SetImageResource(Resource.Drawable.ic_location_blue);
                     var bitmap = BitmapDescriptorFactory.FromView(view);
                     m_locationMarker = new MarkerOptions().InvokePosition(latLng).InvokeIcon(bitmap).Anchor(0.3f, 0.3f);
-                    m_Amap.AddMarker(m_locationMarker);
+                    m_locationMarkerItem = m_Amap.AddMarker(m_locationMarker);
                 }
                 else
                 {
                     m_locationMarker.InvokePosition(latLng);
+                    m_locationMarkerItem?.Remove();
+                    m_locationMarkerItem = m_Amap.AddMarker(m_locationMarker);
                 }
 
                 List<Views.MapItem> data = this.m_view.Data;
