@@ -175,6 +175,11 @@ namespace MikePhil.Charting.Components
             LimitLines.Add(l);
         }
 
+        public void RemoveAllLimitLines()
+        {
+            LimitLines.Clear();
+        }
+
         public void SetDrawLimitLinesBehindData(bool enabled)
         {
         }

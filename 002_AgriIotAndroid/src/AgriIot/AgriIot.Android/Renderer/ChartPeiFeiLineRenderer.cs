@@ -289,6 +289,7 @@ namespace AgriIot.Droid.Renderer
         public void ChartLimiteLine()
         {
             DRANOROFertilizerPlot item = m_view.DetailLimitData;
+            m_leftYAxis.RemoveAllLimitLines();
             if (item == null)
             { return; }
             LimitLine line = new LimitLine(Convert.ToSingle(item.EcSet), "EC设定值=" + String.Format("{0:F2}", item.EcSet)+ "mS/cm");
@@ -378,7 +379,7 @@ namespace AgriIot.Droid.Renderer
                 if (datas==null||datas.Count == 0)
                 {
                     moreEntities.Add(new List<Entry>());
-                    break;
+                    continue;
                 }
                 List<Entry> entities = new List<Entry>();
                 index = 0;
@@ -451,7 +452,7 @@ namespace AgriIot.Droid.Renderer
             m_lineChart.Marker = chartMarker;
 
              m_lineChart.Data = InitMoreLineData(m_view.ChartTitle, new List<int> { (int)this.ChartLine_color_ec,
-                (int)this.ChartLine_color_ph }, moreEntities);
+                (int)this.ChartLine_color_ph, (int)this.ChartLine_color_fw }, moreEntities);
             // 谨慎设置. 与marker有关系. 如果设定了m_lineChart.SetVisibleXRangeMinimum, 这个时候才会正确的将marker的值带入
             // 对应的x
             m_lineChart.SetVisibleXRangeMinimum(0);
