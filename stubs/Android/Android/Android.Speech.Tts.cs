@@ -11,17 +11,27 @@ namespace Android.Speech.Tts
         Flush = 0,
     }
 
+    public enum OperationResult
+    {
+        Error = -1,
+        Success = 0,
+    }
+
     public class TextToSpeech : Java.Lang.Object
     {
         /// <summary>The texts spoken, oldest first.</summary>
         public static readonly List<string> Spoken = new List<string>();
 
+        // the engine binds after the constructor returns and then tells the listener, on the UI thread
         public TextToSpeech(Context context, IOnInitListener listener)
         {
+            if (listener != null)
+                Xamarin.Forms.Internals.UiThread.Current.Post(_ => listener.OnInit(OperationResult.Success), null);
         }
 
         public interface IOnInitListener
         {
+            void OnInit(OperationResult status);
         }
 
         public void Speak(string text, QueueMode queueMode, Bundle @params, string utteranceId)

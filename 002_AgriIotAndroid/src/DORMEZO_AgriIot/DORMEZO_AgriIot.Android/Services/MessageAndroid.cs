@@ -13,6 +13,8 @@ namespace AgriIot.Droid
     public class MessageAndroid : IMessage
     {
         private static TextToSpeech m_speech;
+        private static bool m_ready;
+        private static string m_pending;
 
         public void ShortAlert(string message)
         {
@@ -45,9 +47,30 @@ namespace AgriIot.Droid
         {
             if (m_speech == null)
             {
-                m_speech = new TextToSpeech(Application.Context, null);
+                m_pending = strValue;
+                m_speech = new TextToSpeech(Application.Context, new InitListener());
+                return;
+            }
+            if (!m_ready)
+            {
+                m_pending = strValue;
+                return;
             }
             m_speech.Speak(strValue, QueueMode.Flush, null, null);
+        }
+
+        private class InitListener : Java.Lang.Object, TextToSpeech.IOnInitListener
+        {
+            public void OnInit(OperationResult status)
+            {
+                if (status != OperationResult.Success || m_speech == null) return;
+                m_ready = true;
+                if (m_pending != null)
+                {
+                    m_speech.Speak(m_pending, QueueMode.Flush, null, null);
+                    m_pending = null;
+                }
+            }
         }
     }
 }
