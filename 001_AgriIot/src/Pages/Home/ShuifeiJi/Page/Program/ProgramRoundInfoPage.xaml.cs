@@ -283,7 +283,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = (m_sliderValue * 100).ToString() + "%";
             }
         }
