@@ -261,6 +261,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectValvePoints.Clear();
             ShowMorePointDataView(false);
             customView.IsVisible = false;
         }
