@@ -39,6 +39,28 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void ARoundProgramKeepsAFractionalFactor()
+        {
+            var phone = OpenProgramSettings();
+            phone.Run("tap 轮灌");
+            phone.Run("pick lvw_program 0");
+            phone.Run("tap entry_condition");
+            phone.Run("pick peifang_listview 1");
+            phone.Run("tap 编辑 #1");
+            phone.Run("tap entry_condition");
+            phone.Run("pick peifang_listview 1");
+            phone.Run("tap add_green.png");
+            Assert.Contains("Label lbl_slider \"50%\"", phone.Run("choose slider_view 0.5"));
+            phone.Run("toggle more_point_listview 0");
+            phone.Run("tap 确定");
+            phone.Run("type entry_open 30");
+
+            Assert.Contains("TOAST 程序修改成功", phone.Run("tap 保存"));
+            var program = Programs("roundingPrograms").OfType<JsonObject>().First(p => (string)p["id"] == "rp1");
+            Assert.Equal(0.5, (double)program["factor"]);
+        }
+
+        [Fact]
         public void ARoundProgramIsDeletedFromItsEditPage()
         {
             var phone = OpenProgramSettings();
