@@ -39,6 +39,18 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void AValveOfTheProgramIsNotOfferedAgain()
+        {
+            var phone = OpenProgramSettings();
+            phone.Run("pick lvw_program 1");
+            Assert.Contains("[0] 2号阀 | 10分钟", phone.Run("tap 设置"));
+
+            var screen = phone.Run("tap add_green.png");
+            Assert.Contains("水肥一体机 | 1号阀", screen);
+            Assert.DoesNotContain("水肥一体机 | 2号阀", screen);
+        }
+
+        [Fact]
         public void ARoundProgramKeepsAFractionalFactor()
         {
             var phone = OpenProgramSettings();
