@@ -426,6 +426,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            this.m_selectPoints.Clear();
             //隐藏时间选择器
             this.bgStack.IsVisible = false;
             this.customView.IsVisible = false;
