@@ -179,6 +179,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             pop_view.IsVisible = false;
