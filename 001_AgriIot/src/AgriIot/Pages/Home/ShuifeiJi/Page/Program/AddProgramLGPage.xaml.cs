@@ -370,6 +370,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectValvePoints.Clear();
             bgStack.IsVisible = false;
             customView.IsVisible = false;
             new_timepicker.IsShowTimePicker = false;
