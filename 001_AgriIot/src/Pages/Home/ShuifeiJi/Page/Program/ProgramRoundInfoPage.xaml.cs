@@ -319,6 +319,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             customView.IsVisible = false;
             new_timepicker.IsShowTimePicker = false;
