@@ -283,6 +283,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         }
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             HiddenAllPopView();
         }
         private void HiddenAllPopView()
