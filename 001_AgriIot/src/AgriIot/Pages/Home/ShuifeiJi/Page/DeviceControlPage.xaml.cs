@@ -201,7 +201,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             {
                 m_tokenSources.TryRemove(point.PointId, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                point.Switching1 = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
             });
         }
 
@@ -262,7 +262,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             {
                 m_tokenSources.TryRemove(point.PointId, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                point.Switching1 = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
             });
         }
 
@@ -337,8 +337,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 }
                 m_tokenSources.TryRemove(device.ThreePointId, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                device.IsSwitch = true;
-                device.Switching3 = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => { device.IsSwitch = true; device.Switching3 = false; });
             });
         }
 
@@ -404,8 +403,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             {
                 m_tokenSources.TryRemove(point.PointId, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                point.Switching1 = false;
-                point.IsSwitch = true;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => { point.Switching1 = false; point.IsSwitch = true; });
             });
         }
 
@@ -471,8 +469,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             {
                 m_tokenSources.TryRemove(point.PointIdTwo, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                point.IsSwitch = true;
-                point.Switching2 = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => { point.IsSwitch = true; point.Switching2 = false; });
             });
         }
 
@@ -531,7 +528,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
             {
                 m_tokenSources.TryRemove(point.PointId, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                point.Switching1 = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
             });
         }
 
@@ -604,8 +601,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                 }
                 m_tokenSources.TryRemove(point.TwoPointId, out var _);
                 Interlocked.Decrement(ref m_switchCount);
-                point.IsSwitch = true;
-                point.Switching2 = false;
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => { point.IsSwitch = true; point.Switching2 = false; });
             });
         }
 
