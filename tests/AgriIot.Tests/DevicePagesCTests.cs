@@ -91,6 +91,24 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void AnInsectLampShowsTheLiveValueOfALaterPoint()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            OpenTypeRow(phone, "kzl_type", "杀虫灯");
+            phone.Run("pick lvwPoints 0");
+            AlarmPushTests.Report(4036, "48");
+            try
+            {
+                Assert.Contains("48只", WaitFor(phone, "48只"));
+            }
+            finally
+            {
+                AlarmPushTests.Report(4036, "35");
+            }
+        }
+
+        [Fact]
         public void PestMonitorsShowTheirImagesAndLiveValues()
         {
             var phone = StartPhone();
