@@ -62,6 +62,17 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void TheSecondReadingOfASixLayersRowShowsLive()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            OpenTypeRow(phone, "cjl_type", "六合一传感器");
+            phone.Run("pick lvwPoints 0");
+            AlarmPushTests.Report(3525, "25.6");
+            Assert.Contains("[1] 2层 | 60%RH/25.6℃", WaitFor(phone, "2层 | 60%RH/25.6℃"));
+        }
+
+        [Fact]
         public void AHumidityLinkIsSetAndTheDeviceReportsItsNewLimits()
         {
             var phone = StartPhone();
