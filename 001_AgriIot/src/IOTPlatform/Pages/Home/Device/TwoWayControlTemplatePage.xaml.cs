@@ -339,13 +339,19 @@ namespace IOTPlatform.Pages.Home
                             m_tokenSources.TryAdd(point.TwoPointId, tokenSource);
                             tokenSource.Token.Register(() =>
                             {
-                                if (!m_disposed)
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    m_tokenSources.TryRemove(point.TwoPointId, out _);
-                                    Interlocked.Decrement(ref m_switchCount);
-                                    point.IsSwitch = true;
-                                    point.Switching2 = false;
-                                }
+                                    lock (this)
+                                    {
+                                        if (!m_disposed)
+                                        {
+                                            m_tokenSources.TryRemove(point.TwoPointId, out _);
+                                            Interlocked.Decrement(ref m_switchCount);
+                                            point.IsSwitch = true;
+                                            point.Switching2 = false;
+                                        }
+                                    }
+                                });
                             });
                         }
                         else
