@@ -208,7 +208,10 @@ namespace AgriIot.Pages.Home.Device
                             {
                                 m_tokenSources.TryRemove(device.PointId, out CancellationTokenSource tmp);
                                 Interlocked.Decrement(ref m_switchCount);
-                                device.Switching1 = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    device.Switching1 = false;
+                                });
                             });
                         }
                         else
