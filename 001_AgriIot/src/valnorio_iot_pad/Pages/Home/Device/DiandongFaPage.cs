@@ -204,8 +204,11 @@ namespace AgriIot.Pages.Home.Device
                                 {
                                     m_tokenSources.TryRemove(device.ThreePointId, out var _);
                                     Interlocked.Decrement(ref m_switchCount);
-                                    device.IsSwitch = true;
-                                    device.Switching3 = false;
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        device.IsSwitch = true;
+                                        device.Switching3 = false;
+                                    });
                                 }
                             });
                         }
