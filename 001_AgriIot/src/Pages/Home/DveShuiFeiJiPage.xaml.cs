@@ -376,7 +376,7 @@ namespace AgriIot.Pages.Home
         {
             if (m_current != null && !m_current.IsRoot)
             {
-                SetCurrentGroup(m_current.Parent);
+                SwitchGroup(m_current.Parent);
                 GroupListView.ItemsSource = m_current.Children;
             }
         }
