@@ -22,6 +22,18 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void TheGroupsListOnceAfterACameraIsViewed()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 2");
+            phone.Run("pick lvwDevices 0");
+            phone.Run("back");
+            var screen = phone.Run("tap 组织");
+            Assert.Contains("ListView GroupListView (3 rows)", screen);
+        }
+
+        [Fact]
         public void TheFourStatePageShowsItsCameraAndReportsAValueAboveTheStandard()
         {
             var phone = StartPhone();
