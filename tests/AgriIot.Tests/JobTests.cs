@@ -137,6 +137,18 @@ namespace AgriIot.Tests
         }
     
         [Fact]
+        public void TheLandGroupsListOnceAfterAddingALandIsLeft()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 8");
+            phone.Run("tap add_green.png");
+            phone.Run("back");
+            var screen = phone.Run("tap 地块组");
+            Assert.Contains("ListView GroupListView (1 rows)", screen);
+        }
+
+        [Fact]
         public void APatrolTaskIsStarted()
         {
             var phone = StartPhone();
