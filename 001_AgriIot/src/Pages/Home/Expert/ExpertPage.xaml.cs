@@ -97,6 +97,12 @@ namespace AgriIot.Pages.Home.Expert
                         grow_model.BindingContext = data;
                         lbl_crop.Text = plant.Name;
                     }
+                    else
+                    {
+                        m_currentPeriod = null;
+                        grow_model.BindingContext = null;
+                        lbl_crop.Text = plant.Name;
+                    }
                 }
             }
             catch
