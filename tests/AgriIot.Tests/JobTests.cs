@@ -212,6 +212,18 @@ namespace AgriIot.Tests
         }
     
         [Fact]
+        public void AnotherPlantShowsOnlyItsOwnDiseases()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 4");
+            var screen = phone.Run("tap 选择种植");
+            screen = WaitFor(phone, "苹果黄蚜", phone.Run($"pick plant_listview {(screen.Contains("[0] 苹果园红富士") ? 0 : 1)}"));
+            Assert.Contains("[0] 苹果黄蚜", screen);
+            Assert.DoesNotContain("番茄晚疫病", screen);
+        }
+    
+        [Fact]
         public void AWaterTankValveIsSwitchedOnFromItsDeviceList()
         {
             var phone = StartPhone();
