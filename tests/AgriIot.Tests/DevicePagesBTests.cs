@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace AgriIot.Tests
@@ -70,6 +71,20 @@ namespace AgriIot.Tests
             phone.Run("pick lvwPoints 0");
             AlarmPushTests.Report(3525, "25.6");
             Assert.Contains("[1] 2层 | 60%RH/25.6℃", WaitFor(phone, "2层 | 60%RH/25.6℃"));
+        }
+
+        [Fact]
+        public void TheSixLayersHistoryShowsOnlyTheLastChosenDatesRows()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            OpenTypeRow(phone, "cjl_type", "六合一传感器");
+            phone.Run("pick lvwPoints 0");
+            phone.Run("pick lvwPoints 1");
+            phone.Run($"choose dpStartDate {DateTime.Today.AddDays(-1):yyyy-MM-dd}");
+            phone.Run($"choose dpStartDate {DateTime.Today:yyyy-MM-dd}");
+            var screen = phone.Run("tap 显示数据");
+            Assert.Single(Regex.Matches(screen, $"{DateTime.Today:yyyy-MM-dd} 00:00:00"));
         }
 
         [Fact]
