@@ -224,6 +224,24 @@ namespace AgriIot.Tests
         }
     
         [Fact]
+        public void AQuestionToAnExpertIsSentWithItsLastPhoto()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 4");
+            phone.Run("tap exp_knowlage.png");
+            phone.Run("tap 添加");
+            phone.Run("tap image_add.png");
+            phone.Run("answer 从相册选择");
+            phone.Run("tap image_add.png");
+            phone.Run("answer 从相册选择");
+            phone.Run("type entry_desc 果实有斑点");
+            phone.Run("tap 提交");
+            var question = Cloud.State.Table("questions").OfType<JsonObject>().Single(q => (string)q["asking"] == "果实有斑点");
+            Assert.Matches("^http://[^/]+/files/images/[0-9a-f]{32}\\.jpg$", (string)question["photo"]);
+        }
+    
+        [Fact]
         public void AWaterTankValveIsSwitchedOnFromItsDeviceList()
         {
             var phone = StartPhone();
