@@ -164,6 +164,38 @@ namespace AgriIot.Tests
             Assert.Equal(1, (int)task["status"]);
             Assert.False(string.IsNullOrEmpty((string)task["realStartTime"]));
         }
+
+        [Fact]
+        public void APatrolResultLeavesOutADeletedImage()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            // 大棚日常巡查 may be under way already (started by APatrolTaskIsStarted): then it is the working task
+            var task = Cloud.State.Find(Cloud.State.Table("patrolTasks"), "1");
+            bool underWay = (int)task["status"] == 1;
+            phone.Run("pick sub_userModule 7");
+            phone.Run(underWay ? "tap grid_working" : "pick lvw_tasks 0");
+            if (!underWay)
+                phone.Run("tap btn_start");
+            phone.Run("tap btn_end");
+            for (int i = 0; i < 2; i++)
+            {
+                phone.Run("tap image_add.png");
+                phone.Run("answer 从相册选择");
+            }
+            phone.Run("pick colle_images 0");
+            phone.Run("answer 是");
+            phone.Run("type entry_desc 长势良好");
+            var screen = phone.Run("tap 提交信息");
+            Assert.Contains("TOAST 任务反馈已提交", screen);
+            var result = Cloud.State.Table("patrolResults").OfType<JsonObject>().Single(r => (string)r["describe"] == "长势良好");
+            Assert.Single(((string)result["imagePath"]).Split(','));
+            if (!underWay)
+            {
+                task["status"] = 0;
+                task["realStartTime"] = "";
+            }
+        }
     
         [Fact]
         public void AnLedBoardIsSwitchedOff()
