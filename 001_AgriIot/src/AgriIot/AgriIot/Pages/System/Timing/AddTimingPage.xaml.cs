@@ -262,6 +262,7 @@ namespace AgriIot.Pages.System.Timing
                 OpenTime = time_timespan.ToString(@"hh\:mm"),
                 OpenSpan = timelen_timespan.ToString(@"hh\:mm")
             });
+            lvw_timespans.ItemsSource = null;
             lvw_timespans.ItemsSource = m_timingOpenSpans;
         }
 
