@@ -111,7 +111,7 @@ namespace AgriIot.Pages.Alarm
                                 { 
                                     foreach (var item in images)
                                     {
-                                        if (item.Id < iRecord.GradeScore)
+                                        if (item.Id <= iRecord.GradeScore)
                                             item.Source = item.SourceOn;
                                         else
                                             item.Source = item.SourceNormal;
