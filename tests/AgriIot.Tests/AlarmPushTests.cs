@@ -32,6 +32,27 @@ namespace AgriIot.Tests
             Assert.Equal("38.2", pushed.Value);
         }
 
+        [Fact]
+        public void AnAlarmAfterReturningToTheTabsRaisesTheBadgeByOne()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            int before = Cloud.State.RealTimeAlarms().Count;
+            Report(1001, "22.5");
+            Report(1001, "38.2");
+            WaitFor(phone, $"报警 ({before + 1})");
+
+            // the tabs disappear and appear again
+            phone.Run("tab 3");
+            phone.Run("tap 定时程序");
+            phone.Run("back");
+            Report(1001, "22.5");
+            Report(1001, "38.2");
+            var screen = WaitFor(phone, $"报警 ({before + 2})");
+            screen = phone.Run("wait 300");
+            Assert.True(screen.Contains($"[2] 报警 ({before + 2})"), screen);
+        }
+
         internal static void Report(long pointId, string value)
         {
             var body = new StringContent($"{{\"pointId\":{pointId},\"value\":{value}}}", Encoding.UTF8, "application/json");
