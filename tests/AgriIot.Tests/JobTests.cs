@@ -121,6 +121,33 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void ATimeSpanBetweenTwoOthersIsAddedToATimer()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 3");
+            phone.Run("tap 定时程序");
+            phone.Run("pick lvw_program 0");
+            phone.Run("tap edit_white.png");
+
+            // 10:00 for 7 h ends before the 17:30 span
+            phone.Run("tap add_green.png");
+            phone.Run("tap time_point");
+            phone.Run("choose new_timepicker 10:00");
+            phone.Run("tap 确定");
+            phone.Run("tap time_len");
+            phone.Run("choose new_timepicker 07:00");
+            phone.Run("tap 确定");
+            var screen = phone.Run("tap 确定");
+            Assert.Contains("[2] 10:00 | 07:00", screen);
+
+            screen = phone.Run("tap btnSave");
+            Assert.Contains("TOAST 定时程序修改成功", screen);
+            var spans = (JsonArray)Cloud.State.Find(Cloud.State.Table("timingPrograms"), "t1")["spans"];
+            Assert.Contains(spans, s => (string)s["openTime"] == "10:00" && (string)s["openSpan"] == "07:00");
+        }
+
+        [Fact]
         public void TappingALandOnTheMapShowsItsSummary()
         {
             var phone = StartPhone();
