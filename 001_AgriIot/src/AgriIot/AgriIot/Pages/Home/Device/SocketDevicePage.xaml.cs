@@ -230,7 +230,7 @@ namespace AgriIot.Pages.Home.Device
                             {
                                 m_tokenSources.TryRemove(point.PointId, out var token);
                                 Interlocked.Decrement(ref m_switchCount);
-                                point.Switching1 = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                             });
                         }
                         else
