@@ -348,7 +348,7 @@ namespace AgriIot.Pages.Home.Device
                                 {
                                     m_tokenSources.TryRemove(device.PointId, out _);
                                     Interlocked.Decrement(ref m_switchCount);
-                                    device.Switching1 = false;
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => device.Switching1 = false);
                                 });
                             }
                         }
