@@ -403,7 +403,7 @@ namespace AgriIot.Pages.Home.Device
                                 {
                                     this.m_tokenSources.TryRemove(point.PointId, out CancellationTokenSource source);
                                     Interlocked.Decrement(ref this.m_switchCount);
-                                    point.SwitchDianCi = false;
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.SwitchDianCi = false);
                                 }
                             });
                         }
