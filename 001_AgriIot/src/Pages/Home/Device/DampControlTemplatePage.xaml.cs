@@ -352,7 +352,7 @@ namespace AgriIot.Pages.Home.Device
                                 CancellationTokenSource value;
                                 m_tokenSources.TryRemove(device.PointId, out value);
                                 Interlocked.Decrement(ref m_switchCount);
-                                device.SwitchDianCi = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => device.SwitchDianCi = false);
                             });
                         }
                     }
