@@ -328,7 +328,7 @@ namespace AgriIot.Pages.Home.Device
                                 {
                                     m_tokenSources.TryRemove(point.PointId, out CancellationTokenSource _);
                                     Interlocked.Decrement(ref m_switchCount);
-                                    point.SwitchDianCi = false;
+                                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.SwitchDianCi = false);
                                 });
 
                             }
