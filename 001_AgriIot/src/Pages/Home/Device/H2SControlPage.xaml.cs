@@ -319,7 +319,7 @@ namespace AgriIot.Pages.Home.Device
                             tk.Token.Register(() => {
                                 m_tokenSources.TryRemove(item.PointId, out var tokenSrc);
                                 Interlocked.Decrement(ref m_switchCount);
-                                item.SwitchDianCi = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => item.SwitchDianCi = false);
                             });
                         }
                     }
