@@ -422,7 +422,7 @@ namespace AgriIot.Pages.Home.Device
                         CancellationTokenSource removed;
                         m_tokenSources.TryRemove(point.Id, out removed);
                         Interlocked.Decrement(ref m_switchCount);
-                        point.Switching1 = false;
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                     });
                     return;
                 }
