@@ -812,7 +812,7 @@ namespace AgriIot.Pages.Home.Device
                     {
                         m_tokenSources.TryRemove(point.Id, out CancellationTokenSource source);
                         Interlocked.Decrement(ref m_switchCount);
-                        point.Switching1 = false;
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(()=> point.Switching1 = false);
                     });
                 }
                 else
