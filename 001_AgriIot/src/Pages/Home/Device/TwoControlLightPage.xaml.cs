@@ -264,7 +264,7 @@ namespace AgriIot.Pages.Home.Device
                                             m_tokenSources.TryRemove(point.PointId, out _);
 
                                             Interlocked.Decrement(ref m_switchCount);
-                                            point.Switching1 = false;
+                                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                                         });
                                     }
                                     else
@@ -328,7 +328,7 @@ namespace AgriIot.Pages.Home.Device
                                             m_tokenSources.TryRemove(point.PointIdTwo, out _);
 
                                             Interlocked.Decrement(ref m_switchCount);
-                                            point.Switching2 = false;
+                                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching2 = false);
                                         });
                                     }
                                     else
