@@ -260,7 +260,7 @@ namespace AgriIot.Pages.Home
                             {
                                 m_tokenSources.TryRemove(model.Id, out CancellationTokenSource removed);
                                 Interlocked.Decrement(ref m_switchCount);
-                                model.Switching1 = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => model.Switching1 = false);
                             });
                         }
                         else
