@@ -265,7 +265,7 @@ namespace AgriIot.Pages.Map
                             {
                                 m_tokenSources.TryRemove(device.PointId, out _);
                                 Interlocked.Decrement(ref m_switchCount);
-                                device.Switching1 = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => device.Switching1 = false);
                             });
                         }
                         else
