@@ -669,7 +669,7 @@ namespace AgriIot.Pages.Home.Device
                     {
                         m_tokenSources.TryRemove(point.Id, out CancellationTokenSource temp);
                         Interlocked.Decrement(ref m_switchCount);
-                        point.Switching1 = false;
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => point.Switching1 = false);
                     });
                 }
                 else
