@@ -203,8 +203,11 @@ namespace AgriIot.Pages.Home.Device
                                     if (!m_disposed)
                                     {
                                         m_tokenSources.TryRemove(point.Id, out _);
-                                        point.Switching1 = false;
-                                        m_switchesNumber = true;
+                                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            point.Switching1 = false;
+                                            m_switchesNumber = true;
+                                        });
                                     }
                                 });
                             }
