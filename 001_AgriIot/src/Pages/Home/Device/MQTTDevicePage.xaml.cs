@@ -303,8 +303,11 @@ namespace AgriIot.Pages.Home.Device
                                     tokenSource.Token.Register(() =>
                                     {
                                         m_tokenSources.TryRemove(item.Id, out global::System.Threading.CancellationTokenSource removedSource);
-                                        item.Switching1 = false;
-                                        m_switchesNumber = true;
+                                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                        {
+                                            item.Switching1 = false;
+                                            m_switchesNumber = true;
+                                        });
                                     });
                                 }
                                 else
