@@ -340,8 +340,11 @@ namespace AgriIot.Pages.Home.Device
                             cts.Token.Register(() =>
                             {
                                 m_tokenSources.TryRemove(point.Id, out var token);
-                                point.Switching1 = false;
-                                m_switchesNumber = true;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    point.Switching1 = false;
+                                    m_switchesNumber = true;
+                                });
                             });
                         }
                         else
