@@ -417,6 +417,7 @@ namespace AgriIot.Pages.System.Timing
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectValvePoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             pop_timelen_view.IsVisible = false;
