@@ -284,6 +284,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
         /// <param name="e">E.</param>
         private void SlBackground_Tapped (object sender, EventArgs e)
         {
+            m_selectPoints.Clear ();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             conditionStack.IsVisible = false;
