@@ -172,6 +172,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
 
         void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             conditionStack.IsVisible = false;
