@@ -256,6 +256,7 @@ namespace AgriIot.Pages.Map
 
         void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             conditionStack.IsVisible = false;
