@@ -323,6 +323,7 @@ namespace AgriIot.Pages.Map
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             conditionStack.IsVisible = false;
