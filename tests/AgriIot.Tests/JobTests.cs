@@ -121,6 +121,33 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void ATimeSpanBetweenTwoOthersIsAddedToATimer()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("tab 3");
+            phone.Run("tap 定时程序");
+            phone.Run("pick lvw_program 0");
+            phone.Run("tap edit_white.png");
+
+            // 10:00 for 7 h ends before the 17:30 span
+            phone.Run("tap add_green.png");
+            phone.Run("tap time_point");
+            phone.Run("choose new_timepicker 10:00");
+            phone.Run("tap 确定");
+            phone.Run("tap time_len");
+            phone.Run("choose new_timepicker 07:00");
+            phone.Run("tap 确定");
+            var screen = phone.Run("tap 确定");
+            Assert.Contains("[2] 10:00 | 07:00", screen);
+
+            screen = phone.Run("tap btnSave");
+            Assert.Contains("TOAST 定时程序修改成功", screen);
+            var spans = (JsonArray)Cloud.State.Find(Cloud.State.Table("timingPrograms"), "t1")["spans"];
+            Assert.Contains(spans, s => (string)s["openTime"] == "10:00" && (string)s["openSpan"] == "07:00");
+        }
+
+        [Fact]
         public void TappingALandOnTheMapShowsItsSummary()
         {
             var phone = StartPhone();
@@ -137,6 +164,18 @@ namespace AgriIot.Tests
         }
     
         [Fact]
+        public void TheLandGroupsListOnceAfterAddingALandIsLeft()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 8");
+            phone.Run("tap add_green.png");
+            phone.Run("back");
+            var screen = phone.Run("tap 地块组");
+            Assert.Contains("ListView GroupListView (1 rows)", screen);
+        }
+
+        [Fact]
         public void APatrolTaskIsStarted()
         {
             var phone = StartPhone();
@@ -151,6 +190,38 @@ namespace AgriIot.Tests
             var task = Cloud.State.Find(Cloud.State.Table("patrolTasks"), "1");
             Assert.Equal(1, (int)task["status"]);
             Assert.False(string.IsNullOrEmpty((string)task["realStartTime"]));
+        }
+
+        [Fact]
+        public void APatrolResultLeavesOutADeletedImage()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            // 大棚日常巡查 may be under way already (started by APatrolTaskIsStarted): then it is the working task
+            var task = Cloud.State.Find(Cloud.State.Table("patrolTasks"), "1");
+            bool underWay = (int)task["status"] == 1;
+            phone.Run("pick sub_userModule 7");
+            phone.Run(underWay ? "tap grid_working" : "pick lvw_tasks 0");
+            if (!underWay)
+                phone.Run("tap btn_start");
+            phone.Run("tap btn_end");
+            for (int i = 0; i < 2; i++)
+            {
+                phone.Run("tap image_add.png");
+                phone.Run("answer 从相册选择");
+            }
+            phone.Run("pick colle_images 0");
+            phone.Run("answer 是");
+            phone.Run("type entry_desc 长势良好");
+            var screen = phone.Run("tap 提交信息");
+            Assert.Contains("TOAST 任务反馈已提交", screen);
+            var result = Cloud.State.Table("patrolResults").OfType<JsonObject>().Single(r => (string)r["describe"] == "长势良好");
+            Assert.Single(((string)result["imagePath"]).Split(','));
+            if (!underWay)
+            {
+                task["status"] = 0;
+                task["realStartTime"] = "";
+            }
         }
     
         [Fact]
@@ -197,6 +268,36 @@ namespace AgriIot.Tests
             screen = phone.Run("tap btnSave");
             Assert.Contains("TOAST 已预约", screen);
             Assert.Contains(Cloud.State.Table("orders").OfType<JsonObject>(), o => (string)o["content"] == "番茄叶片发黄，请上门指导");
+        }
+    
+        [Fact]
+        public void AnotherPlantShowsOnlyItsOwnDiseases()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 4");
+            var screen = phone.Run("tap 选择种植");
+            screen = WaitFor(phone, "苹果黄蚜", phone.Run($"pick plant_listview {(screen.Contains("[0] 苹果园红富士") ? 0 : 1)}"));
+            Assert.Contains("[0] 苹果黄蚜", screen);
+            Assert.DoesNotContain("番茄晚疫病", screen);
+        }
+    
+        [Fact]
+        public void AQuestionToAnExpertIsSentWithItsLastPhoto()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            phone.Run("pick sub_userModule 4");
+            phone.Run("tap exp_knowlage.png");
+            phone.Run("tap 添加");
+            phone.Run("tap image_add.png");
+            phone.Run("answer 从相册选择");
+            phone.Run("tap image_add.png");
+            phone.Run("answer 从相册选择");
+            phone.Run("type entry_desc 果实有斑点");
+            phone.Run("tap 提交");
+            var question = Cloud.State.Table("questions").OfType<JsonObject>().Single(q => (string)q["asking"] == "果实有斑点");
+            Assert.Matches("^http://[^/]+/files/images/[0-9a-f]{32}\\.jpg$", (string)question["photo"]);
         }
     
         [Fact]

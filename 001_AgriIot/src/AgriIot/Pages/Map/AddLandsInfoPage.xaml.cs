@@ -164,6 +164,12 @@ namespace AgriIot.Pages.Map
                 DependencyService.Get<IMessage>().ShortAlert("请添加地块关联测点");
                 return;
             }
+
+            if (m_current == null)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("请选择分组");
+                return;
+            }
             IotLandInput land = new IotLandInput
             {
                 Name = landName,
@@ -317,6 +323,7 @@ namespace AgriIot.Pages.Map
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             conditionStack.IsVisible = false;

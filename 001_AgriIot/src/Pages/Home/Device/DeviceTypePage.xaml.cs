@@ -57,7 +57,7 @@ namespace AgriIot.Pages.Home.Device
                         {
                             try
                             {
-                                if (m_dictionary.TryGetValue(model.DeviceId, out DeviceTypeModel value))
+                                if (m_dictionary.TryGetValue(model.DeviceId, out DeviceTypeModel value) && value.PointId == model.PointId)
                                 {
                                     value.Value = model.Value.ToString();
                                     value.UpdateTime = model.Time;
@@ -208,7 +208,10 @@ namespace AgriIot.Pages.Home.Device
                             {
                                 m_tokenSources.TryRemove(device.PointId, out CancellationTokenSource tmp);
                                 Interlocked.Decrement(ref m_switchCount);
-                                device.Switching1 = false;
+                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    device.Switching1 = false;
+                                });
                             });
                         }
                         else

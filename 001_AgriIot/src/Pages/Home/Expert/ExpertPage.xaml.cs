@@ -97,6 +97,12 @@ namespace AgriIot.Pages.Home.Expert
                         grow_model.BindingContext = data;
                         lbl_crop.Text = plant.Name;
                     }
+                    else
+                    {
+                        m_currentPeriod = null;
+                        grow_model.BindingContext = null;
+                        lbl_crop.Text = plant.Name;
+                    }
                 }
             }
             catch
@@ -108,6 +114,7 @@ namespace AgriIot.Pages.Home.Expert
         {
             var lines = 1;
             m_pestTreatment.Clear();
+            pest_coll.ItemsSource = null;
             try
             {
                 var result = await ApiClient.GetInstance().GetDisastersAsync(1, 1, plant.CropId, 1, "");
@@ -141,6 +148,7 @@ namespace AgriIot.Pages.Home.Expert
         {
             var lines = 1;
             m_illTreatment.Clear();
+            ill_coll.ItemsSource = null;
             try
             {
                 var result = await ApiClient.GetInstance().GetDisastersAsync(1, 1, plant.CropId, 0, "");

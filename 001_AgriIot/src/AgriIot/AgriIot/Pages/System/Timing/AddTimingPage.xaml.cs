@@ -249,7 +249,7 @@ namespace AgriIot.Pages.System.Timing
             int i;
             for ( i = 1; i < timeSpans.Count; i++)
             {
-                if (timeSpans[i].TotalMinutes <= timeEndSpans[i - 1].TotalMinutes)
+                if (timeSpans[0].TotalMinutes <= timeEndSpans[i].TotalMinutes && timeSpans[i].TotalMinutes <= timeEndSpans[0].TotalMinutes)
                 {
                     DependencyService.Get<IMessage>().ShortAlert("时间端冲突，请重新选择");
                     return;
@@ -262,6 +262,7 @@ namespace AgriIot.Pages.System.Timing
                 OpenTime = time_timespan.ToString(@"hh\:mm"),
                 OpenSpan = timelen_timespan.ToString(@"hh\:mm")
             });
+            lvw_timespans.ItemsSource = null;
             lvw_timespans.ItemsSource = m_timingOpenSpans;
         }
 
@@ -416,6 +417,7 @@ namespace AgriIot.Pages.System.Timing
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectValvePoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             pop_timelen_view.IsVisible = false;

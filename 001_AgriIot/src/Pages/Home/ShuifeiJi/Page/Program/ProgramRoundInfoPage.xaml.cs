@@ -65,6 +65,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                 {
                     await RequestRoundProgramData();
                     await RequestRoudingGroups();
+                    UpdateBindingViews();
                 }
             }
 
@@ -282,7 +283,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = (m_sliderValue * 100).ToString() + "%";
             }
         }
@@ -318,6 +319,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             customView.IsVisible = false;
             new_timepicker.IsShowTimePicker = false;

@@ -332,7 +332,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
         {
             if (slider_view.IsVisible)
             {
-                m_sliderValue = Convert.ToInt32(value);
+                m_sliderValue = value;
                 lbl_slider.Text = ((int)(m_sliderValue * 100) + "%");
             }
         }
@@ -370,6 +370,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectValvePoints.Clear();
             bgStack.IsVisible = false;
             customView.IsVisible = false;
             new_timepicker.IsShowTimePicker = false;

@@ -390,7 +390,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
         {
             if (this.slider_view.IsVisible)
             {
-                this.m_sliderValue = Convert.ToInt32(value);
+                this.m_sliderValue = value;
                 this.lbl_slider.Text = (this.m_sliderValue * 100).ToString() + "%";
             }
         }
@@ -426,6 +426,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program {
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            this.m_selectPoints.Clear();
             //隐藏时间选择器
             this.bgStack.IsVisible = false;
             this.customView.IsVisible = false;

@@ -48,6 +48,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
                         SeepSpan = item.SeepSpan,
                         CycleRun = item.CycleRun
                     });
+                    m_finalSelectDicControlPoint.TryAdd(item.DeviceCode + "," + item.Register, null);
                 }
             }
         }
@@ -178,6 +179,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Program
 
         private void SlBackground_Tapped(object sender, EventArgs e)
         {
+            m_selectPoints.Clear();
             bgStack.IsVisible = false;
             groupView.IsVisible = false;
             pop_view.IsVisible = false;
