@@ -148,6 +148,25 @@ namespace AgriIot.Tests
         }
 
         [Fact]
+        public void TheUserSettingsAskAgainAfterAFailedFirstRequest()
+        {
+            var phone = StartPhone();
+            LoginTests.LogIn(phone, false);
+            var user = Cloud.State.Find(Cloud.State.Users, "1");
+            // the first answer can't be read by the app
+            lock (Cloud.State.Lock)
+                user["nickName"] = new JsonObject();
+            var screen = WaitFor(phone, "TOAST 网络异常", phone.Run("tap user_white.png"));
+            lock (Cloud.State.Lock)
+                user["nickName"] = "示范农场";
+            Assert.DoesNotContain("Label \"示范农场\"", screen);
+
+            phone.Run("tap 安全设置");
+            screen = phone.Run("back");
+            Assert.Contains("Label \"示范农场\"", WaitFor(phone, "Label \"示范农场\"", screen));
+        }
+
+        [Fact]
         public void TappingALandOnTheMapShowsItsSummary()
         {
             var phone = StartPhone();

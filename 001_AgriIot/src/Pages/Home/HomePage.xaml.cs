@@ -300,20 +300,22 @@ namespace AgriIot.Pages.Home
             {
                 m_pumphouseDeviceGroup.Clear();
                 Api.Models.ArrayResult<Api.Models.DeviceGroup> deviceGroups = await ApiClient.GetInstance().GetDeviceGroupAsync();
+                Api.Models.ArrayResult<Api.Models.IotPumpHouse> pumpHouses = await ApiClient.GetInstance().GetPumpHousesAsync();
                 if (deviceGroups.Status == 0)
                 {
                     if (deviceGroups.Result != null && deviceGroups.Result.Length != 0)
                     {
                         foreach (Api.Models.DeviceGroup gp in deviceGroups.Result)
                         {
+                            Api.Models.IotPumpHouse house = pumpHouses.Result?.FirstOrDefault(p => p.GroupPath.StartsWith(gp.GroupPath));
                             m_pumphouseDeviceGroup.Add(new DataLogic.PumpHouseModel
                             {
-                                Id = 0,
+                                Id = house?.Id ?? 0,
                                 Name = gp.Name,
                                 GroupPath = gp.GroupPath,
-                                Status = 0,
+                                Status = house?.Status ?? 0,
                                 Area = gp.Area,
-                                Protocol = string.Empty
+                                Protocol = house?.Protocol ?? string.Empty
                             });
                         }
                         m_currentPumpHouse = m_pumphouseDeviceGroup[0];

@@ -678,7 +678,7 @@ namespace AgriIot.Droid.Impl
 
         public void SetWebViewCookie(string content)
         {
-            CookieManager.Instance.SetCookie("token", content);
+            CookieManager.Instance.SetCookie(AgriIot.Api.ApiClient.ServerUrl("http://203.0.113.10:5001//real"), "token=" + content);
         }
 
         public MessagePushAlarm DescriablizeMessageCenterResultFromJson(string json)

@@ -122,7 +122,7 @@ namespace AgriIot.Pages.Patrol
 
             if (modelList.StatusType == "1")
             {
-                taskAllList = collectTaskList[1].WorkOrderlist;
+                taskAllList = collectTaskList.Find(item => item.StrStatus == modelList.StrStatus)?.WorkOrderlist;
             }
 
             lvw_tasks.ItemsSource = null;

@@ -563,6 +563,8 @@ namespace AgriIot.Pages.Home.Expert
         protected void Plants_listView_ItemSelected(object sender,SelectedItemChangedEventArgs e)
         {
             var station = e.SelectedItem as Station;
+            if (station == null)
+                return;
             this.lbl_crop.Text = station.CropName;
             this.bgStack.IsVisible = false;
             this.groupView.IsVisible = false;

@@ -110,7 +110,7 @@ namespace AgriIot.Pages.Home.Statistic
             {
                 bgStack.IsVisible = true;
                 pointStack.IsVisible = true;
-                more_point_listview.IsVisible = false;
+                more_point_listview.IsVisible = true;
                 groupView.IsVisible = true;
             }
             else

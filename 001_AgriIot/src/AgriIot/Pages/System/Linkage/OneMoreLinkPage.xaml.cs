@@ -122,7 +122,16 @@ namespace AgriIot.Pages.System.Linkage
                                     break;
                             }
 
-                            LinkageModel linkage = new LinkageModel();
+                            LinkageModel linkage = new LinkageModel
+                            {
+                                Id = item.Id.ToString(),
+                                Name = item.Name,
+                                Source = item.DeviceName,
+                                PointName = item.PointName,
+                                Condition = item.Condition,
+                                StrCondition = condString,
+                                Status = item.IsEnabled ? 1 : 0
+                            };
 
                             m_modelDataList.Add(linkage);
                             m_triggerDataDict.TryAdd(item.Id, item);

@@ -36,7 +36,6 @@ namespace IOTPlatform.Pages.Home
                 await RequestUser();
 
                 IsDataReUpdate = false;
-                Thread.VolatileWrite(ref m_dataLoad, 1);
             }
         }
 
@@ -49,6 +48,7 @@ namespace IOTPlatform.Pages.Home
                 {
                     userInfo = result.Result;
                     UpdateView(userInfo);
+                    Thread.VolatileWrite(ref m_dataLoad, 1);
                 }
                 else if (result.Status == ResultCode.TokenUnvalid)
                 {

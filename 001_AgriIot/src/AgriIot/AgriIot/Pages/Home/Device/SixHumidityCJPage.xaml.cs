@@ -58,7 +58,54 @@ namespace AgriIot.Pages.Home.Device
                                 ManyDeviceDateList item;
                                 if (m_dictionary.TryGetValue(model.DeviceId, out item))
                                 {
-                                    item.Value = model.Value;
+                                    if (item.PointId == model.PointId)
+                                    {
+                                        item.Value = model.Value;
+                                    }
+                                    else if (item.PointIdTwo == model.PointId)
+                                    {
+                                        item.Value2 = model.Value;
+                                    }
+                                    else if (item.PointIdThree == model.PointId)
+                                    {
+                                        item.Value3 = model.Value;
+                                    }
+                                    else if (item.PointId4 == model.PointId)
+                                    {
+                                        item.Value4 = model.Value;
+                                    }
+                                    else if (item.PointId5 == model.PointId)
+                                    {
+                                        item.Value5 = model.Value;
+                                    }
+                                    else if (item.PointId6 == model.PointId)
+                                    {
+                                        item.Value6 = model.Value;
+                                    }
+                                    else if (item.PointId7 == model.PointId)
+                                    {
+                                        item.Value7 = model.Value;
+                                    }
+                                    else if (item.PointId8 == model.PointId)
+                                    {
+                                        item.Value8 = model.Value;
+                                    }
+                                    else if (item.PointId9 == model.PointId)
+                                    {
+                                        item.Value9 = model.Value;
+                                    }
+                                    else if (item.PointId10 == model.PointId)
+                                    {
+                                        item.Value10 = model.Value;
+                                    }
+                                    else if (item.PointId11 == model.PointId)
+                                    {
+                                        item.Value11 = model.Value;
+                                    }
+                                    else if (item.PointId12 == model.PointId)
+                                    {
+                                        item.Value12 = model.Value;
+                                    }
                                     item.UpdateTime = model.Time;
                                 }
                             }
@@ -117,6 +164,7 @@ namespace AgriIot.Pages.Home.Device
                             if (i + 1 < models.Length)
                             {
                                 var model2 = models[i + 1];
+                                item.PointIdTwo = model2.Id;
                                 item.PointName = model2.Name;
                                 item.Unit2 = model2.Unit;
                                 item.Value2 = model2.Value;
@@ -125,12 +173,14 @@ namespace AgriIot.Pages.Home.Device
                             if (i + 2 < models.Length)
                             {
                                 var model3 = models[i + 2];
+                                item.PointIdThree = model3.Id;
                                 item.Value3 = model3.Value;
                             }
 
                             if (i + 3 < models.Length)
                             {
                                 var model4 = models[i + 3];
+                                item.PointId4 = model4.Id;
                                 item.PointName2 = model4.Name;
                                 item.Value4 = model4.Value;
                             }
@@ -138,12 +188,14 @@ namespace AgriIot.Pages.Home.Device
                             if (i + 4 < models.Length)
                             {
                                 var model5 = models[i + 4];
+                                item.PointId5 = model5.Id;
                                 item.Value5 = model5.Value;
                             }
 
                             if (i + 5 < models.Length)
                             {
                                 var model6 = models[i + 5];
+                                item.PointId6 = model6.Id;
                                 item.PointName3 = model6.Name;
                                 item.Value6 = model6.Value;
                             }
@@ -151,12 +203,14 @@ namespace AgriIot.Pages.Home.Device
                             if (i + 6 < models.Length)
                             {
                                 var model7 = models[i + 6];
+                                item.PointId7 = model7.Id;
                                 item.Value7 = model7.Value;
                             }
 
                             if (i + 7 < models.Length)
                             {
                                 var model8 = models[i + 7];
+                                item.PointId8 = model8.Id;
                                 item.PointName4 = model8.Name;
                                 item.Value8 = model8.Value;
                             }
@@ -164,22 +218,26 @@ namespace AgriIot.Pages.Home.Device
                             if (i + 8 < models.Length)
                             {
                                 var model9 = models[i + 8];
+                                item.PointId9 = model9.Id;
                                 item.Value9 = model9.Value;
                             }
                             if (i + 9 < models.Length)
                             {
                                 var model10 = models[i + 9];
+                                item.PointId10 = model10.Id;
                                 item.PointName5 = model10.Name;
                                 item.Value10 = model10.Value;
                             }
                             if (i + 10 < models.Length)
                             {
                                 var model11 = models[i + 10];
+                                item.PointId11 = model11.Id;
                                 item.Value11 = model11.Value;
                             }
                             if (i + 11 < models.Length)
                             {
                                 var model12 = models[i + 11];
+                                item.PointId12 = model12.Id;
                                 item.PointName6 = model12.Name;
                                 item.Value12 = model12.Value;
                             }

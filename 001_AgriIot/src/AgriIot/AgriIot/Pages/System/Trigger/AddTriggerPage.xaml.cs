@@ -88,6 +88,7 @@ namespace AgriIot.Pages.System.Trigger
                     if (data.IsSuccess == true)
                     {
                         dev_list = data.Value;
+                        Editor(dev_alarm);
                     }
                 });
             }
@@ -106,7 +107,6 @@ namespace AgriIot.Pages.System.Trigger
                     DependencyService.Get<IMessage>().ShortAlert(data.Message);
                 }
             });
-            Editor(dev_alarm);
         }
 
         private void Editor(DevAlarm dev_alarm)
@@ -459,7 +459,7 @@ namespace AgriIot.Pages.System.Trigger
                     {
                         case true:
                             lbl_alert_content.Text = "暂无预警信息";
-                            break;
+                            goto case false;
 
                         case false:
                             switch (lbl_level.Text == null)
@@ -482,7 +482,13 @@ namespace AgriIot.Pages.System.Trigger
                             if (isEdit)
                             {
                                 text = dev_alarm;
+                                text.AlarmName = lbl_entryName.Text;
                                 text.DeviceIds = about_point_id;
+                                text.Condition = entry_condition;
+                                text.AlarmType = alarmtype;
+                                text.Describe = lbl_alert_content.Text;
+                                text.AlarmLevel = lbl_level.Text;
+                                text.AlarmRuleUserId = favt_id;
                             }
                             HttpClientHelper.AddAlarm(async (data) =>
                             {
@@ -670,11 +676,11 @@ namespace AgriIot.Pages.System.Trigger
                 HeightRequest = 36,
                 TextColor = green,
                 BackgroundColor = Color.White,
-                IsEnabled = false,
+                IsEnabled = true,
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            btnSave.Clicked += BtnSave_Clicked;
+            btnSave.Clicked += btnSave_Clicked;
             titleGrid.Children.Add(btnSave, 2, 0);
 
             NavigationPage.SetTitleView(this, titleGrid);

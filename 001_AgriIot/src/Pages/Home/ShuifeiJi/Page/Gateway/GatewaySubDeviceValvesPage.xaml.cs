@@ -210,7 +210,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Gateway
             ViewCell p = (ViewCell)model.Parent.Parent;
             if (null != p)
             {
-                var device = p.BindingContext as DRANORODeviceBrif;
+                var device = p.BindingContext as DRANOROValvePoint;
 
                 if (await DisplayAlert(string.Empty, "是否要删除设备?", "是", "否"))
                 {

@@ -650,26 +650,26 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page
                                         m.Value7 = point7.Value;
 
                                         var point8 = m_points[7];
-                                        m.PointId7 = point8.Id;
-                                        m.Value7 = point8.Value;
+                                        m.PointId8 = point8.Id;
+                                        m.Value8 = point8.Value;
 
                                         var point9 = m_points[8];
                                         m.PointName5 = point9.Name;
-                                        m.PointId8 = point9.Id;
-                                        m.Value8 = point9.Value;
+                                        m.PointId9 = point9.Id;
+                                        m.Value9 = point9.Value;
 
                                         var point10 = m_points[9];
-                                        m.PointId9 = point10.Id;
-                                        m.Value9 = point10.Value;
+                                        m.PointId10 = point10.Id;
+                                        m.Value10 = point10.Value;
 
                                         var point11 = m_points[10];
                                         m.PointName6 = point11.Name;
-                                        m.PointId10 = point11.Id;
-                                        m.Value10 = point11.Value;
+                                        m.PointId11 = point11.Id;
+                                        m.Value11 = point11.Value;
 
                                         var point12 = m_points[11];
-                                        m.PointId11 = point12.Id;
-                                        m.Value11 = point12.Value;
+                                        m.PointId12 = point12.Id;
+                                        m.Value12 = point12.Value;
                                     }
                                     m.OrderNo = index++;
                                     m_dictionary.TryAdd(m.Id, m);

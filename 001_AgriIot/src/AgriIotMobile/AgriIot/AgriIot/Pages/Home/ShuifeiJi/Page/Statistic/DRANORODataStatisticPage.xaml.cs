@@ -614,6 +614,7 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Statistic
 
         void type_listview_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
+            type = e.ItemIndex;
             if (type == 0)
             {
                 start_day.Date = DateTime.Now.AddDays(-6);

@@ -499,12 +499,18 @@ namespace AgriIot.Pages.Home.ShuifeiJi.Page.Land
 
             HttpHelper ZM = new HttpHelper();
             var result = await ZM.HttpSend(HttpMethod.Post, PortInformation.GetServerIP + PortInformation.GET_LandPath, landRequest);
+            if (!result.IsSuccessStatusCode)
+            {
+                Toast.MakeText("添加失败").Show();
+                return;
+            }
+            landRequest = JsonConvert.DeserializeObject<LandListModel>(await result.Content.ReadAsStringAsync());
 
             foreach (var item in controlPoints)
             {
                 LandDeviceModel landDeviceModel = new LandDeviceModel();
                 landDeviceModel.id = 0;
-                landDeviceModel.landId = landListModel.id;
+                landDeviceModel.landId = landRequest.id;
                 landDeviceModel.dtuId = item.dtuId;
                 landDeviceModel.componentId = item.pointId;
                 landDeviceModel.pointId = item.pointId;
