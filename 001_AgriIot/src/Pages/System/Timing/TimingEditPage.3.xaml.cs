@@ -206,7 +206,7 @@ namespace AgriIot.Pages.System.Timing
             {
                 l.SelectedIndex = 0;
             }
-            rdoSwitch = new CheckBoxSetting(0);
+            rdoSwitch.CheckedIndex = 0;
             listView.SelectedIndex = 0;
             RemoveButtonVisible(false);
         }

@@ -53,6 +53,7 @@ namespace AgriIot.Pages.System.Trigger
             InitializeComponent();
             Shell.SetPresentationMode(this, PresentationMode.ModalAnimated);
             devicedatalist = new List<DeviceData>();
+            dev_model = value;
             isModay = true;
             _data = CommonMethod.GetLoginDatas();
             if (_data != null)
@@ -69,6 +70,17 @@ namespace AgriIot.Pages.System.Trigger
             {
                 dev_list = null;
             }
+            HttpClientHelper.GetLiaisonList((data) =>
+            {
+                if (data.IsSuccess == true)
+                {
+                    lvw_liaison.ItemsSource = data.Value;
+                }
+                else
+                {
+                    DependencyService.Get<IMessage>().ShortAlert(data.Message);
+                }
+            });
         }
         DevAlarm dev_alarm;
         bool isModay;
@@ -127,8 +139,12 @@ namespace AgriIot.Pages.System.Trigger
             temp_data = dev_list;
             FillTrueDeviceList(arraudevide);
             one_entry_ld1.Text = am.Substring(0, am.Length - 1);
-            entry_a.Text = arraucondication[0];
-            entry_b.Text = arraucondication[1];
+            lbl_condition.Text = dev_alarm.Condition;
+            if (arraucondication.Length > 1)
+            {
+                entry_a.Text = arraucondication[0];
+                entry_b.Text = arraucondication[1];
+            }
             lbl_alert_content.Text = dev_alarm.Describe;
             lbl_level.Text = dev_alarm.AlarmLevelName;
             switch (dev_alarm.AlarmType)
@@ -144,7 +160,7 @@ namespace AgriIot.Pages.System.Trigger
                     check_email.IsChecked = true;
                     break;
             }
-            string[] stling = dev_alarm.AlarmRuleUserId.Split(',');
+            string[] stling = dev_alarm.AlarmRuleUserId.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             GetLiaisonModels.Clear();
             for (int i = 0; i < stling.Length; i++)
             {
@@ -229,13 +245,13 @@ namespace AgriIot.Pages.System.Trigger
             pop_condition.IsVisible = false;
             bgStack.IsVisible = false;
         }
-        private string ValueDispose(string incm)
+        private string ValueDispose(string incm, bool keepBounds = false)
         {
             string[] text = incm.Split('/');
             if (text.Length > 1)
             {
                 var value = text[0] + entry_a.Text + " ≤ " + three_text + " ≤ " + entry_b.Text + two_text + text[1];
-                if (lbl_condition.Text == null || lbl_condition.Text != value)
+                if (!keepBounds && (lbl_condition.Text == null || lbl_condition.Text != value))
                 {
                     entry_a.Text = null;
                     entry_b.Text = null;
@@ -323,7 +339,7 @@ namespace AgriIot.Pages.System.Trigger
                 if (ItemHasNotBeenClicked(e) && ev_type == 1)
                 {
                     curaditem = e.SelectedItem as CURADICATION_List;
-                    temp_data = dev_list;
+                    temp_data = new List<DeviceData>(dev_list);
                     point_listview.IsVisible = false;
                     point_flag = true;
                     for (int i = 0; i < temp_data.Count; i++)
@@ -411,7 +427,7 @@ namespace AgriIot.Pages.System.Trigger
             }
             else
             {
-                entry_condition = ValueDispose(one_text);
+                entry_condition = ValueDispose(one_text, true);
             }
             if (check_mesg.IsChecked == true || check_email.IsChecked == true)
             {
@@ -433,7 +449,8 @@ namespace AgriIot.Pages.System.Trigger
             else
             {
                 about_point_id = "";
-                devicedatalist.Add(dev_model);
+                if (dev_model != null && !devicedatalist.Exists(d => d.DeviceId == dev_model.DeviceId))
+                    devicedatalist.Add(dev_model);
                 if (devicedatalist != null)
                 {
                     for (int i = 0; i < devicedatalist.Count; i++)
